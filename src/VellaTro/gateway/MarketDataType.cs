@@ -1,0 +1,7 @@
+namespace VellaTro.gateway
+{
+    public enum MarketDataType
+    {
+        QUOTE,DEPTH,KLINE
+    }
+}

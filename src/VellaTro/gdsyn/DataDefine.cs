@@ -1,0 +1,9 @@
+namespace VellaTro.gdsyn
+{
+    /// <summary>
+    /// Has no members, so nothing in the shown code refers to it for data.
+    /// </summary>
+    class DataDefine
+    {
+    }
+}

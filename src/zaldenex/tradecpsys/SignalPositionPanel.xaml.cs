@@ -1,0 +1,20 @@
+using VellaTro.gdsyn.model;
+using zaldenex.crystal.cmpt;
+using System.Windows;
+using System.Windows.Controls;
+using VellaTro.dll.hcpt.model;
+using VellaTro.trader.client;
+
+namespace zaldenex.tradecpsys
+{
+    public partial class SignalPositionPanel : UserControl
+    {
+        /// <summary>
+        /// Holds the signal position grid; no data is wired up here.
+        /// </summary>
+        public SignalPositionPanel()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using VellaTro.tdcore;
+using MahApps.Metro.Controls;
+
+namespace zaldenex.ui_account
+{
+    /// <summary>
+    /// OrderQueryWnd.xaml 的交互逻辑
+    /// </summary>
+    public partial class OrderQueryWnd : MetroWindow
+    {
+        /// <summary>
+        /// Title shows the nickname while the panel queries by account id.
+        /// </summary>
+        public OrderQueryWnd(FutTradeAccount tradeAccount)
+        {
+            InitializeComponent();
+            this.Title = string.Format("账号【{0}】历史报单查询", tradeAccount.AccountNick);
+            MainPanel.Init(tradeAccount.AccountId);
+        }
+    }
+}
