@@ -3,12 +3,10 @@
  * launching process's console, and passing the command-line arguments to CommandEntry. Any
  * exception raised on the way is written to the console and shuts the application down.
  */
-using BQPropEditor;
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Ink;
-using zaldenex.utility;
 
 namespace zaldenex
 {

@@ -18,7 +18,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using zaldenex.crystal.window;
 using zaldenex.ui_shell.ui_page;
-using BQPropEditor;
 
 namespace zaldenex
 {

@@ -1,4 +1,3 @@
-using VellaTro.algo;
 using VellaTro.dll;
 using VellaTro.gdsyn;
 using VellaTro.tdcore.algo;

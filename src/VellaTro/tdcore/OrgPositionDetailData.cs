@@ -1,4 +1,4 @@
-using VellaTro.dll.AlvofenDll;
+using static VellaTro.dll.AlvofenDll;
 
 namespace VellaTro.tdcore
 {

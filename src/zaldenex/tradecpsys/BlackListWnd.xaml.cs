@@ -12,9 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using MahApps.Metro.Controls;
-using VellaTro.module.sys.def;
 using VellaTro.module.gdsyn.model;
-using VellaTro.scenario.ui.control;
 
 namespace zaldenex.tradecpsys
 {

@@ -2,12 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using VellaTro.gdsyn;
 using VellaTro.gdsyn.model;
-using VellaTro.module.tradesys.tradesys;
 using VellaTro.module.gdsyn.model;
-using VellaTro.commonuc;
 using VellaTro.utility;
-using VellaTro.tradingmgr;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 
 namespace zaldenex.tradecpsys
 {

@@ -4,9 +4,6 @@ using System.Windows.Markup;
 using VellaTro.gdsyn;
 using VellaTro.gdsyn.model;
 using VellaTro.utility;
-using zaldenex.tradepanel;
-using VellaTro.module.tradesys.tradesys;
-using VellaTro.tradingmgr;
 using VellaTro.module.gdsyn.model;
 
 namespace zaldenex.tradecpsys

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using MahApps.Metro.Controls;
-using VellaTro.commonuc;
-using VellaTro.tradingmgr;
 using VellaTro.module.gdsyn.model;
 using VellaTro.gdsyn;
 using VellaTro.gdsyn.model;

@@ -2,8 +2,6 @@ using VellaTro.gdsyn.model;
 using zaldenex.crystal.cmpt;
 using System.Windows;
 using System.Windows.Controls;
-using VellaTro.dll.hcpt.model;
-using VellaTro.trader.client;
 
 namespace zaldenex.tradecpsys
 {

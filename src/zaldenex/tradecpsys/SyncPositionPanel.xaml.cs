@@ -1,19 +1,14 @@
 using VellaTro.module.gdsyn.model;
 using VellaTro.utility;
-using zaldenex.dll.ZftDB;
 using zaldenex.ui_control;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using zaldenex.dll.model;
-using VellaTro.dll.tableData;
 using zaldenex.crystal.cmpt;
 using VellaTro.dll;
 using zaldenex.core;
-using VellaTro.dll.hcpt.model;
-using VellaTro.trader.client;
 
 namespace zaldenex.tradecpsys
 {

@@ -1,19 +1,13 @@
 using VellaTro.dll;
 using VellaTro.module.gdsyn.model;
 using VellaTro.utility;
-using zaldenex.dll.ZftDB;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using zaldenex.dll.model;
-using VellaTro.dll.tableData;
 using System.Collections.ObjectModel;
-using VellaTro.dll.hcpt.model;
-using VellaTro.trader.client;
 
 namespace zaldenex.tradecpsys
 {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using zaldenex.core;
-using zaldenex.managerui;
 using zaldenex.ui_control;
 using VellaTro.tdcore;
 using VellaTro.utility;

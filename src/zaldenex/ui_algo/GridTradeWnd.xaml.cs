@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using VellaTro.tdcore;
 using VellaTro.utility;
-using VellaTro.trading;
 
 namespace zaldenex.ui_algo
 {

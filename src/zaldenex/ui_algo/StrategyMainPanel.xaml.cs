@@ -7,18 +7,13 @@ using System.Windows;
 using System.Windows.Controls;
 using VellaTro.utility;
 using VellaTro.dll;
-using VellaTro.crypto;
-using ZFCommonLib.yunapi;
 using System.Windows.Threading;
-using VellaTro.trading;
 using zaldenex.core;
 using zaldenex.ui_algo.grid_a;
-using zaldenex.ui_algo.grid_assistant;
 using zaldenex.ui_algo;
 using System.Windows.Media.Animation;
 using zaldenex.ui_algo.grid_object;
 using VellaTro.tdcore;
-using VellaTro.log;
 using zaldenex.ui_algo.gird_panel;
 
 namespace zaldenex.ui_algo

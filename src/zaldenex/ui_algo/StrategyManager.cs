@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using VellaTro.dll;
 using VellaTro.tdcore;
 using VellaTro.utility;
-using zaldenex.ui_algo.command;
 using zaldenex.ui_algo.condition;
 using zaldenex.ui_algo.simple;
 using System.Windows.Controls;

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using VellaTro.utility;
 using VellaTro.dll;
 using VellaTro.tdcore;
-using zaldenex.ui_menu;
 using zaldenex.core;
 
 namespace zaldenex.ui_market

@@ -3,10 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using VellaTro.dll;
 using VellaTro.tdcore;
-using VellaTro.uictl;
 using VellaTro.utility;
 using zaldenex.crystal.report;
-using zaldenex.crystal.style;
 
 namespace zaldenex.ui_module
 {

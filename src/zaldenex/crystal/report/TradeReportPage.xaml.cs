@@ -4,11 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using VellaTro;
 using VellaTro.tdcore;
-using VellaTro.tdcore.base_info;
 using VellaTro.utility;
 using VellaTro.tdcore.report;
-using VellaTro.market;
-using VellaTro.data;
 
 namespace zaldenex.crystal.report
 {

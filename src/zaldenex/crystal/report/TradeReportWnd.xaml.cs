@@ -15,7 +15,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.IO;
 using System.Windows.Markup;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 using VellaTro.tdcore.report;
 
 

@@ -8,10 +8,8 @@
  * Creation results come back through OnCreateAlog; modification results come back through an
  * inline callback.
  */
-using VellaTro.open;
 using VellaTro.tdcore;
 using VellaTro.utility;
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 using System;
 using System.Windows;

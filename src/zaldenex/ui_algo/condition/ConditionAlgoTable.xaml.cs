@@ -4,7 +4,6 @@
  * selected rows and call the rights module or controlST with each algorithm's ID and type. Edit,
  * copy and create open ConditionAlgoSetting modally, and a double click opens a detail window.
  */
-using VellaTro.module.datatable;
 using VellaTro.tdcore;
 using VellaTro.utility;
 using System.Collections.Generic;

@@ -16,7 +16,6 @@ using VellaTro.dll;
 using VellaTro.module;
 using VellaTro.module.gdsyn;
 using VellaTro.utility;
-using zfStrategyDll;
 
 namespace zaldenex.ui_algo.grid_a
 {

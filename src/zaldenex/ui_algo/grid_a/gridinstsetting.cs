@@ -6,7 +6,7 @@
  * check. The create request is sent only when no instance is being edited, and OnCreateAlog passes
  * a successful result to GridInstAManager.
  */
-using VellaTro.dll.AlvofenDll;
+using static VellaTro.dll.AlvofenDll;
 using VellaTro.module.gdsyn;
 using VellaTro.tdcore;
 using VellaTro.utility;

@@ -1,4 +1,3 @@
-using VellaTro.katdll.trade;
 using VellaTro.tdcore;
 using VellaTro.utility;
 using System.Windows.Controls;

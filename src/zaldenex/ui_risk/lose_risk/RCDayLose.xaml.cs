@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 using VellaTro.dll;
-using VellaTro.CustomControl;
 using VellaTro.tdcore;
 using VellaTro.utility;
 namespace zaldenex.ui_risk.lose_risk

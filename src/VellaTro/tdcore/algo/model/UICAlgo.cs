@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using VellaTro.utility;
-using VellaTro.Data;
 using VellaTro.dll;
 
 namespace VellaTro.tdcore.algo.model

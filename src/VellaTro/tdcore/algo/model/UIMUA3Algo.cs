@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 
 using VellaTro.dll;
 using static VellaTro.dll.AlvofenDll;
-using VellaTro.tdcore.bond;
 using VellaTro.utility;
 
 namespace VellaTro.tdcore.algo.model

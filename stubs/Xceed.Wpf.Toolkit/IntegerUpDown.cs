@@ -1,0 +1,98 @@
+/*
+ * Stand-in for the Extended.Wpf.Toolkit package (not served by the package registry here): the
+ * IntegerUpDown spinner the price ladder uses. A text box holds the value; the ▲▼ buttons, the
+ * arrow keys and the mouse wheel step it by Increment, kept within Minimum and Maximum.
+ */
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Markup;
+
+[assembly: XmlnsDefinition("http://schemas.xceed.com/wpf/xaml/toolkit", "Xceed.Wpf.Toolkit")]
+
+namespace Xceed.Wpf.Toolkit
+{
+    public class IntegerUpDown : UserControl
+    {
+        public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
+            "Value", typeof(int?), typeof(IntegerUpDown),
+            new FrameworkPropertyMetadata(1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged, CoerceValue));
+
+        public int Increment { get; set; } = 1;
+        public int Minimum { get; set; } = 1;
+        public int Maximum { get; set; } = int.MaxValue;
+
+        private readonly TextBox _text = new TextBox { VerticalContentAlignment = VerticalAlignment.Center };
+
+        public int? Value
+        {
+            get { return (int?)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
+        }
+
+        public IntegerUpDown()
+        {
+            var up = new RepeatButton { Content = "▲", FontSize = 7, Padding = new Thickness(2, 0, 2, 0) };
+            var down = new RepeatButton { Content = "▼", FontSize = 7, Padding = new Thickness(2, 0, 2, 0) };
+            up.Click += (s, e) => Step(Increment);
+            down.Click += (s, e) => Step(-Increment);
+
+            var buttons = new UniformGrid();
+            buttons.Rows = 2;
+            buttons.Children.Add(up);
+            buttons.Children.Add(down);
+            DockPanel.SetDock(buttons, Dock.Right);
+
+            var panel = new DockPanel();
+            panel.Children.Add(buttons);
+            panel.Children.Add(_text);
+            Content = panel;
+
+            _text.Text = Value.ToString();
+            _text.LostFocus += (s, e) => Commit();
+            _text.PreviewKeyDown += OnTextKeyDown;
+            _text.PreviewMouseWheel += (s, e) => Step(e.Delta > 0 ? Increment : -Increment);
+        }
+
+        private void OnTextKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Up) Step(Increment);
+            else if (e.Key == Key.Down) Step(-Increment);
+            else if (e.Key == Key.Enter) Commit();
+            else return;
+            e.Handled = true;
+        }
+
+        private void Step(int delta)
+        {
+            Commit();
+            Value = (Value ?? Minimum) + delta;
+        }
+
+        private void Commit()
+        {
+            int v;
+            if (int.TryParse(_text.Text.Trim(), out v))
+                Value = v;
+            else
+                _text.Text = Value.ToString();
+        }
+
+        private static object CoerceValue(DependencyObject d, object baseValue)
+        {
+            var ctl = (IntegerUpDown)d;
+            var v = (int?)baseValue;
+            if (v == null) return null;
+            if (v < ctl.Minimum) return ctl.Minimum;
+            if (v > ctl.Maximum) return ctl.Maximum;
+            return v;
+        }
+
+        private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var ctl = (IntegerUpDown)d;
+            ctl._text.Text = e.NewValue == null ? "" : e.NewValue.ToString();
+        }
+    }
+}
