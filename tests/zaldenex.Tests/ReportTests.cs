@@ -74,5 +74,85 @@ namespace zaldenex.Tests
             Assert.Equal(2, pos.BuyPos);
             Assert.Equal(2500, pos.Margin);
         }
+
+        [Fact]
+        public void KnStatementTakesRealizedProfitFromTheClosedTableByTradeNumber()
+        {
+            string dash = "------------------------------------------------------------------------------";
+            string[] lines =
+            {
+                "日期：20230302",
+                "上次结算资金 Balance b/f：10393.00  交割手续费 Delivery Fee：0.00",
+                "出入金 Deposit/Withdraw：1000.00  期末结存 Balance c/f：11000.00",
+                "平仓盈亏 Realized P/L：-300.00  保证金占用 Margin Occupied：3000.00",
+                "持仓盈亏  MTM P/L：-93.00  可用资金 Fund Avail.：8000.00",
+                "手续费 Commission：4.00  风险度 Risk Degree：27.27%",
+                "权利金 Royalty: 0.00",
+                "",
+                "持仓汇总 Positions",
+                dash,
+                "|合约|买卖|持仓|均价|昨结算|盯市盈亏|保证金|投保|x|x|",
+                dash,
+                "|rb2310|买|2|3600.000|3600.000|-50.00|1500.00|投|0|0|",
+                "|rb2310|卖|1|3650.000|3600.000|-43.00|1500.00|投|0|0|",
+                dash,
+                "",
+                "成交明细  Transaction Record",
+                dash,
+                "|日期|交易所|合约|买卖|投保|成交价|手数|开平|手续费|成交序号|",
+                dash,
+                "|20230302|SHFE|rb2310|卖|投|3570.000|1|平|4.00|T77|",
+                dash,
+                "",
+                "平仓明细 Position Closed",
+                dash,
+                "|日期|交易所|合约|买卖|手数|成交价|昨结算|x|平仓盈亏|成交序号|",
+                dash,
+                "|20230302|SHFE|rb2310|卖|1|3570|3600|x|-300.00|T77|",
+                dash,
+                ""
+            };
+            var order = new KNSettleOrder(string.Join("\r\n", lines));
+
+            Assert.Equal(20230302, order.Date);
+            Assert.Equal(1000, order.DepositWithdrawal);
+            Assert.Equal(11393, order.BJ);
+            var pos = order.PositionList.Single();
+            Assert.Equal(2, pos.BuyPos);
+            Assert.Equal(1, pos.SellPos);
+            Assert.Equal(-93, pos.MTMPL, 6);
+            var trade = order.TradeList.Single();
+            Assert.False(trade.IsBuy);
+            Assert.False(trade.IsOpen);
+            Assert.Equal(-300, trade.RealizedPL);
+        }
+
+        [Fact]
+        public void ReportAccumulatesDaysAndSurvivesItsJsonRoundTrip()
+        {
+            var report = new AccountReportData();
+            report.AddSettleOrder(new CTPSettleOrder(CtpStatement("20230301", 10000, 12000, 200, 0, 7.02)));
+            report.AddSettleOrder(new CTPSettleOrder(CtpStatement("20230302", 12000, 9000, -3000, 0, 7.02)));
+
+            Assert.Equal(10000, report.BeginCapital);
+            Assert.Equal(9000, report.EndCapital);
+            Assert.Equal(12000, report.HighestCapital);
+            Assert.Equal(0.25, report.MaxWithdrawalRate, 6);
+            Assert.Equal(new[] { 2000.0, -3000.0 }, report.DayCapitalList.Select(d => d.Profit));
+            // each day closes one long position with a profit of 200 (a closing sell)
+            Assert.Equal(2, report.LongProfitTimes);
+            Assert.Equal(2, report.SumCloseTimes);
+            var stat = report.TradeList[0];
+            Assert.Equal("rb2305", stat.Instrument);
+            Assert.Equal("合计", report.TradeList[1].Instrument);
+            Assert.Equal(2, stat.BuyLots);
+
+            var copy = new AccountReportData();
+            copy.FromString(report.ToString());
+
+            Assert.Equal(report.ToString(), copy.ToString());
+            Assert.Equal(report.Profitability, copy.Profitability);
+            Assert.Equal(2, copy.TradeList[0].SellLots);
+        }
     }
 }
