@@ -60,17 +60,17 @@ namespace zaldenex
                 }
                 MarketPanel.CodeSelectedEvent = (code) =>
                 {
-                    // Market and order selections pass a fixed side of 1, while the position panel
-                    // passes the row's own side.
+                    // Market and order selections pass the default volume of 1, while the position
+                    // panel passes the row's own volume.
                     submitControl.selectInstrument(code, 1);
                 };
 
                 assetControl.initUI(m_accData);
                 submitControl.initUI(m_accData);
-                positionControl.initUI(m_accData);
-                positionControl.CodeSelectedEvent = (code, side) =>
+                positionControl.LoadAccount(m_accData);
+                positionControl.CodeSelectedEvent = (code, vol) =>
                 {
-                    submitControl.selectInstrument(code, side);
+                    submitControl.selectInstrument(code, vol);
                 };
                 orderControl.initUI(m_accData);
                 orderControl.CodeSelectedEvent = (code) =>

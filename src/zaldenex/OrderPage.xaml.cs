@@ -50,6 +50,7 @@ namespace zaldenex
                 // Must match the parent order's id string exactly, or the fill is dropped in
                 // doQuery.
                 parentId = item.ordId.ToString();
+                code = item.code;
                 exchName = AlvofenDll.getExchName(item.exchId);
                 // Fill rows have no direction or offset; -1 marks them as not applicable rather
                 // than 0, which means sell or open.
@@ -208,7 +209,6 @@ namespace zaldenex
                 var code = codeComboBox.SelectedItem.ToString();
                 m_tableModel.queryHandle(delegate (TreeTableRow row) {
                     RowDataNode node = row as RowDataNode;
-                    // Fill rows never set code, so a code filter compares them against null.
                     return (node.code == code);
                 });
             }

@@ -80,6 +80,11 @@ namespace zaldenex
             if (AppCore.IsAutoMode)
             {
                 Helper.ExecTask(() => { LoadAutoTask(); });
+                // Started by the guard: close when the auto-start window ends; the guard starts
+                // the program again in the next window.
+                var end = AutoStartSetting.Current.GetEndTime(DateTime.Now);
+                if (end.HasValue)
+                    new DispatcherTimer(end.Value - DateTime.Now, DispatcherPriority.Normal, (s, e) => { ((DispatcherTimer)s).Stop(); ForceClose(); }, Dispatcher);
             }
 
             //确认界面是否显示
@@ -87,6 +92,8 @@ namespace zaldenex
 
             //算法界面
             AlgoTable.Init();
+            //算法参数模板
+            AlgoTemplete.Current.LoadALL();
         }
 
         /// <summary>
@@ -364,6 +371,14 @@ namespace zaldenex
             wnd.ShowDialog();
         }
 
+        private void MenuItem_Registry(object sender, RoutedEventArgs e)
+        {
+            RegistryCodeWnd wnd = new RegistryCodeWnd();
+            wnd.Owner = this;
+            wnd.LoadFile();
+            wnd.ShowDialog();
+        }
+
         private void MenuItem_UpdateGDPassword(object sender, RoutedEventArgs e)
         {
             Window wnd = new LocalGdPasswordUpdate();
@@ -412,6 +427,8 @@ namespace zaldenex
             MenuOrderQuery.Items.Clear();
             MenuTradeQuery.Items.Clear();
             MenuAssetQuery.Items.Clear();
+            MenuCashTransfer.Items.Clear();
+            MenuCFMMCQuery.Items.Clear();
 
             foreach (var item in SystemData.Current.getAccountList())
             {
@@ -603,6 +620,14 @@ namespace zaldenex
                     wnd.Show();
                 });
                 MenuTradeQuery.Items.Add(menu);
+
+                var accId = item.AccountId;
+                menu = new MenuItem() { Header = item.AccountNick };
+                menu.Click += (sender, e) => new CashTransferWnd(accId).Open();
+                MenuCashTransfer.Items.Add(menu);
+                menu = new MenuItem() { Header = item.AccountNick };
+                menu.Click += (sender, e) => new CFMMCQuery(accId).Open();
+                MenuCFMMCQuery.Items.Add(menu);
             }
         }
 
@@ -686,6 +711,11 @@ namespace zaldenex
             wnd.Owner = this;
             wnd.StateChanged += new EventHandler(Child_StateChange);
             wnd.ShowDialog();
+        }
+
+        private void MenuItem_DownloadCodes(object sender, RoutedEventArgs e)
+        {
+            new DownloadInstrumentWnd() { Owner = this }.Show();
         }
 
         private void ChangeMDS(object sender, RoutedEventArgs e)

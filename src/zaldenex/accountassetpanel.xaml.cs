@@ -27,7 +27,7 @@ namespace zaldenex
 
             this.AccountState.DataContext = m_accountData;
             Update(accData.AccountId, m_accountData.AssetData);
-            SystemEvent.Current.accountAssetListener.remove(Update);
+            SystemEvent.Current.accountAssetListener.remove(accData.AccountId, Update);
             SystemEvent.Current.accountAssetListener.registry(accData.AccountId, Update);
         }
 

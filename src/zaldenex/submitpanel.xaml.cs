@@ -111,6 +111,14 @@ namespace zaldenex
             OrderInputParam.Volume = vol;
         }
 
+        /// <summary>
+        /// Selects the instrument for the given direction; opening starts from the default volume.
+        /// </summary>
+        public void selectInstrument(string code, UIDirection dir)
+        {
+            selectInstrument(code);
+        }
+
         private void UpdateMarket(UIMarketData market)
         {
             // Any exception is swallowed, so a malformed tick leaves the labels showing the

@@ -47,6 +47,10 @@ namespace VellaTro.dll
     enum AlgoStatus
     {
         ALGO_READY,
+        /// <summary>
+        /// 就绪: created, not yet started (the status an editor gives a new algo)
+        /// </summary>
+        ALGO_INIT = ALGO_READY,
         ALGO_RUNNING,
         ALGO_PAUSE,
         ALGO_CANCEL,
@@ -200,6 +204,12 @@ namespace VellaTro.dll
         /// 完全成交
         /// </summary>
         ORDER_TRADE_ALL,
+        // 跟单(gdsyn)使用的名称，与上面的状态相同
+        ORDER_STATUS_SUCCEED = ORDER_INSERT_SUBMIT,
+        ORDER_STATUS_QUEUEING = ORDER_INSERT_ACCEPT,
+        ORDER_STATUS_CANCELED = ORDER_CANCEL_SUCESS,
+        ORDER_STATUS_PARTED = ORDER_TRADE_PART,
+        ORDER_STATUS_PENDING = ORDER_TRADE_ALL,
     }
 
     public enum ProductClass

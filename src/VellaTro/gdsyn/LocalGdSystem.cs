@@ -178,6 +178,7 @@ namespace VellaTro.gdsyn
 
         public void UpdateConfigStatus(LocalGdConfig config)
         {
+            LocalGdConfigTable.Insert(config);
         }
     }
 }

@@ -1,11 +1,7 @@
-using Aliyun.OSS.Common;
 using VellaTro.configure;
 using VellaTro.dll;
 using VellaTro.gateway;
-using VellaTro.table;
 using VellaTro.tdcore;
-using VellaTro.uimg;
-using VellaTro.uimg.chat;
 using VellaTro.utility;
 using Newtonsoft.Json;
 using System;
@@ -38,19 +34,19 @@ namespace zaldenex.core
     }
 
 
-    class VarConvert
+    static class VarConvert
     {
         public static byte ToByte(string value)
         {
             return (string.IsNullOrEmpty(value) || value == "\0") ? (byte)0 : Convert.ToByte(value);
         }
 
-        public static double ToDouble(string value)
+        public static double ToDouble(this string value)
         {
             return (string.IsNullOrEmpty(value) || value == "\0") ? 0 : Convert.ToDouble(value);
         }
 
-        public static int ToInt32(string value)
+        public static int ToInt32(this string value)
         {
             return (string.IsNullOrEmpty(value) || value == "\0") ? 0 : Convert.ToInt32(value);
         }
@@ -544,6 +540,14 @@ namespace zaldenex.core
 
         [JsonProperty]
         public List<AddressList> lines { get; set; }
+
+        // 期货行情配置(MDSConfig)写入的登录信息，只出现在第一个期货公司上
+        [JsonProperty]
+        public string brokerID { get; set; }
+        [JsonProperty]
+        public string userID { get; set; }
+        [JsonProperty]
+        public string password { get; set; }
     }
 
     [JsonObject(MemberSerialization.OptIn)]
@@ -594,10 +598,19 @@ namespace zaldenex.core
         [JsonProperty]
         public List<string> address { get; set; }
 
+        /// <summary>
+        /// mds.json is the broker list that ConfigFile.GetMarketAddress reads; this config is its
+        /// first broker and that broker's first line, so the other entries are written back as read.
+        /// </summary>
         public void Save()
         {
             var path = ConfigFile.GetMDSFilePath();
-            var txt = JsonTools.Obj2Json(this, true);
+            var list = JsonTools.JsonToObject<List<MarketAddress>>(File.ReadAllText(path));
+            list[0].brokerID = brokerID;
+            list[0].userID = userID;
+            list[0].password = password;
+            list[0].lines[0].address = address;
+            var txt = JsonTools.Obj2Json(list, true);
             File.WriteAllText(path, txt);
         }
         
@@ -605,7 +618,8 @@ namespace zaldenex.core
         {
             var path = ConfigFile.GetMDSFilePath();
             var c =File.ReadAllText(path);
-            return JsonTools.JsonToObject<MDSConfig>(c);
+            var broker = JsonTools.JsonToObject<List<MarketAddress>>(c)[0];
+            return new MDSConfig() { brokerID = broker.brokerID, userID = broker.userID, password = broker.password, address = new List<string>(broker.lines[0].address) };
         }
 
     }

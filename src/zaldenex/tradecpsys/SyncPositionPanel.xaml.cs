@@ -20,6 +20,7 @@ namespace zaldenex.tradecpsys
             this.Loaded += SyncPositionPanel_Loaded;
             // Runs in the constructor, so the account table is filled before the panel is loaded.
             SynAccountTablePanel.Init();
+            SynAccountTablePanel.MouseDoubleClickRow = SynAccountTableData_MouseDoubleClick;
         }
 
         /// <summary>

@@ -34,6 +34,7 @@ namespace zaldenex.tradecpsys
             SlaveAccountList.Init();
             TradeProductComboBox.Init();
             CodesComboBox.Init();
+            ExecPriceTypeList.SelectionChanged = PriceTypeList_SelectionChanged;
             ProductClassList.ItemsSource = m_productCollection;
             TargetList.ItemsSource = m_targetCollection;
         }

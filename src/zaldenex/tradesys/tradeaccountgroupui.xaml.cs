@@ -50,6 +50,8 @@ namespace zaldenex.tradesys
             tabItem.Header = account.AccountNick;
             tabItem.Content = accPage;
             tabItem.Style = (Style)this.FindResource("TabItemWidthClosedStyle");
+            // The close button finds its tab by Name (a valid identifier, unique per account).
+            tabItem.Name = "tab" + (uint)account.AccountId.GetHashCode();
 
             // The template must be applied before FindName can see BtnClosed; without this the
             // lookup returns null and the tab gets no close handler.
@@ -57,6 +59,7 @@ namespace zaldenex.tradesys
             Button closeTab = (Button)tabItem.Template.FindName("BtnClosed", tabItem);
             if (closeTab != null)
             {
+                closeTab.Tag = tabItem.Name;
                 closeTab.Click += new RoutedEventHandler(TabClose_Click);
             }
 

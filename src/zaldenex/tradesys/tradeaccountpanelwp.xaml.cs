@@ -42,7 +42,7 @@ namespace zaldenex.tradesys
             {
                 m_isInited = true;
 
-                ExSplitter.Init(MainGrid, GridSplitterEX.ORIENTATION.HORIZONTAL);
+                ExSplitter.Init(MainGrid, 0);
 
                 // Subscribed before MarketPanel.Init, so instruments the account announces from
                 // here on reach the panel as well.
@@ -65,7 +65,7 @@ namespace zaldenex.tradesys
 
                 assetControl.initUI(m_accData);
                 submitControl.initUI(m_accData);
-                positionControl.initUI(m_accData);
+                positionControl.LoadAccount(m_accData);
                 positionControl.CodeSelectedEvent = (code, v) =>
                 {
                     submitControl.selectInstrument(code, v);

@@ -218,7 +218,7 @@ namespace zaldenex.ui_algo
                 // and resets the status to Init.
                 algo.CreateSec = Helper.getCurrentSec();
                 algo.UpdateSec = 0;
-                algo.Status = (byte)AlgoStatus.Init;
+                algo.Status = (byte)VellaTro.dll.AlgoStatus.ALGO_INIT;
 
                 // A single order may not exceed the total volume. For example, 10 per order
                 // against 5 is rejected, while equal values pass.

@@ -1,6 +1,7 @@
 /*
  * Hosts the grid trading panel in its own window. Both constructors initialise the panel, the
- * parameterless one with no instrument or account, and closing the window tells the panel to exit.
+ * parameterless one with no instrument or account, the other with an instrument and, if given, an
+ * account; closing the window tells the panel to exit.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -21,7 +22,7 @@ namespace zaldenex.ui_algo
             GTradePanel.Init(null, null);
         }
 
-        public GridTradeWnd(UIInstrumentData inst, FutTradeAccount account)
+        public GridTradeWnd(UIInstrumentData inst, FutTradeAccount account = null)
         {
             this.InitializeComponent();
 

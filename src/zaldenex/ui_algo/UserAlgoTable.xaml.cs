@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using zaldenex.cmpt;
 
 namespace zaldenex.ui_algo
 {
@@ -95,7 +94,7 @@ namespace zaldenex.ui_algo
             }
             // Editing is allowed only while the algo is still in its initial state; after that the
             // parameters belong to the running order.
-            if(algo.Status != AlgoStatus.ALGO_INIT)
+            if(algo.Status != (int)AlgoStatus.ALGO_INIT)
             {
                 Helper.showErrorMsg("此状态算法单不可修改!");
                 return;
@@ -127,6 +126,25 @@ namespace zaldenex.ui_algo
                 // be selected even to create.
                 metaData.Create(algo).ShowDialog();
             }
+        }
+
+        /// <summary>
+        /// Opens the empty new-algo window of the type named by the item's Tag for this account.
+        /// </summary>
+        private void Algo_New(object sender, RoutedEventArgs e)
+        {
+            Window wnd = null;
+            switch (Enum.Parse<AlgoType>((string)((MenuItem)sender).Tag))
+            {
+                case AlgoType.ALGO_ORDER: wnd = new BAlgoWnd(m_accId); break;
+                case AlgoType.ALGO_MOVE: wnd = new CAlgoWnd(m_accId); break;
+                case AlgoType.ALGO_DLEG: wnd = new MAlgoWnd(m_accId); break;
+                case AlgoType.ALGO_TREND: wnd = new TraceAlgoWnd(m_accId); break;
+                case AlgoType.ALGO_UA1: wnd = new UAlgoWnd(m_accId); break;
+                case AlgoType.ALGO_UA3: wnd = new UA3AlgoWnd(m_accId); break;
+                case AlgoType.ALGO_SHIKAR: wnd = new QDAlgoWnd(m_accId); break;
+            }
+            wnd.ShowDialog();
         }
 
         private void Algo_Delete(object sender, RoutedEventArgs e)
@@ -176,7 +194,7 @@ namespace zaldenex.ui_algo
             AlgoManager.AlgoMetaData metaData = m_algoCollection.FindAlgoMeta(algo);
             if (metaData != null)
             {
-                (algo.Status == AlgoStatus.ALGO_INIT ? metaData.Update(algo) : metaData.Look(algo)).ShowDialog(); ;
+                (algo.Status == (int)AlgoStatus.ALGO_INIT ? metaData.Update(algo) : metaData.Look(algo)).ShowDialog(); ;
             }
         }
 
@@ -221,7 +239,7 @@ namespace zaldenex.ui_algo
         private void ShowAlgoLogWnd(AlgoBase algo)
         {
             // Algos that have not started yet have no log, so nothing opens.
-            if (algo.Status == AlgoStatus.ALGO_INIT)
+            if (algo.Status == (int)AlgoStatus.ALGO_INIT)
             {
                 return;
             }

@@ -340,14 +340,19 @@ namespace zaldenex.ui_algo
         }
 
         /// <summary>
-        /// The subscriber for a leg is created only once, with the first instrument chosen. Later
-        /// changes only subscribe the new code. The callback redraws the difference only when the
+        /// Each choice of a leg's instrument replaces that leg's subscriber, so the leg always
+        /// listens to its current code. The callback redraws the difference only when the
         /// price actually moved, and it marshals to the UI thread because the text box belongs to
         /// it.
         /// </summary>
         private void ChangedCode(UIInstrumentData instrumentData, int codeIdx)
         {
-            if (m_codeUnit[codeIdx] == null)
+            if (m_codeUnit[codeIdx] != null)
+            {
+                m_codeUnit[codeIdx].Dispose();
+                m_codeUnit[codeIdx] = null;
+            }
+            if (instrumentData != null)
             {
                 m_codeUnit[codeIdx] = new MarketSubscriber(instrumentData, (UIMarketData data) => {
                     if (m_lastPrice[codeIdx] != data.LastPrice)

@@ -21,6 +21,7 @@ namespace zaldenex.ui_config
             m_mdsCfg = MDSConfig.Create();
             UserID.Text = m_mdsCfg.userID;
             UserPassword.Text = m_mdsCfg.password;
+            BrokerID.Text = m_mdsCfg.brokerID;
 
             foreach (string addr in m_mdsCfg.address)
             {
@@ -58,6 +59,7 @@ namespace zaldenex.ui_config
 
             m_mdsCfg.userID = UserID.Text.Trim();
             m_mdsCfg.password = UserPassword.Text.Trim();
+            m_mdsCfg.brokerID = BrokerID.Text.Trim();
             // The stored list is rebuilt from the grid rows, so removed rows disappear and row
             // order becomes the saved order.
             m_mdsCfg.address.Clear();

@@ -449,7 +449,7 @@ namespace zaldenex.ui_control
             {
                 return;
             }
-            List<UIOrderData> orderList = _account.RunningOrderList;
+            List<UIOrderData> orderList = _account.RunningOrderList.ToList();
             foreach (UIOrderData v in orderList)
             {
                 if (v.code != _currInst.code)
@@ -715,14 +715,14 @@ namespace zaldenex.ui_control
         /// </summary>
         private void AfterSwitchOrder()
         {
-            // For each running order on this contract, LoadOrderList puts it on its row. The row's
-            // whole leave after loading is then added to the matching counter, and orders priced
-            // off the ladder are skipped.
+            // For each running order on this contract, LoadOrderList puts it on its row. The growth
+            // of the row's leave is then added to the matching counter, and orders priced off the
+            // ladder are skipped.
             if (null != _account
                 && null != _currInst)
             {
                 // 1 检查该账号在该证券上的活动委托
-                List<UIOrderData> olist = _account.RunningOrderList;
+                List<UIOrderData> olist = _account.RunningOrderList.ToList();
                 foreach (var v in olist)
                 {
                     if (v.code != _currInst.code)
@@ -732,6 +732,8 @@ namespace zaldenex.ui_control
                     if (null == level)
                         continue;
 
+                    int before_buy_leave = level.BuyOrderLeave;
+                    int before_sell_leave = level.SellOrderLeave;
                     level.LoadOrderList(v);
 
                     // 累计各个方向的挂单数量
@@ -739,22 +741,22 @@ namespace zaldenex.ui_control
                     {
                         if (v.offset == 0)
                         {
-                            AddBuyOpenVol(level.BuyOrderLeave);
+                            AddBuyOpenVol(level.BuyOrderLeave - before_buy_leave);
                         }
                         else
                         {
-                            AddBuyCloseVol(level.BuyOrderLeave);
+                            AddBuyCloseVol(level.BuyOrderLeave - before_buy_leave);
                         }
                     }
                     else
                     {
                         if (v.offset == 0)
                         {
-                            AddSellOpenVol(level.SellOrderLeave);
+                            AddSellOpenVol(level.SellOrderLeave - before_sell_leave);
                         }
                         else
                         {
-                            AddSellCloseVol(level.SellOrderLeave);
+                            AddSellCloseVol(level.SellOrderLeave - before_sell_leave);
                         }
                     }
                 }

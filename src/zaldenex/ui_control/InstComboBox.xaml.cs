@@ -13,13 +13,13 @@ namespace zaldenex.ui_control
     public partial class InstComboBox : UserControl
     {
         /// <summary>
-        /// The item list is filled on Loaded, so Code and Instrument setters that run before then
-        /// select nothing.
+        /// The item list is filled here, so Code and Instrument setters can run right after
+        /// construction.
         /// </summary>
         public InstComboBox()
         {
             InitializeComponent();            
-            this.Loaded += InstComboBox_Loaded;
+            InstComboBox_Loaded(this, null);
         }
 
         public bool IsEditable

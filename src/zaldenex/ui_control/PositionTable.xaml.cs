@@ -9,6 +9,11 @@ namespace zaldenex.ui_control
     /// </summary>
     public partial class PositionTable : UserControl
     {
+        /// <summary>
+        /// 持仓被双击时触发，返回合约代码和持仓手数
+        /// </summary>
+        public System.Action<string, int> CodeSelectedEvent;
+
         public PositionTable()
         {
             InitializeComponent();
@@ -21,6 +26,15 @@ namespace zaldenex.ui_control
         public void LoadAccount(FutTradeAccount accData)
         {
             PositionDataTable.ItemsSource = accData.PositionList;
+        }
+
+        private void PositionDataTable_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            UIPositionData pos = PositionDataTable.SelectedItem as UIPositionData;
+            if (pos != null && CodeSelectedEvent != null)
+            {
+                CodeSelectedEvent(pos.code, pos.Vol);
+            }
         }
     }
 }

@@ -178,7 +178,6 @@ namespace zaldenex.ui_module
             {
                 string tmpName = codeComboBox.SelectedItem.ToString();
                 m_tableModel.queryHandle(row => {
-                    // Only order rows set code, so fill rows never match a specific contract.
                     return (row as RowDataNode).code==tmpName;
                 });
             }
@@ -234,6 +233,7 @@ namespace zaldenex.ui_module
 
                 id = item.id;
                 parentId = item.ordId.ToString();
+                code = item.code;
                 exchName = AlvofenDll.getExchName(item.exchId);
 
                 // -1 in isBuy and offset marks a fill row, which carries no direction of its own.

@@ -200,7 +200,6 @@ namespace zaldenex.ui_module
             }
 
             m_model.queryHandle(row => {
-                // Fill rows never set Code, so they are not matched by this filter.
                 return all.Contains((row as RowDataNode).Code);
             });
 
@@ -245,6 +244,7 @@ namespace zaldenex.ui_module
 
             ID = item.id;
             SrcId = item.srcId;
+            Code = item.code;
 
             ExchName = AlvofenDll.getExchName(item.exchId);
 

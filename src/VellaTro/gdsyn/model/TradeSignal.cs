@@ -18,7 +18,7 @@ namespace VellaTro.gdsyn.model {
         /// </summary>
         public TradeSignal(FutTradeAccount srcAccount, OrgOrderData signalData) {
             Nick = srcAccount.AccountNick;
-            SourceAccount = srcAccount.AccountNick;
+            SourceAccount = srcAccount.AccountId;
             Id = signalData.OrderId;
             Symbol = signalData._data.code;
             Volume = signalData._data.originalVol;

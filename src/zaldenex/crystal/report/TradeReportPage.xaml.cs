@@ -57,7 +57,7 @@ namespace zaldenex.crystal.report
         {
             try
             {
-                AccountReportData assetReport = m_reportBuilder.Create(m_accId, 0, beginDate, endDate);
+                AccountReportData assetReport = m_reportBuilder.Create(m_accId, SystemData.Current.findAccountData(m_accId).CounterType, beginDate, endDate);
                 Helper.ExecInMain(m_owner, () =>
                 {
                     this.ReportPanel.Init(assetReport);

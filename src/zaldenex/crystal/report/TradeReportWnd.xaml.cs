@@ -3,7 +3,8 @@
  * both dates, disables the query button, starts the progress ring and hands Execute to
  * Helper.ExecTask. Execute creates a ReportBuilder, builds the report and, through
  * Helper.ExecInMain, fills ReportPanel and restores the controls. The builder is kept in a field
- * so OnClosing can release it. DoSave renders ReportPanel to a bitmap and writes it as a PNG file.
+ * so OnClosing can release it. DoSave renders ReportPanel to a bitmap and writes it as a PNG file
+ * chosen in a save dialog.
  */
 using MahApps.Metro.Controls;
 
@@ -133,7 +134,11 @@ namespace zaldenex.crystal.report
             RenderTargetBitmap source = new RenderTargetBitmap((int)ReportPanel.ActualWidth, (int)ReportPanel.ActualHeight, 96, 96, PixelFormats.Pbgra32);
             source.Render(ReportPanel);
 
-            SaveRTBAsPNG(source, "d:\\window.png");
+            var dlg = new Microsoft.Win32.SaveFileDialog() { Filter = "PNG图片|*.png", FileName = string.Format("交易报告_{0}.png", m_accName) };
+            if (dlg.ShowDialog(this) == true)
+            {
+                SaveRTBAsPNG(source, dlg.FileName);
+            }
 
         }
  

@@ -171,7 +171,10 @@ namespace zaldenex.ui_algo.grid_a {
 		}
 
 		private void OnClosePosition(object sender, RoutedEventArgs e) {
-			Helper.ConfirmDialog(string.Format("确认要强平此网格【{0}】的仓位!", _ngObj.InstID), "强平确认", null);
+			if (!Helper.ConfirmDialog(string.Format("确认要强平此网格【{0}】的仓位!", _ngObj.InstID), "强平确认", null))
+				return;
+			if (VellaTro.dll.AlvofenDll.controlST(_ngObj.InstID, _ngObj.InstType, 3) == 1)
+				Helper.showErrorMsg("请先停止策略!", this);
 		}
 #endregion
 	}

@@ -1,7 +1,7 @@
+using VellaTro.dll;
 using VellaTro.tdcore;
 using VellaTro.utility;
 using System.Windows.Controls;
-using zaldenex.cmpt;
 using zaldenex.core;
 using zaldenex.ui_algo.grid_object;
 

@@ -27,9 +27,9 @@ namespace zaldenex.ui_risk.close_risk
         }
 
         /// <summary>
-        /// CloseType follows AutoCloseType. For CLOSE_PRODUCT, Target is an instrument code whose
-        /// product is matched. For CLOSE_INSTRUMENT, Target is matched against the position code.
-        /// For CLOSE_ALL, Target is not read.
+        /// CloseType follows AutoCloseType. For CLOSE_PRODUCT, Target is a product id matched
+        /// against each position's instrument. For CLOSE_INSTRUMENT, Target is matched against the
+        /// position code. For CLOSE_ALL, Target is not read.
         /// </summary>
         public class CloseTarget
         {
@@ -94,11 +94,13 @@ namespace zaldenex.ui_risk.close_risk
             private void OnTimer(Object source, ElapsedEventArgs e)
             {
                 // Execution runs on the UI thread, since the timer fires on a pool thread. An
-                // exception skips the re-arm as well, so the task stops firing.
+                // exception skips the re-arm as well, so the task stops firing. A task switched
+                // off or removed meanwhile neither closes nor re-arms.
                 Helper.ExecInMain(() =>
                 {
                     try
                     {
+                        if (!Enabled) return;
                         Execute();
                         Start();
                     }
@@ -119,10 +121,9 @@ namespace zaldenex.ui_risk.close_risk
                 }
                 else if (this.CloseType == 1)
                 {
-                    var inst = SystemData.Current.findInst(Target);
                     foreach (var item in account.PositionList)
                     {
-                        if (item.Instrument.productID == inst.productID)
+                        if (item.Instrument.productID == Target)
                         {
                             CreateCloseOrder(item);
                         }
@@ -232,8 +233,17 @@ namespace zaldenex.ui_risk.close_risk
             }
             m_taskList.Insert(0,target);
             _configFile.SaveConfig(m_taskList);
-            // The timer is armed after saving, whatever the Enabled value is.
-            target.Start();//开始定时
+            if (target.Enabled) target.Start();//开始定时
+        }
+
+        /// <summary>
+        /// Switches a task on or off: its timer is armed or disposed and the switch is saved.
+        /// </summary>
+        public void EnabledStatus(CloseTarget target)
+        {
+            target.Enabled = !target.Enabled;
+            if (target.Enabled) target.Start(); else target.Stop();
+            _configFile.SaveConfig(m_taskList);
         }
 
         public void Remove(CloseTarget target)

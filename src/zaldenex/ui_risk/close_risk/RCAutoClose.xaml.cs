@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using static VellaTro.utility.Helper;
-using static zaldenex.AutoCloseManger;
+using static zaldenex.ui_risk.close_risk.AutoCloseManger;
 
 namespace zaldenex.ui_risk.close_risk
 {
@@ -80,13 +80,14 @@ namespace zaldenex.ui_risk.close_risk
                 closeTarget.AccountID = account.AccountId;
                 closeTarget.CloseRate = rate;
                 closeTarget.CloseTime = CloseTime.Text;
+                closeTarget.Enabled = true;
                 if (CloseType.SelectedIndex == 0)
                 {
-                    closeTarget.CloseType = (int)CloseTradeType.TRADE_ALL;
+                    closeTarget.CloseType = (int)AutoCloseType.CLOSE_ALL;
                 }
                 else if (CloseType.SelectedIndex == 1)
                 {
-                    closeTarget.CloseType = (int)CloseTradeType.TRADE_PRODUCT;
+                    closeTarget.CloseType = (int)AutoCloseType.CLOSE_PRODUCT;
                     // Throws when no product is selected, which lands in the catch and shows the
                     // input error.
                     closeTarget.Target = TradeProductComboBox.SelectedItem.ToString();
@@ -94,7 +95,7 @@ namespace zaldenex.ui_risk.close_risk
                 else if (CloseType.SelectedIndex == 2)
                 {
                     var item = CodesComboBox.Instrument;
-                    closeTarget.CloseType = (int)CloseTradeType.TRADE_INSTRUMENT;
+                    closeTarget.CloseType = (int)AutoCloseType.CLOSE_INSTRUMENT;
                     closeTarget.Target = item.code;
                 }
 
@@ -138,7 +139,7 @@ namespace zaldenex.ui_risk.close_risk
 
             var rowSelected = AutoCloseDataGrid.Items[AutoCloseDataGrid.SelectedIndex] as CloseTarget;
 
-            rowSelected.Enabled = !rowSelected.Enabled;
+            AutoCloseManger.Current.EnabledStatus(rowSelected);
 
             AutoCloseDataGrid.CommitEdit();
 
@@ -202,11 +203,11 @@ namespace zaldenex.ui_risk.close_risk
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Unboxes to int; the bound CloseType must be an int or this throws.
-            if ((int)value == (int)CloseTradeType.TRADE_ALL)
+            if ((int)value == (int)AutoCloseType.CLOSE_ALL)
             {
                 return "所有持仓";
             }
-            else if ((int)value == (int)CloseTradeType.TRADE_PRODUCT)
+            else if ((int)value == (int)AutoCloseType.CLOSE_PRODUCT)
             {
                 return "品种持仓";
             }

@@ -20,6 +20,7 @@ namespace zaldenex.ui_risk.lose_risk
             InitializeComponent();
 
             AccountList.Init();
+            ClosePriceTypeList.SelectionChanged = PriceTypeList_SelectionChanged;
 
             ConfigDataGrid.ItemsSource = RCAbsLoseConfig.Current.Records;
         }

@@ -10,7 +10,6 @@ using VellaTro.cmpt;
 using VellaTro.dll;
 using VellaTro.tdcore;
 using VellaTro.utility;
-using BQPropEditor;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,7 +18,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Microsoft.Win32;
-using Aliyun.OSS.Common;
 using System.Windows.Threading;
 
 namespace zaldenex.ui_shell.ui_page
@@ -221,6 +219,7 @@ namespace zaldenex.ui_shell.ui_page
             RowType = 1;
             ID = item.id;
             SrcId = item.srcId;
+            Code = item.code;
             ExchName = AlvofenDll.getExchName(item.exchId);
             IsBuy = item.isBuy;
             OffsetFlag = item.offset;

@@ -51,6 +51,7 @@ namespace VellaTro.module.gdsyn.model
         private static AlvofenDll.SynAccountPositionCallBack _synCB = OnSynCB;
 
         private bool _isEnabled;
+        private bool _isChecked;
         private ExecStatus _status;
         private int _lastExecTime;
 
@@ -89,6 +90,10 @@ namespace VellaTro.module.gdsyn.model
         public GDGuardModel TraceConfig { get; set; }
 
         public bool IsEnabled { get { return _isEnabled; } set { Set(ref _isEnabled, value); } } 
+        /// <summary>
+        /// The row check box of SynAccountTable; not stored.
+        /// </summary>
+        public bool IsChecked { get { return _isChecked; } set { Set(ref _isChecked, value); } }
         public string MasterAccountNick { get { return MasterAccount.AccountNick; } }
         public string SyncAccountNick { get { return SyncAccount.AccountNick; } }
 
@@ -452,7 +457,7 @@ namespace VellaTro.module.gdsyn.model
                     && i.SyncAccountID.Equals(spModel.SyncAccountID))
                 {
                     i.CopyFrom(spModel);
-                    SyncPositionConfigTable.Insert(spModel);
+                    SyncPositionConfigTable.Insert(i);
                     i.InitTimeTask();
                     return true;
                 }
