@@ -2124,7 +2124,7 @@ void getBAlgoJson(int64_t algoId, AlgoJsonCallBack cb)
     BAlgo *a = findAlgo(algoId);
     if (a) {
         char members[96];
-        snprintf(members, sizeof(members), "\"AlgoId\":%lld,\"Status\":%d", (long long)a->id, a->status);
+        snprintf(members, sizeof(members), "\"AlgoID\":%lld,\"Status\":%d", (long long)a->id, a->status);
         char *s = jsonAppend(a->json, members);
         if (cb) cb(algoId, s);
         free(s);

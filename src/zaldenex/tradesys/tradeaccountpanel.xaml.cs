@@ -75,6 +75,7 @@ namespace zaldenex.tradesys
                 {
                     submitControl.selectInstrument(code, UIDirection.TODIRECTION_OPEN);
                 };
+                algoControl.Init(m_accData);
 
                 setStatus();
             }
