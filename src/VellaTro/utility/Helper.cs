@@ -316,7 +316,9 @@ namespace VellaTro.utility
 
         #region 颜色
 
-        private static readonly Brush s_expandRowBrush = CreateBrush(0xE6, 0xEE, 0xF7);
+        // Made on first use, not by the static initializer, so that Helper's other members do not
+        // need the WPF runtime.
+        private static Brush s_expandRowBrush = null;
 
         private static Brush CreateBrush(byte r, byte g, byte b)
         {
@@ -327,6 +329,8 @@ namespace VellaTro.utility
 
         public static Brush getExpandRowColor()
         {
+            if (s_expandRowBrush == null)
+                s_expandRowBrush = CreateBrush(0xE6, 0xEE, 0xF7);
             return s_expandRowBrush;
         }
 
