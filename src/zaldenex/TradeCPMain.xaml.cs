@@ -297,6 +297,9 @@ namespace zaldenex
                 if (AlvofenDll.addAccount(ref accData))
                 {
                     FutTradeAccount item = SystemData.Current.AddAccountData(ref accData);
+                    // StrategyManager.Load hooked only the accounts known at start.
+                    item.OnStrategyOrder += StrategyManager.Current.OnOrder;
+                    item.OnStrategyTrade += StrategyManager.Current.OnTrade;
                     // openAccount and the 5 second wait run off the UI thread. item.Init is then
                     // marshalled back to the UI thread, so Init starts about 5 s after the open
                     // call.
@@ -330,6 +333,9 @@ namespace zaldenex
                 if (AlvofenDll.addAccount(ref accData))
                 {
                     FutTradeAccount item = SystemData.Current.AddAccountData(ref accData);
+                    // StrategyManager.Load hooked only the accounts known at start.
+                    item.OnStrategyOrder += StrategyManager.Current.OnOrder;
+                    item.OnStrategyTrade += StrategyManager.Current.OnTrade;
                     Helper.ExecTask(() =>
                     {
                         AlvofenDll.openAccount(accData.id);
@@ -989,6 +995,17 @@ namespace zaldenex
             }
         }
 
+
+        private void MenuItem_InstrumentList(object sender, RoutedEventArgs e)
+        {
+            new InstrumentWnd(SystemData.Current.getTradeInstList()).Show();
+        }
+
+        // MainPage is the all-account asset view.
+        private void MenuItem_AllAccountAsset(object sender, RoutedEventArgs e)
+        {
+            new System.Windows.Navigation.NavigationWindow { Title = "资金总览", Content = new MainPage(), ShowsNavigationUI = false }.Show();
+        }
 
         private void ShowOptionTableData(object sender, RoutedEventArgs e)
         {
