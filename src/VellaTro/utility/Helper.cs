@@ -316,9 +316,12 @@ namespace VellaTro.utility
 
         #region 颜色
 
-        // Made on first use, not by the static initializer, so that Helper's other members do not
-        // need the WPF runtime.
-        private static Brush s_expandRowBrush = null;
+        // The brush lives in its own class, made when first asked for, so that Helper's static
+        // fields hold no WPF type and its other members run without the WPF runtime.
+        private static class ExpandRowBrush
+        {
+            public static readonly Brush Value = CreateBrush(0xE6, 0xEE, 0xF7);
+        }
 
         private static Brush CreateBrush(byte r, byte g, byte b)
         {
@@ -329,9 +332,7 @@ namespace VellaTro.utility
 
         public static Brush getExpandRowColor()
         {
-            if (s_expandRowBrush == null)
-                s_expandRowBrush = CreateBrush(0xE6, 0xEE, 0xF7);
-            return s_expandRowBrush;
+            return ExpandRowBrush.Value;
         }
 
         public static Brush getUpperColor()
