@@ -1,0 +1,368 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using VellaTro.configure;
+using VellaTro.dll;
+using VellaTro.tdcore;
+using VellaTro.tdcore.algo;
+using VellaTro.tdcore.report;
+using VellaTro.utility;
+using Xunit;
+using zaldenex.core;
+using zaldenex.ui_risk.close_risk;
+using zaldenex.ui_risk.lose_risk;
+using zaldenex.ui_risk.open_risk;
+
+namespace zaldenex.Tests
+{
+    /// <summary>
+    /// Risk rules, the scheduled close, the auto-start schedule, the market-data server settings
+    /// and the trading report's settlement cache, on the stand-in engine. The config classes are
+    /// made anew for each step (their constructors read the files the program keeps in the app
+    /// folder), and every file a test changes is put back in Dispose.
+    /// The engine's risk-log callback is registered here with a recording delegate: the program's
+    /// RiskLogRecords.WriteRiskLog posts to the UI thread (WPF).
+    /// </summary>
+    [Collection("engine")]
+    public class RiskTests : IDisposable
+    {
+        private static readonly List<string> s_riskLog = new List<string>();
+        private static readonly AlvofenDll.RiskLogCallBack s_riskLogCallBack = (time, type, accId, msg) =>
+        {
+            lock (s_riskLog) s_riskLog.Add(type + "|" + accId + "|" + msg);
+        };
+
+        private readonly Dictionary<string, string> _savedFiles = new Dictionary<string, string>();
+        private readonly string _riskDir = AppDomain.CurrentDomain.BaseDirectory + "risk";
+        private readonly bool _riskDirExisted;
+
+        public RiskTests()
+        {
+            StrategyEngine.Init();
+            AlvofenDll.regRiskLogCallBack(s_riskLogCallBack);
+            _riskDirExisted = Directory.Exists(_riskDir);
+            foreach (var name in new[] { "rc_abs_lose", "rc_day_lose", "rc_sum_lose", "rc_open_limit", "rc_auto_close" })
+            {
+                Keep(ConfigFile.GetRiskConfigPath(name));
+            }
+            Keep(ConfigFile.GetAutoStartConfigPath());
+            Keep(ConfigFile.GetMDSFilePath());
+        }
+
+        private void Keep(string path)
+        {
+            _savedFiles[path] = File.Exists(path) ? File.ReadAllText(path) : null;
+        }
+
+        public void Dispose()
+        {
+            foreach (var file in _savedFiles)
+            {
+                if (file.Value == null) File.Delete(file.Key);
+                else File.WriteAllText(file.Key, file.Value);
+            }
+            // ConfigFile.GetRiskConfigPath creates the folder
+            if (!_riskDirExisted && !Directory.EnumerateFileSystemEntries(_riskDir).Any()) Directory.Delete(_riskDir);
+        }
+
+        private static string[] RiskLog(int type, string accId)
+        {
+            lock (s_riskLog)
+            {
+                return s_riskLog.Where(l => l.StartsWith(type + "|" + accId + "|")).Select(l => l.Split('|')[2]).ToArray();
+            }
+        }
+
+        // ---------------------------------------------------------------- risk rules
+
+        [Fact]
+        public void AbsLoseRuleIsSentSavedAndResentAtStart()
+        {
+            const string acc = "risktest.abs";
+            var rule = new RCAbsLoseConfig.LoseRiskConfig
+            {
+                AccountID = acc, LoseValue = 900000, ProfitValue = 1200000, Enabled = true,
+                PriceType = 2, PriceValue = 3, RetryTimes = 4, OrderTimeout = 1500
+            };
+            Assert.True(new RCAbsLoseConfig().AddRecords(rule));
+
+            var reloaded = new RCAbsLoseConfig();
+            Assert.Equal(JsonTools.Obj2Json(rule), JsonTools.Obj2Json(reloaded.Records.Single(r => r.AccountID == acc)));
+            reloaded.Start();
+            Assert.Equal(new[] { "绝对亏损风控已设置", "绝对亏损风控已设置" }, RiskLog(0, acc));
+        }
+
+        [Fact]
+        public void DayLoseRuleIsSentSavedAndResentAtStart()
+        {
+            const string acc = "risktest.day";
+            Assert.True(new RCDayLoseConfig().AddRecords(new RCDayLoseConfig.LoseRiskConfig { AccountID = acc, LoseValue = 12.5, Enabled = true }));
+
+            var reloaded = new RCDayLoseConfig();
+            Assert.Equal(12.5, reloaded.Records.Single(r => r.AccountID == acc).LoseValue);
+            Assert.True(reloaded.HasRecord(acc));
+            reloaded.Start();
+            Assert.Equal(new[] { "日亏损风控已设置", "日亏损风控已设置" }, RiskLog(1, acc));
+        }
+
+        [Fact]
+        public void SumLoseRuleIsSentSavedAndResentAtStart()
+        {
+            const string acc = "risktest.sum";
+            Assert.True(new RCSumLoseConfig().AddRecords(new RCSumLoseConfig.LoseRiskConfig { AccountID = acc, InitValue = 500000, LoseValue = 20, Enabled = true }));
+
+            var saved = new RCSumLoseConfig().Records.Single(r => r.AccountID == acc);
+            Assert.Equal(500000, saved.InitValue);
+            Assert.Equal(20, saved.LoseValue);
+            new RCSumLoseConfig().Start();
+            Assert.Equal(new[] { "累计亏损风控已设置", "累计亏损风控已设置" }, RiskLog(2, acc));
+        }
+
+        [Fact]
+        public void OpenLimitRuleIsSentAsHHmmSavedAndResentAtStart()
+        {
+            const string acc = "risktest.open";
+            Assert.True(new RCOpenLimitConfig().AddRecords(new RCOpenLimitConfig.ConditionConfig { AccountID = acc, StartTime = "14:45", EndTime = "15:00", Enabled = true }));
+
+            var reloaded = new RCOpenLimitConfig();
+            var saved = reloaded.Records.Single(r => r.AccountID == acc);
+            Assert.Equal(1445, saved.StartTimeValue);
+            Assert.Equal(1500, saved.EndTimeValue);
+            Assert.True(reloaded.HasRecord(acc, "14:45", "15:00"));
+            Assert.False(reloaded.HasRecord(acc, "14:45", "14:59"));
+            reloaded.Start();
+            Assert.Equal(new[] { "开仓时段限制风控已设置", "开仓时段限制风控已设置" }, RiskLog(3, acc));
+        }
+
+        [Fact]
+        public void SwitchedOffRuleIsSentAsStoppedKeptOffAndNotResentThenDeleted()
+        {
+            const string acc = "risktest.switch";
+            var config = new RCDayLoseConfig();
+            var rule = new RCDayLoseConfig.LoseRiskConfig { AccountID = acc, LoseValue = 5, Enabled = true };
+            Assert.True(config.AddRecords(rule));
+            Assert.True(config.EnabledStatus(rule));
+
+            var reloaded = new RCDayLoseConfig();
+            Assert.False(reloaded.Records.Single(r => r.AccountID == acc).Enabled);
+            reloaded.Start();
+            reloaded.RemoveRecords(reloaded.Records.Single(r => r.AccountID == acc));
+
+            Assert.Equal(new[] { "日亏损风控已设置", "日亏损风控已停用", "日亏损风控已删除" }, RiskLog(1, acc));
+            Assert.False(new RCDayLoseConfig().HasRecord(acc));
+        }
+
+        // ---------------------------------------------------------------- scheduled close
+
+        private static System.Timers.Timer TimerOf(AutoCloseManger.CloseTarget target)
+        {
+            return (System.Timers.Timer)typeof(AutoCloseManger.CloseTarget)
+                .GetField("m_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        private static AutoCloseManger.CloseTarget CloseAt(string acc, DateTime time, int type, string target)
+        {
+            return new AutoCloseManger.CloseTarget
+            {
+                AccountID = acc, CloseType = type, Target = target, CloseTime = time.ToString("HH:mm:ss"),
+                CloseRate = 1, Enabled = true, OrderPriceType = 1, OrderTimeout = 3000
+            };
+        }
+
+        [Fact]
+        public void ScheduledCloseIsSavedAndArmedForItsNextDailyTime()
+        {
+            DateTime now = DateTime.Now;
+            var manager = new AutoCloseManger();
+            var inAnHour = CloseAt("risktest.close", now.AddHours(1), (int)AutoCloseManger.AutoCloseType.CLOSE_INSTRUMENT, "rb2605");
+            var anHourAgo = CloseAt("risktest.close", now.AddHours(-1), (int)AutoCloseManger.AutoCloseType.CLOSE_PRODUCT, "m");
+            try
+            {
+                manager.Add(inAnHour);
+                manager.Add(anHourAgo);
+                // the same account, type and target again: ignored
+                manager.Add(CloseAt("risktest.close", now.AddHours(2), (int)AutoCloseManger.AutoCloseType.CLOSE_PRODUCT, "m"));
+
+                Assert.Equal(3600000, TimerOf(inAnHour).Interval, 2000.0);
+                Assert.Equal(23 * 3600000, TimerOf(anHourAgo).Interval, 2000.0);
+                var saved = new AutoCloseManger().TaskList.Where(t => t.AccountID == "risktest.close").ToList();
+                Assert.Equal(new[] { JsonTools.Obj2Json(anHourAgo), JsonTools.Obj2Json(inAnHour) }, saved.Select(t => JsonTools.Obj2Json(t)));
+            }
+            finally
+            {
+                manager.Remove(inAnHour);
+                manager.Remove(anHourAgo);
+            }
+        }
+
+        [Fact]
+        public void ScheduledCloseSwitchIsSavedAndAnOffTaskIsNotArmed()
+        {
+            var manager = new AutoCloseManger();
+            var task = CloseAt("risktest.switch", DateTime.Now.AddHours(1), (int)AutoCloseManger.AutoCloseType.CLOSE_ALL, null);
+            try
+            {
+                manager.Add(task);
+                manager.EnabledStatus(task);
+                Assert.False(TimerOf(task).Enabled);
+
+                var reloaded = new AutoCloseManger();
+                var off = reloaded.TaskList.Single(t => t.AccountID == "risktest.switch");
+                Assert.False(off.Enabled);
+                reloaded.Start();
+                Assert.Null(TimerOf(off));
+
+                reloaded.EnabledStatus(off);
+                Assert.True(TimerOf(off).Enabled);
+                Assert.True(new AutoCloseManger().TaskList.Single(t => t.AccountID == "risktest.switch").Enabled);
+                reloaded.Remove(off);
+            }
+            finally
+            {
+                manager.Remove(task);
+            }
+        }
+
+        /// <summary>
+        /// Runs the close the timer runs (CloseTarget.Execute; the timer posts it to the UI thread,
+        /// WPF). A picked position with free lots reaches AlgoManager to create its close algo, and
+        /// AlgoManager's static table loads the algo windows (WPF): that TypeInitializationException
+        /// is the sign here that a position was picked. A position that is not picked leaves Execute
+        /// without it.
+        /// </summary>
+        private static bool ClosesSomething(AutoCloseManger.CloseTarget target)
+        {
+            try
+            {
+                typeof(AutoCloseManger.CloseTarget).GetMethod("Execute", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, null);
+                return false;
+            }
+            catch (TargetInvocationException e) when (e.InnerException is TypeInitializationException ti && ti.TypeName == typeof(AlgoManager).FullName)
+            {
+                return true;
+            }
+        }
+
+        [Fact]
+        public void ScheduledClosePicksThePositionsOfTheConfiguredInstrumentOrProduct()
+        {
+            var acc = StrategyEngine.OpenAccount("risk.close");
+            MarketPriceTrader.SubmitOrder(acc, StrategyEngine.Inst("rb2605"), 3200, true, 2, MarketPriceTradeType.OPEN);
+            MarketPriceTrader.SubmitOrder(acc, StrategyEngine.Inst("m2609"), 2900, false, 1, MarketPriceTradeType.OPEN);
+            StrategyEngine.PushPositions(acc);
+            Assert.Equal(2, acc.PositionList.Count);
+
+            DateTime at = DateTime.Now.AddHours(1);
+            int inst = (int)AutoCloseManger.AutoCloseType.CLOSE_INSTRUMENT, product = (int)AutoCloseManger.AutoCloseType.CLOSE_PRODUCT;
+            Assert.True(ClosesSomething(CloseAt(acc.AccountId, at, inst, "rb2605")));
+            Assert.False(ClosesSomething(CloseAt(acc.AccountId, at, inst, "rb2610")));
+            // a product target is matched against the product of each position's instrument
+            Assert.True(ClosesSomething(CloseAt(acc.AccountId, at, product, "m")));
+            Assert.False(ClosesSomething(CloseAt(acc.AccountId, at, product, "cu")));
+            Assert.False(ClosesSomething(CloseAt(acc.AccountId, at, product, "m2609")));
+        }
+
+        // ---------------------------------------------------------------- auto start
+
+        private static AutoStartSetting Schedule(bool enabled)
+        {
+            return new AutoStartSetting
+            {
+                enabled = enabled,
+                segments = new List<AutoStartSetting.Segment>
+                {
+                    new AutoStartSetting.Segment { begin = "08:45", end = "15:45", path = "/opt/zaldenex", param = "bq_guard_2022" },
+                    new AutoStartSetting.Segment { begin = "20:45", end = "03:45", path = "/opt/zaldenex", param = "bq_guard_2022" }
+                }
+            };
+        }
+
+        [Fact]
+        public void AutoStartEndTimeIsTheEndOfTheWindowHoldingNowAcrossMidnight()
+        {
+            var schedule = Schedule(true);
+            DateTime day = new DateTime(2024, 3, 5);
+
+            Assert.Equal(day.AddHours(15.75), schedule.GetEndTime(day.AddHours(10)));
+            Assert.Equal(day.AddDays(1).AddHours(3.75), schedule.GetEndTime(day.AddHours(23)));
+            Assert.Equal(day.AddHours(3.75), schedule.GetEndTime(day.AddHours(2)));
+            Assert.Null(schedule.GetEndTime(day.AddHours(15.75)));
+            Assert.Null(schedule.GetEndTime(day.AddHours(4)));
+            Assert.Null(Schedule(false).GetEndTime(day.AddHours(10)));
+        }
+
+        [Fact]
+        public void AutoStartScheduleSurvivesAutoJson()
+        {
+            var schedule = Schedule(true);
+            schedule.Save();
+
+            var loaded = (AutoStartSetting)typeof(AutoStartSetting).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            Assert.True(loaded.enabled);
+            Assert.Equal(JsonTools.Obj2Json(schedule.segments), JsonTools.Obj2Json(loaded.segments));
+            Assert.Equal(new DateTime(2024, 3, 6, 3, 45, 0), loaded.GetEndTime(new DateTime(2024, 3, 5, 23, 0, 0)));
+        }
+
+        // ---------------------------------------------------------------- market-data servers
+
+        [Fact]
+        public void MdsConfigEditsTheFirstBrokerAndKeepsTheOthers()
+        {
+            File.WriteAllText(ConfigFile.GetMDSFilePath(),
+                "[{\"brokerName\":\"本机行情\",\"lines\":[{\"name\":\"本机\",\"address\":[\"tcp://127.0.0.1:41213\"]},{\"name\":\"备用\",\"address\":[\"tcp://127.0.0.1:41214\"]}]}," +
+                "{\"brokerName\":\"二号\",\"lines\":[{\"name\":\"主\",\"address\":[\"tcp://127.0.0.1:51213\"]}],\"brokerID\":\"7\"}]");
+
+            var config = MDSConfig.Create();
+            Assert.Equal(new[] { "tcp://127.0.0.1:41213" }, config.address);
+            config.brokerID = "9999";
+            config.userID = "u1";
+            config.password = "p1";
+            config.address = new List<string> { "tcp://127.0.0.1:41215", "tcp://127.0.0.1:41216" };
+            config.Save();
+
+            var brokers = ConfigFile.GetMarketAddress();
+            Assert.Equal(new[] { "本机行情", "二号" }, brokers.Select(b => b.brokerName));
+            Assert.Equal(new[] { "tcp://127.0.0.1:41215", "tcp://127.0.0.1:41216" }, brokers[0].lines[0].address);
+            Assert.Equal(new[] { "tcp://127.0.0.1:41214" }, brokers[0].lines[1].address);
+            Assert.Equal("7", brokers[1].brokerID);
+            Assert.Equal(new[] { "tcp://127.0.0.1:51213" }, brokers[1].lines[0].address);
+            var again = MDSConfig.Create();
+            Assert.Equal(("9999", "u1", "p1"), (again.brokerID, again.userID, again.password));
+        }
+
+        // ---------------------------------------------------------------- trading report
+
+        [Fact]
+        public void ReportReadsCachedWeekdaysAndSkipsTheWeekendAndEmptyStatements()
+        {
+            const string acc = "risktest.report";
+            string dir = ConfigFile.GetAccountSettleDir(acc);
+            var files = new Dictionary<string, string>
+            {
+                ["20230302"] = "没有结算单",
+                ["20230303"] = ReportTests.CtpStatement("20230303", 10000, 10500, 200, 0, 7.02),
+                ["20230306"] = ReportTests.CtpStatement("20230306", 10500, 10200, -300, 0, 7.02)
+            };
+            foreach (var f in files) ConfigFile.WriteFileByBin(dir + f.Key, f.Value);
+            var builder = new ReportBuilder();
+            try
+            {
+                // Saturday and Sunday have no file: a query for them would ask the engine, which
+                // knows no such account.
+                var report = builder.Create(acc, 0, new DateTime(2023, 3, 2), new DateTime(2023, 3, 6));
+
+                Assert.Equal(new[] { 20230303, 20230306 }, report.DayCapitalList.Select(d => d.Day));
+                Assert.Equal(10000, report.BeginCapital);
+                Assert.Equal(10200, report.EndCapital);
+            }
+            finally
+            {
+                builder.Release();
+                foreach (var f in files) File.Delete(dir + f.Key);
+                Directory.Delete(dir.TrimEnd('\\'));
+            }
+        }
+    }
+}
