@@ -1318,6 +1318,7 @@ static void closable(Account *acc, Pos *p, int *todayAvail, int *hisAvail)
     *hisAvail = hisVol - p->frozenHis;
 }
 
+/* Closable volume of the long (isBuy) or short holding of code. */
 int getAvailPosition(const char *accId, int64_t strategyId, const char *code, int isBuy, int isCloseToday)
 {
     (void)strategyId;
@@ -1325,7 +1326,7 @@ int getAvailPosition(const char *accId, int64_t strategyId, const char *code, in
     lock();
     Account *acc = findAcc(accId);
     Inst *in = findInst(code);
-    Pos *p = acc && in ? findPos(acc, code, isBuy ? 0 : 1, 0) : NULL;
+    Pos *p = acc && in ? findPos(acc, code, isBuy ? 1 : 0, 0) : NULL;
     if (p) {
         int t, h;
         closable(acc, p, &t, &h);

@@ -47,10 +47,16 @@ namespace VellaTro.tdcore{
 		}
 
 		/// <summary>
-		/// All listeners are cleared so that callers stop receiving events. Engine registrations
-		/// made in the Load methods are not removed here.
+		/// All listeners are cleared so that callers stop receiving events, and the SystemEvent
+		/// registrations made in the Load methods are removed.
 		/// </summary>
 		public void Release() {
+			SystemEvent.Current.accountPositionListener.remove(m_accId, OnPositionPush);
+			SystemEvent.Current.accountPositionDetailListener.remove(m_accId, OnPositionDetailPush);
+			SystemEvent.Current.accountOrderListener.remove(m_accId, OnOrderPush);
+			SystemEvent.Current.accountTradeListener.remove(m_accId, OnTradePush);
+			SystemEvent.Current.algoStatuslistener.remove(m_accId, OnAlgoStatusPush);
+			SystemEvent.Current.algoUnitStatuslistener.remove(m_accId, OnAlgoUnitStatusPush);
 			m_tradeListenerList.Clear();
 			m_orderListenerList.Clear();
 			m_codeOrderListeners.Clear();
@@ -352,8 +358,9 @@ namespace VellaTro.tdcore{
 		}
 
 		public int GetAvailClosePosition(string code, bool isCloseToday, bool isLong) {
-			// The engine is asked with the inverse of isLong, because closing a long position
-			// means selling. isCloseToday picks today's holdings or earlier holdings.
+			// isLong is the side of the closing order (LocalGdUnit passes its buy flag); the engine is
+			// asked for the opposite holding, since a buy closes a short. isCloseToday picks today's
+			// holdings or earlier holdings.
 			return AlvofenDll.getAvailPosition(m_accId, 0, code, !isLong, isCloseToday);
         }
 
@@ -420,13 +427,16 @@ namespace VellaTro.tdcore{
 
             // Push listeners are registered only after the initial load, so pushed updates merge
             // into lists that are already filled.
-            SystemEvent.Current.accountPositionListener.registry(m_accId, (id, data) => {
-                UpdatePosition(data);
-            });
+            SystemEvent.Current.accountPositionListener.registry(m_accId, OnPositionPush);
+			SystemEvent.Current.accountPositionDetailListener.registry(m_accId, OnPositionDetailPush);
+		}
 
-			SystemEvent.Current.accountPositionDetailListener.registry(m_accId, (id, data) => {
-				UpdatePositionDetail(data);
-			});
+		private void OnPositionPush(string id, OrgPositionData data) {
+			UpdatePosition(data);
+		}
+
+		private void OnPositionDetailPush(string id, OrgPositionDetailData data) {
+			UpdatePositionDetail(data);
 		}
 
         public void UpdatePositionDetail(OrgPositionDetailData item) {
@@ -607,9 +617,11 @@ namespace VellaTro.tdcore{
 			}
 			AlvofenDll.releaseArrayPtr(pResult);
 
-			SystemEvent.Current.accountOrderListener.registry(m_accId, (id, data) => {
-				UpdateOrder(data);
-			});
+			SystemEvent.Current.accountOrderListener.registry(m_accId, OnOrderPush);
+		}
+
+		private void OnOrderPush(string id, OrgOrderData data) {
+			UpdateOrder(data);
 		}
 
         /// <summary>
@@ -727,9 +739,11 @@ namespace VellaTro.tdcore{
 			}
 			AlvofenDll.releaseArrayPtr(pResult);
 
-			SystemEvent.Current.accountTradeListener.registry(m_accId, (id, data) => {
-				UpdateTrade(data);
-			});
+			SystemEvent.Current.accountTradeListener.registry(m_accId, OnTradePush);
+		}
+
+		private void OnTradePush(string id, UITradeData data) {
+			UpdateTrade(data);
 		}
 
         private void InsertTradeData(UITradeData item) {
@@ -802,13 +816,16 @@ namespace VellaTro.tdcore{
 		private void LoadAlgo() {
 			m_algoCollection.Init(m_accId);
 
-			SystemEvent.Current.algoStatuslistener.registry(m_accId, (id, data) => {
-				m_algoCollection.UpdateStatus(data);
-			});
+			SystemEvent.Current.algoStatuslistener.registry(m_accId, OnAlgoStatusPush);
+			SystemEvent.Current.algoUnitStatuslistener.registry(m_accId, OnAlgoUnitStatusPush);
+		}
 
-			SystemEvent.Current.algoUnitStatuslistener.registry(m_accId, (id, data) => {
-				m_algoCollection.UpdateUnit(data);
-			});
+		private void OnAlgoStatusPush(string id, UIAlgoStatus data) {
+			m_algoCollection.UpdateStatus(data);
+		}
+
+		private void OnAlgoUnitStatusPush(string id, UIAlgoUnitStatus data) {
+			m_algoCollection.UpdateUnit(data);
 		}
 	}
 }

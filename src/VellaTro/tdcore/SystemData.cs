@@ -53,6 +53,7 @@ namespace VellaTro.tdcore {
         /// negatives add none.
         /// </summary>
         public void LoadAccountData(int n = -1) {
+            List<FutTradeAccount> known = getAccountList();
             AlvofenDll.qryAccount((ref AlvofenDll.AccountData accData) =>
             {
                 if (n > 0)
@@ -66,10 +67,12 @@ namespace VellaTro.tdcore {
             });
 
             
-            // Initialises every account known so far, including ones added before this call.
+            // Initialises the accounts this call added; ones added before it (the add-account
+            // flow) were initialised when they were added.
             foreach (FutTradeAccount acc in Current.getAccountList())
             {
-                acc.Init();
+                if (!known.Contains(acc))
+                    acc.Init();
             }
         }
         public Holiday HolidayPool { get { return m_holiday; } }

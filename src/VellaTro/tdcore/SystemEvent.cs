@@ -15,7 +15,8 @@ namespace VellaTro.tdcore
     /// </summary>
     public class SystemEvent
     {
-        private System.Windows.Threading.Dispatcher m_dispatcher = null;
+        // No initialiser: the field stays null until init, and the WPF type is not loaded before.
+        private System.Windows.Threading.Dispatcher m_dispatcher;
         //临时的自定义事件, BQOptWindow->BQStrategySelector->BQSaveStrategy
         public System.Action<string, string> addCustomlistener;
         public System.Action<string> delCustomlistener;

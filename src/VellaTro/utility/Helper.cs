@@ -450,11 +450,19 @@ namespace VellaTro.utility
         /// An application resource by key; defVal when there is no application, no such key, or
         /// a value that does not convert to T.
         /// </summary>
+        // Apart from GetResource, so that a process without the WPF runtime (where loading
+        // Application throws) gets the default from GetResource's catch.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static object FindAppResource(string key)
+        {
+            return Application.Current?.TryFindResource(key);
+        }
+
         public static T GetResource<T>(string key, T defVal = default(T))
         {
             try
             {
-                object value = Application.Current?.TryFindResource(key);
+                object value = FindAppResource(key);
                 if (value == null)
                 {
                     return defVal;

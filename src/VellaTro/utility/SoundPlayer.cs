@@ -32,7 +32,8 @@ namespace VellaTro.utility
         public SoundPlayer()
         {
             m_worker = new Thread(new ThreadStart(Execute));
-            m_worker.SetApartmentState(ApartmentState.STA);
+            // TrySet: where there is no COM (not Windows) the thread stays as it is instead of throwing.
+            m_worker.TrySetApartmentState(ApartmentState.STA);
             m_worker.IsBackground = true;
             m_worker.Start();
         }

@@ -1,8 +1,9 @@
 /*
  * Start and exit of the program. Init (on the loading window's worker thread) loads the settings,
- * starts the native engine, wires its events to the UI thread, loads the reference data and the
- * accounts, and starts the parts that run in the background (black list, risk rules, strategy
- * service, notice of the start). StartMarket connects the market data with the saved address.
+ * starts the native engine, wires its events to the UI thread, loads the reference data, loads
+ * and logs in the saved accounts, and starts the parts that run in the background (black list,
+ * risk rules, strategy service, notice of the start). StartMarket connects the market data with
+ * the saved address.
  * OnExit saves and stops all of it again, once, from any thread.
  */
 using System;
@@ -40,6 +41,8 @@ namespace zaldenex.core
             try
             {
                 Logger.WriteLog("start step 1");
+                // OnExit runs once for each start
+                m_exited = 0;
                 ConfigFile.LoadAppConfig();
 
                 Logger.WriteLog("start step 2");
@@ -62,6 +65,11 @@ namespace zaldenex.core
 
                 Logger.WriteLog("start step 5");
                 SystemData.Current.LoadAccountData();
+                // 保存的账户登录柜台（退出时 stopAccount）
+                foreach (FutTradeAccount acc in SystemData.Current.getAccountList())
+                {
+                    AlvofenDll.openAccount(acc.AccountId);
+                }
 
                 Logger.WriteLog("start step 6");
                 TradeBlackList.Current.LoadFromFile(ConfigFile.GetBlackListPath());

@@ -422,7 +422,11 @@ namespace zaldenex.core
             {
                 return GetCustomBrokers(GetBrokerFilePath(), true);
             }
-            brokers.AddRange(GetCustomBrokers(GetBrokerFilePath(), true));
+            List<BrokerObject> encoded = GetCustomBrokers(GetBrokerFilePath(), true);
+            if (encoded != null)
+            {
+                brokers.AddRange(encoded);
+            }
             return brokers;
         }
         /// <summary>
