@@ -6,7 +6,9 @@
  * - Reference data (exchanges, products, instruments) and one quote per instrument come from
  *   alvofen.dat, read from the folder this library lies in (found with dladdr). Subscribing an
  *   instrument pushes its quote once through the market-data callback.
- * - Accounts are kept in memory (addAccount gives the id "<brokerNo>.<investorId>"). openAccount
+ * - Accounts are kept in memory (addAccount gives the id "<brokerNo>.<investorId>"). A new account
+ *   takes the positions carried from an earlier day that alvofen.dat's 'Y' records give its id
+ *   (code, side, volume, open price); every other position is opened today. openAccount
  *   reports status 1 (connected) and then 2 (logged in) through the account-status callback. Any
  *   non-empty investor id and password log in; the login test refuses empty ones.
  * - Orders: a send is refused (returns 0, nothing recorded) when the account is unknown or not
@@ -21,11 +23,15 @@
  *   older positions (offset 1), other exchanges close older first and then today.
  * - Order status codes are those of VellaTro.dll.OrderStatus: 5 accepted, 6 cancelled, 8 filled.
  * - Algo, strategy, sync and risk calls record their input, give ids and report status through
- *   their callbacks. Algo status codes: 0 ready, 1 running, 2 paused, 3 cancelled, 4 ended.
- *   Strategy status codes: 0 stopped, 1 running, 2 deleted.
+ *   their callbacks; the risk log message of a rule set or disabled carries the values it came
+ *   with. Algo status codes: 0 ready, 1 running, 2 paused, 3 cancelled, 4 ended. Strategy status
+ *   codes: 0 stopped, 1 running, 2 deleted.
  * - Every callback fires synchronously on the calling thread, under one recursive lock.
  * - Everything lives in memory and is gone after releaseEngine or the end of the process; the
  *   history queries give today's data for today's date (or day 0) and nothing for other days.
+ *   qrySettlementInfo gives today's statement in the CTP text layout (summary from the asset,
+ *   the day's trades, the positions) and an empty one for any other day; error 1 for an unknown
+ *   account.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -378,6 +384,7 @@ enum { ST_STOPPED = 0, ST_RUNNING = 1, ST_DELETED = 2 };
 #define MAX_EXCH 16
 #define MAX_PROD 64
 #define MAX_INST 256
+#define MAX_CARRY 64
 
 typedef struct {
     ExchangeData d;
@@ -426,6 +433,21 @@ typedef struct {
     int frozenHis;
 } Order;
 
+/* A position an account holds from an earlier day ('Y' records of alvofen.dat) */
+typedef struct {
+    char accId[32];
+    char code[32];
+    int isLong;
+    int volume;
+    double price;
+} Carry;
+
+typedef struct {
+    TradeData d;
+    double commission;
+    double closeProfit;   /* closes: profit against the open prices of the lots taken */
+} Trade;
+
 typedef struct {
     char code[32];
     int times;
@@ -438,7 +460,7 @@ typedef struct {
     double withdraw;
     double bankBalance;
     Order *orders; int nOrders, capOrders;
-    TradeData *trades; int nTrades, capTrades;
+    Trade *trades; int nTrades, capTrades;
     Detail *details; int nDetails, capDetails;
     Pos *pos; int nPos, capPos;
     CancelCount *cancels; int nCancels, capCancels;
@@ -483,6 +505,7 @@ static int g_loaded;
 static Exch g_exch[MAX_EXCH]; static int g_nExch;
 static Prod g_prod[MAX_PROD]; static int g_nProd;
 static Inst g_inst[MAX_INST]; static int g_nInst;
+static Carry g_carry[MAX_CARRY]; static int g_nCarry;
 static double g_initBalance = 1000000;
 static double g_bankBalance = 500000;
 static Account **g_acc; static int g_nAcc, g_capAcc;
@@ -619,7 +642,7 @@ static void loadData(void)
     char path[1024], line[1024];
     char *f[16];
     g_loaded = 1;
-    g_nExch = g_nProd = g_nInst = 0;
+    g_nExch = g_nProd = g_nInst = g_nCarry = 0;
     dataPath(path, sizeof(path));
     FILE *fp = fopen(path, "r");
     if (!fp) {
@@ -708,6 +731,14 @@ static void loadData(void)
             q->AveragePrice = q->LastPrice * in->d.volumeMultiple;
             q->Turnover = q->AveragePrice * q->Volume;
             in->hasQuote = 1;
+        } else if (f[0][0] == 'Y' && n >= 6 && g_nCarry < MAX_CARRY) {
+            if (!findInst(f[2]) || atoi(f[4]) <= 0) continue;
+            Carry *c = &g_carry[g_nCarry++];
+            COPY(c->accId, f[1]);
+            COPY(c->code, f[2]);
+            c->isLong = atoi(f[3]) != 0;
+            c->volume = atoi(f[4]);
+            c->price = atof(f[5]);
         }
     }
     fclose(fp);
@@ -995,6 +1026,9 @@ int qryAccount(AccountCallBack cb)
     return n;
 }
 
+static void carryPositions(Account *acc);
+
+/* A new account takes the positions alvofen.dat carries for its id from an earlier day. */
 int addAccount(AccountData *a)
 {
     if (!a || !a->investorId[0]) return 0;
@@ -1010,6 +1044,7 @@ int addAccount(AccountData *a)
         acc->bankBalance = g_bankBalance;
         GROW(g_acc, g_nAcc, g_capAcc);
         g_acc[g_nAcc++] = acc;
+        carryPositions(acc);
         ok = 1;
     }
     unlock();
@@ -1299,7 +1334,7 @@ int qryAccountTrade(const char *accId, void **array)
     if (acc && acc->nTrades > 0) {
         n = acc->nTrades;
         TradeData *out = calloc((size_t)n, sizeof(TradeData));
-        memcpy(out, acc->trades, sizeof(TradeData) * (size_t)n);
+        for (int i = 0; i < n; i++) out[i] = acc->trades[i].d;
         *array = out;
     }
     unlock();
@@ -1391,7 +1426,7 @@ int qryHistoryTrade(const char *accId, int day, UpdateTradeCallBack cb)
     Account *acc = findAcc(accId);
     if (acc && isToday(day)) {
         for (int i = 0; i < acc->nTrades; i++, n++) {
-            TradeData d = acc->trades[i];
+            TradeData d = acc->trades[i].d;
             if (cb) cb(acc->d.id, &d, 1);
         }
     }
@@ -1454,8 +1489,8 @@ int qryStrategyTrade(int64_t stId, STTradeCallBack cb)
     for (int a = 0; a < g_nAcc; a++) {
         Account *acc = g_acc[a];
         for (int i = 0; i < acc->nTrades; i++) {
-            if (acc->trades[i].srcId != stId) continue;
-            TradeData d = acc->trades[i];
+            if (acc->trades[i].d.srcId != stId) continue;
+            TradeData d = acc->trades[i].d;
             n++;
             if (cb) cb(acc->d.id, &d);
         }
@@ -1464,9 +1499,98 @@ int qryStrategyTrade(int64_t stId, STTradeCallBack cb)
     return n;
 }
 
-/* Today's settlement statement, built from what the account holds. */
+/* Settlement statement in the CTP text layout (lines end in \r\n): the summary from the account's
+ * asset, the day's trades and the positions held. Only today's data is kept, so today gets a
+ * statement and any other day an empty one (as a counter answers for a day it has none of). */
 #define APPEND(...) do { len += (size_t)snprintf(s + len, cap - len, __VA_ARGS__); \
     if (len >= cap) len = cap - 1; } while (0)
+#define STATEMENT_DASH "----------------------------------------------------------------------------------------------------" \
+    "--------------------\r\n"
+static int isOption(Inst *in) { return in && (in->d.productType == 2 || in->d.productType == 6); }
+
+static char *settlementText(Account *acc, const char *day)
+{
+    size_t cap = 8192 + (size_t)(acc->nTrades + acc->nPos) * 256, len = 0;
+    char *s = malloc(cap);
+    AssetData a;
+    fillAsset(acc, &a);
+    double optLong = 0, optShort = 0, premiumIn = 0, premiumOut = 0;
+    for (int i = 0; i < acc->nPos; i++) {
+        Inst *in = findInst(acc->pos[i].code);
+        if (!isOption(in)) continue;
+        PositionData pd;
+        fillPosition(acc, &acc->pos[i], &pd);
+        double value = lastPrice(in, pd.avgPrice) * pd.volume * in->d.volumeMultiple;
+        if (pd.isLong) optLong += value; else optShort += value;
+    }
+    for (int i = 0; i < acc->nTrades; i++) {
+        TradeData *t = &acc->trades[i].d;
+        Inst *in = findInst(t->code);
+        if (!isOption(in)) continue;
+        double amount = t->price * t->vol * in->d.volumeMultiple;
+        if (t->isBuy) premiumOut += amount; else premiumIn += amount;
+    }
+    APPEND("                 交易结算单(盯市) Settlement Statement(MTM)\r\n");
+    APPEND("客户号 Client ID：  %s          客户名称 Client Name：%s\r\n", acc->d.investorId,
+        acc->d.nick[0] ? acc->d.nick : acc->d.investorId);
+    APPEND("日期 Date：%s\r\n\r\n", day);
+    APPEND("                   资金状况  币种：人民币  Account Summary  Currency：CNY\r\n");
+    APPEND("期初结存 Balance b/f：%.2f  基础保证金 Initial Margin：0.00\r\n", a.preBalance);
+    APPEND("出 入 金 Deposit/Withdrawal：%.2f  期末结存 Balance c/f：%.2f\r\n", a.deposit - a.withdraw, a.balance);
+    APPEND("平仓盈亏 Realized P/L：%.2f  质 押 金 Pledge Amount：0.00\r\n", a.closeProfit);
+    APPEND("持仓盯市盈亏 MTM P/L：%.2f  客户权益 Client Equity：%.2f\r\n", a.positionProfit, a.balance);
+    APPEND("期权执行盈亏 Exercise P/L：0.00  货币质押保证金占用 FX Pledge Occ.：0.00\r\n");
+    APPEND("手 续 费 Commission：%.2f  保证金占用 Margin Occupied：%.2f\r\n", a.commission, a.margin);
+    APPEND("行权手续费 Exercise Fee：0.00  多头期权市值 Market value(long)：%.2f\r\n", optLong);
+    APPEND("货币质入 New FX Pledge：0.00  空头期权市值 Market value(short)：%.2f\r\n", optShort);
+    APPEND("货币质出 FX Redemption：0.00  市值权益 Market value(equity)：%.2f\r\n", a.balance + optLong - optShort);
+    APPEND("可用资金 Fund Avail.：%.2f  权利金收入 Premium received：%.2f\r\n", a.avail, premiumIn);
+    APPEND("风 险 度 Risk Degree：%.2f%%  权利金支出 Premium paid：%.2f\r\n\r\n",
+        a.balance != 0 ? a.margin / a.balance * 100 : 0, premiumOut);
+
+    APPEND("                             成交记录 Transaction Record\r\n" STATEMENT_DASH);
+    APPEND("|成交日期|交易所|品种|合约|买/卖|投/保|成交价|手数|成交额|开平|手续费|平仓盈亏|权利金收支|成交序号|\r\n" STATEMENT_DASH);
+    for (int i = 0; i < acc->nTrades; i++) {
+        Trade *tr = &acc->trades[i];
+        TradeData *t = &tr->d;
+        Inst *in = findInst(t->code);
+        Prod *pr = in ? prodOf(in) : NULL;
+        Exch *e = findExch(t->exchId);
+        double amount = t->price * t->vol * (in ? in->d.volumeMultiple : 1);
+        APPEND("|%s|%s|%s|%s|%s|投|%.3f|%d|%.2f|%s|%.2f|%.2f|%.2f|%s|\r\n", day, e ? e->d.name : "",
+            pr ? pr->d.productName : "", t->code, t->isBuy ? "买" : "卖", t->price, t->vol, amount,
+            t->offset == OFFSET_OPEN ? "开" : "平", tr->commission, tr->closeProfit,
+            isOption(in) ? (t->isBuy ? -amount : amount) : 0, t->id);
+    }
+    APPEND(STATEMENT_DASH "\r\n");
+
+    APPEND("                             持仓汇总 Positions\r\n" STATEMENT_DASH);
+    APPEND("|品种|合约|买持|买均价|卖持|卖均价|昨结算|今结算|持仓盯市盈亏|保证金占用|投/保|多头期权市值|空头期权市值|\r\n"
+        STATEMENT_DASH);
+    for (int i = 0; i < acc->nPos; i++) {
+        Pos *p = &acc->pos[i];
+        /* one row per instrument: the long holding's entry writes it, a short one only without a long */
+        if (!p->isLong && findPos(acc, p->code, 1, 0)) continue;
+        PositionData lp, sp;
+        Pos *longPos = p->isLong ? p : NULL, *shortPos = findPos(acc, p->code, 0, 0);
+        memset(&lp, 0, sizeof(lp));
+        memset(&sp, 0, sizeof(sp));
+        if (longPos) fillPosition(acc, longPos, &lp);
+        if (shortPos) fillPosition(acc, shortPos, &sp);
+        if (lp.volume + sp.volume <= 0) continue;
+        Inst *in = findInst(p->code);
+        Prod *pr = in ? prodOf(in) : NULL;
+        int mult = in ? in->d.volumeMultiple : 1;
+        double settle = lastPrice(in, 0);
+        APPEND("|%s|%s|%d|%.3f|%d|%.3f|%.3f|%.3f|%.2f|%.2f|投|%.2f|%.2f|\r\n", pr ? pr->d.productName : "", p->code,
+            lp.volume, lp.avgPrice, sp.volume, sp.avgPrice, in && in->hasQuote ? in->q.PreSettlementPrice : 0, settle,
+            lp.profit + sp.profit, lp.margin + sp.margin, isOption(in) ? settle * lp.volume * mult : 0,
+            isOption(in) ? settle * sp.volume * mult : 0);
+    }
+    APPEND(STATEMENT_DASH "\r\n");
+    return s;
+}
+
 ErrorInfo *qrySettlementInfo(const char *accId, const char *day, SettlementInfoCallBack cb, void *userParam)
 {
     lock();
@@ -1474,32 +1598,9 @@ ErrorInfo *qrySettlementInfo(const char *accId, const char *day, SettlementInfoC
     Account *acc = findAcc(accId);
     if (!acc) {
         e = result(1, "账户不存在");
-    } else if (!isToday(day ? atoi(day) : 0)) {
-        e = result(2, "该交易日没有结算单");
     } else {
-        size_t cap = 4096 + (size_t)(acc->nTrades + acc->nPos) * 160, len = 0;
-        char *s = malloc(cap);
-        AssetData a;
-        fillAsset(acc, &a);
-        APPEND(
-            "交易结算单\n账户: %s  交易日: %d\n\n资金状况\n上日结存: %.2f\n出入金: %.2f\n平仓盈亏: %.2f\n"
-            "持仓盈亏: %.2f\n手续费: %.2f\n客户权益: %.2f\n保证金占用: %.2f\n可用资金: %.2f\n\n成交记录\n",
-            acc->d.id, today(), a.preBalance, a.deposit - a.withdraw, a.closeProfit, a.positionProfit,
-            a.commission, a.balance, a.margin, a.avail);
-        for (int i = 0; i < acc->nTrades; i++) {
-            TradeData *t = &acc->trades[i];
-            APPEND("%s %s %s%s %d @ %.4f\n", t->id, t->code,
-                t->isBuy ? "买" : "卖", t->offset == OFFSET_OPEN ? "开" : "平", t->vol, t->price);
-        }
-        APPEND("\n持仓汇总\n");
-        for (int i = 0; i < acc->nPos; i++) {
-            PositionData pd;
-            fillPosition(acc, &acc->pos[i], &pd);
-            if (pd.volume <= 0) continue;
-            APPEND("%s %s %d 均价 %.4f 保证金 %.2f\n", pd.code,
-                pd.isLong ? "多" : "空", pd.volume, pd.avgPrice, pd.margin);
-        }
-        if (cb) cb(s, userParam);
+        char *s = day && atoi(day) == today() ? settlementText(acc, day) : NULL;
+        if (cb) cb(s ? s : "", userParam);
         free(s);
         e = result(0, "");
     }
@@ -1725,6 +1826,27 @@ static void addDetail(Account *acc, TradeData *t, int isLong)
     }
 }
 
+/* Older (not today's) open details, no callbacks: the account is not reported yet. */
+static void carryPositions(Account *acc)
+{
+    for (int i = 0; i < g_nCarry; i++) {
+        Carry *c = &g_carry[i];
+        Inst *in = findInst(c->code);
+        if (strcmp(c->accId, acc->d.id) != 0 || !in) continue;
+        findPos(acc, c->code, c->isLong, 1);
+        GROW(acc->details, acc->nDetails, acc->capDetails);
+        Detail *d = &acc->details[acc->nDetails++];
+        memset(d, 0, sizeof(*d));
+        snprintf(d->d.id, sizeof(d->d.id), "Y%d", i + 1);
+        d->d.exchId = in->d.exchId;
+        COPY(d->d.code, c->code);
+        d->d.isLong = (unsigned char)c->isLong;
+        d->d.volume = c->volume;
+        d->d.price = c->price;
+        d->today = 0;
+    }
+}
+
 /* Takes vol from the open details of one side, first in first out; today selects which ones
  * (1 today, 0 older, -1 older first and then today). Returns the close profit. */
 static double closeDetails(Account *acc, const char *code, int isLong, int vol, double price, int mult, int today)
@@ -1793,11 +1915,9 @@ static void fill(Account *acc, Order *o, Inst *in)
     t.price = price;
     t.vol = vol;
     t.datetime = o->d.updateTime;
-    GROW(acc->trades, acc->nTrades, acc->capTrades);
-    acc->trades[acc->nTrades++] = t;
 
     Pos *p = findPos(acc, o->d.code, posLong, 1);
-    double comm = commissionOf(in, price, vol);
+    double comm = commissionOf(in, price, vol), closeProfit = 0;
     p->commission += comm;
     if (isOpen) {
         p->openVol += vol;
@@ -1806,10 +1926,16 @@ static void fill(Account *acc, Order *o, Inst *in)
         p->closeVol += vol;
         p->closeAmount += price * vol * mult;
         if (frozenToday || frozenHis) {
-            p->closeProfit += closeDetails(acc, o->d.code, posLong, frozenToday, price, mult, 1);
-            p->closeProfit += closeDetails(acc, o->d.code, posLong, frozenHis, price, mult, 0);
+            closeProfit += closeDetails(acc, o->d.code, posLong, frozenToday, price, mult, 1);
+            closeProfit += closeDetails(acc, o->d.code, posLong, frozenHis, price, mult, 0);
         }
+        p->closeProfit += closeProfit;
     }
+    GROW(acc->trades, acc->nTrades, acc->capTrades);
+    Trade *tr = &acc->trades[acc->nTrades++];
+    tr->d = t;
+    tr->commission = comm;
+    tr->closeProfit = closeProfit;
 
     sendOrder(acc, o);
     if (cb_trade) {
@@ -2463,7 +2589,18 @@ void joinBlackList(const char *code, int on)
 
 static const char *riskNames[] = { "绝对亏损", "日亏损", "累计亏损", "开仓时段限制" };
 
-/* op 0 set, 1 disable, 2 delete; every change is written to the risk log callback. Returns 1. */
+/* A value as the log shows it: no exponent, no trailing zeros (900000, 12.5). */
+static const char *num(char *buf, size_t size, double v)
+{
+    snprintf(buf, size, "%.6f", v);
+    char *end = buf + strlen(buf) - 1;
+    while (*end == '0') *end-- = 0;
+    if (*end == '.') *end = 0;
+    return buf;
+}
+
+/* op 0 set, 1 disable, 2 delete; every change is written to the risk log callback, a set or
+ * disable with the values the rule came with, after "：". Returns 1. */
 static int setRisk(int type, int op, const char *accId, double v1, double v2, double v3,
                    int i1, int i2, int i3, int i4)
 {
@@ -2488,9 +2625,20 @@ static int setRisk(int type, int op, const char *accId, double v1, double v2, do
         r->i1 = i1; r->i2 = i2; r->i3 = i3; r->i4 = i4;
     }
     if (cb_riskLog) {
-        char t[32], msg[160];
+        char t[32], msg[512], values[384], a[32], b[32], c[32];
         nowText(t, sizeof(t), "%Y-%m-%d %H:%M:%S");
-        snprintf(msg, sizeof(msg), "%s风控%s", riskNames[type], op == 0 ? "已设置" : op == 1 ? "已停用" : "已删除");
+        values[0] = 0;
+        if (type == 0)
+            snprintf(values, sizeof(values), "：亏损线 %s，盈利线 %s，价格类型 %d，加减 %s 个价位，报单超时 %d 毫秒，重试 %d 次",
+                num(a, sizeof(a), v1), num(b, sizeof(b), v2), i1, num(c, sizeof(c), v3), i2, i3);
+        else if (type == 1)
+            snprintf(values, sizeof(values), "：日亏损 %s", num(a, sizeof(a), v1));
+        else if (type == 2)
+            snprintf(values, sizeof(values), "：初始资金 %s，累计亏损 %s", num(a, sizeof(a), v1), num(b, sizeof(b), v2));
+        else
+            snprintf(values, sizeof(values), "：禁止开仓时段 %04d-%04d", i1, i2);
+        snprintf(msg, sizeof(msg), "%s风控%s%s", riskNames[type], op == 0 ? "已设置" : op == 1 ? "已停用" : "已删除",
+            op == 2 ? "" : values);
         cb_riskLog(t, type, accId ? accId : "", msg);
     }
     unlock();

@@ -28,21 +28,10 @@ namespace zaldenex.Tests
         {
             lock (s_initLock)
             {
+                // The reference data is loaded once for the collection by the program's start (ProgramStart).
                 Assert.True(AlvofenDll.initEngine());
-                // The reference data, loaded as SystemData does at start (once per process).
-                var type = typeof(UIInstrumentData).Assembly.GetType("VellaTro.tdcore.SystemData");
-                object data = type.GetField("Current").GetValue(null);
-                if (SystemDataExchanges(type, data) == 0)
-                {
-                    type.GetMethod("init").Invoke(data, null);
-                }
                 AlvofenDll.regAlgoStatusCallBack(s_algoStatusCallBack);
             }
-        }
-
-        private static int SystemDataExchanges(Type type, object data)
-        {
-            return ((System.Collections.IDictionary)type.GetMethod("ExchangeMap").Invoke(data, null)).Count;
         }
 
         /// <summary>

@@ -437,5 +437,25 @@ namespace zaldenex.Tests
             SyncPositionConfigTable.Query(c => { if (c.Id == id) found = c; });
             return found;
         }
+
+        [Fact]
+        public void ShfeCloseTodayTakesTheFollowersTodayLotsThenItsYesterdayLots()
+        {
+            // alvofen.dat carries 3 long rb2605 lots from an earlier day for 9000.ydfollow
+            var data = new AlvofenDll.AccountData { investorId = "ydfollow", password = "123456", brokerNo = "9000", brokerName = "测试" };
+            Assert.True(AlvofenDll.addAccount(ref data));
+            AlvofenDll.openAccount(data.id);
+            var follower = new FutTradeAccount(ref data);
+            Hold(follower, RB2605, true, 2, 3200);
+            var rule = Rule(Account("M"), follower);
+
+            // the master closes 5 of today's lots; the follower has 2 of today's and 3 older ones
+            var orders = Follow(rule, MasterOrder(RB2605, false, ORDER_OFFSET.CLOSE_OFFSET_TODAY_POSITION, 5, 3100));
+
+            Assert.Equal(new[] { ((int)ORDER_OFFSET.CLOSE_OFFSET_TODAY_POSITION, 2), ((int)ORDER_OFFSET.CLOSE_OFFSET_CLOSEYESTERDAY, 3) },
+                orders.Select(o => (o.Offset, o.Volume)));
+            Assert.All(orders, o => Assert.False(o.IsBuy));
+            Assert.All(orders, o => Assert.NotEqual(0, o.LocalOrderId));
+        }
     }
 }

@@ -67,11 +67,14 @@ namespace zaldenex.Tests
             if (!_riskDirExisted && !Directory.EnumerateFileSystemEntries(_riskDir).Any()) Directory.Delete(_riskDir);
         }
 
-        private static string[] RiskLog(int type, string accId)
+        /// <summary>The engine's log lines of one rule type and account; the values the rule came with
+        /// (after "：") only when asked for.</summary>
+        private static string[] RiskLog(int type, string accId, bool withValues = false)
         {
             lock (s_riskLog)
             {
-                return s_riskLog.Where(l => l.StartsWith(type + "|" + accId + "|")).Select(l => l.Split('|')[2]).ToArray();
+                return s_riskLog.Where(l => l.StartsWith(type + "|" + accId + "|")).Select(l => l.Split('|')[2])
+                    .Select(m => withValues ? m : m.Split('：')[0]).ToArray();
             }
         }
 
@@ -363,6 +366,61 @@ namespace zaldenex.Tests
                 foreach (var f in files) File.Delete(dir + f.Key);
                 Directory.Delete(dir.TrimEnd('\\'));
             }
+        }
+
+        [Fact]
+        public void ReportFetchesAnUncachedDayFromTheEngineWithItsBalancesAndTrades()
+        {
+            var acc = StrategyEngine.OpenAccount("report" + Environment.ProcessId);
+            var rb = StrategyEngine.Inst("rb2605");
+            // both fill at once on the stand-in (last 3120): 2 bought at 3200, 1 of them sold at 3100
+            MarketPriceTrader.SubmitOrder(acc, rb, 3200, true, 2, MarketPriceTradeType.OPEN);
+            MarketPriceTrader.SubmitOrder(acc, rb, 3100, false, 1, MarketPriceTradeType.CLOSE_TODAY);
+            string dir = ConfigFile.GetAccountSettleDir(acc.AccountId);
+            string file = dir + DateTime.Today.ToString("yyyyMMdd");
+            File.Delete(file);
+            var builder = new ReportBuilder();
+            try
+            {
+                var report = builder.Create(acc.AccountId, 0, DateTime.Today, DateTime.Today);
+
+                Assert.True(File.Exists(file));
+                Assert.Equal(int.Parse(DateTime.Today.ToString("yyyyMMdd")), report.DayCapitalList.Single().Day);
+                Assert.Equal(1000000, report.BeginCapital);
+                // closed -1000, the open lot -800 at the last price, commission 6.4 + 3.1
+                Assert.Equal(998190.5, report.EndCapital, 6);
+                Assert.Equal(9.5, report.Commission, 6);
+                Assert.Equal(new[] { (true, true, 2, 0.0), (false, false, 1, -1000.0) },
+                    report.TradeDetailList.Select(t => (t.IsBuy, t.IsOpen, t.Lots, t.RealizedPL)));
+                var pos = report.Positions.Single();
+                Assert.Equal(("rb2605", 1, 3200.0), (pos.Instrument, pos.BuyPos, pos.BuyPrice));
+            }
+            finally
+            {
+                builder.Release();
+                File.Delete(file);
+                Directory.Delete(dir.TrimEnd('\\'));
+            }
+        }
+
+        [Fact]
+        public void AbsLoseRuleReachesTheEngineWithEachOfItsValues()
+        {
+            const string acc = "risktest.absvalues";
+            var config = new RCAbsLoseConfig();
+            var rule = new RCAbsLoseConfig.LoseRiskConfig
+            {
+                AccountID = acc, LoseValue = 850000, ProfitValue = 1250000.5, Enabled = true,
+                PriceType = 3, PriceValue = 2, RetryTimes = 5, OrderTimeout = 2500
+            };
+            Assert.True(config.AddRecords(rule));
+            config.EnabledStatus(rule);
+
+            Assert.Equal(new[]
+            {
+                "绝对亏损风控已设置：亏损线 850000，盈利线 1250000.5，价格类型 3，加减 2 个价位，报单超时 2500 毫秒，重试 5 次",
+                "绝对亏损风控已停用：亏损线 850000，盈利线 1250000.5，价格类型 3，加减 2 个价位，报单超时 2500 毫秒，重试 5 次"
+            }, RiskLog(0, acc, true));
         }
     }
 }

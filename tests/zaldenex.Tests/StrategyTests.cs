@@ -18,8 +18,8 @@ using zaldenex.ui_algo.simple;
 namespace zaldenex.Tests
 {
     /// <summary>
-    /// The engine side of the program as the strategy tests set it up: reference data loaded as
-    /// SystemData.init does, accounts added to the engine, logged in and held by SystemData as the
+    /// The engine side of the program as the strategy tests set it up: reference data loaded by
+    /// the program's start (ProgramStart), accounts added to the engine, logged in and held by SystemData as the
     /// add-account flow does (SystemData is internal: reached by reflection).
     /// </summary>
     internal static class StrategyEngine
@@ -30,13 +30,10 @@ namespace zaldenex.Tests
 
         public static void Init()
         {
+            // The reference data is loaded once for the collection by the program's start (ProgramStart).
             lock (s_lock)
             {
                 Assert.True(AlvofenDll.initEngine());
-                if (((System.Collections.IDictionary)s_dataType.GetMethod("ExchangeMap").Invoke(Data, null)).Count == 0)
-                {
-                    s_dataType.GetMethod("init").Invoke(Data, null);
-                }
             }
         }
 
@@ -93,11 +90,12 @@ namespace zaldenex.Tests
 
     /// <summary>
     /// Strategies created on the stand-in engine (createST, the call AlgoRights.CreateST makes once
-    /// its rights check has passed), then StrategyManager.Load run once for the process: Load adds
-    /// entries keyed by id, so a second Load would throw inside the engine's callback.
+    /// its rights check has passed) before the program starts (ProgramStart), whose AppCore.Init
+    /// runs StrategyManager.Load once for the process: Load adds entries keyed by id, so a second
+    /// Load would throw inside the engine's callback.
     /// Load registers status handlers that post to the UI thread (Helper.ExecInMain, WPF); once the
-    /// load is done they are replaced by capturing handlers, so engine status reports can be handed
-    /// to the managers' update methods below that post.
+    /// load is done (AwaitLoad) they are replaced by capturing handlers, so engine status reports
+    /// can be handed to the managers' update methods below that post.
     /// </summary>
     public class LoadedStrategies
     {
@@ -111,7 +109,6 @@ namespace zaldenex.Tests
 
         public LoadedStrategies()
         {
-            StrategyEngine.Init();
             Account = StrategyEngine.OpenAccount("load");
 
             CondAlgoId = Create(100, DualTrack(Account.AccountId));
@@ -127,8 +124,11 @@ namespace zaldenex.Tests
             AlvofenDll.updateAssistant(GridId, (int)AlvofenDll.InstType.QH,
                 new NGAssistantSetting { MaxPosition = 6, MinPosition = 2, DayCloseTime = "14:55" }.ToString(), s => assistant = s);
             Assert.NotNull(assistant);
+        }
 
-            StrategyManager.Current.Load();
+        /// <summary>After AppCore.Init: its StrategyManager.Load runs on a worker thread.</summary>
+        public void AwaitLoad()
+        {
             var watch = Stopwatch.StartNew();
             while (GridInstAManager.Current.Find(GridId) == null && watch.ElapsedMilliseconds < 5000)
             {
@@ -162,13 +162,13 @@ namespace zaldenex.Tests
     /// price ladder's order sending, on the stand-in engine.
     /// </summary>
     [Collection("engine")]
-    public class StrategyTests : IClassFixture<LoadedStrategies>
+    public class StrategyTests
     {
         private readonly LoadedStrategies _loaded;
 
-        public StrategyTests(LoadedStrategies loaded)
+        public StrategyTests(ProgramStart start)
         {
-            _loaded = loaded;
+            _loaded = start.Strategies;
         }
 
         internal static JObject GridJson(string accId, long id)

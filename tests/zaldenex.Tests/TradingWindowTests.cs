@@ -31,12 +31,8 @@ namespace zaldenex.Tests
         {
             lock (s_initLock)
             {
+                // The reference data is loaded once for the collection by the program's start (ProgramStart).
                 Assert.True(AlvofenDll.initEngine());
-                // The reference data, loaded as the program loads it at start (once per process).
-                if (SystemData.Current.ExchangeMap().Count == 0)
-                {
-                    SystemData.Current.init();
-                }
             }
         }
 

@@ -1,0 +1,424 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using VellaTro.configure;
+using VellaTro.dll;
+using VellaTro.tdcore;
+using VellaTro.utility;
+using Xunit;
+using zaldenex.core;
+
+namespace zaldenex.Tests
+{
+    /// <summary>
+    /// Every test class that uses the engine or the program's singletons runs in this collection,
+    /// after the program's start has run once for all of them.
+    /// </summary>
+    [CollectionDefinition("engine")]
+    public class EngineCollection : ICollectionFixture<ProgramStart>
+    {
+    }
+
+    /// <summary>
+    /// The program's start (AppCore.Init, as LoginProgressWnd runs it) on the stand-in engine, once
+    /// for the collection, and its exit (AppCore.OnExit) when the collection is done. The strategy
+    /// tests' strategies and their account are made before the start, so that the start's
+    /// StrategyManager.Load finds them as it finds the saved ones. A saved account that the start
+    /// has to initialise itself cannot be used here: FutTradeAccount.Init loads AlgoManager, whose
+    /// static table names WPF windows.
+    /// </summary>
+    public class ProgramStart : IDisposable
+    {
+        public readonly bool Started;
+        public readonly LoadedStrategies Strategies;
+        // Folders the start and the tests make in the app folder (settings, risk rules, log).
+        private readonly string[] _newDirs;
+        // Positions added to accounts join the watchlist, which is saved (StrategyTests, CoreTests).
+        private readonly string _watchlistPath = ConfigFile.GetCustomProductFilePath();
+        private readonly string _watchlist;
+
+        public ProgramStart()
+        {
+            _newDirs = new[] { "zcfg", "risk", "log" }.Select(d => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, d))
+                .Where(d => !Directory.Exists(d)).ToArray();
+            _watchlist = File.Exists(_watchlistPath) ? File.ReadAllText(_watchlistPath) : null;
+            Strategies = new LoadedStrategies();
+            Started = AppCore.Init();
+            Strategies.AwaitLoad();
+        }
+
+        /// <summary>
+        /// The exit runs once: the first call releases the engine (it holds no account after it),
+        /// a second call does nothing.
+        /// </summary>
+        public void Dispose()
+        {
+            int before = ExitSteps();
+            AppCore.OnExit();
+            AppCore.OnExit();
+            Assert.Equal(before + 1, ExitSteps());
+            Assert.Equal(0, AlvofenDll.qryAccount((ref AlvofenDll.AccountData a) => { }));
+
+            if (_watchlist == null)
+                File.Delete(_watchlistPath);
+            else
+                File.WriteAllText(_watchlistPath, _watchlist);
+            foreach (string dir in _newDirs)
+            {
+                try
+                {
+                    // Settings and rules that other tests left in place are kept.
+                    Directory.Delete(dir, dir.EndsWith("log"));
+                }
+                catch (IOException)
+                {
+                }
+            }
+        }
+
+        private static int ExitSteps()
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log", DateTime.Now.ToString("yyyyMMdd") + ".log");
+            return File.Exists(path) ? File.ReadAllLines(path).Count(l => l.EndsWith("exit step 1")) : 0;
+        }
+    }
+
+    /// <summary>
+    /// The program's start, the trading account's order, trade, position and asset bookkeeping, an
+    /// order sent as the order panel sends it, the trading calendar, the confirmation switches and
+    /// the message buffers of the client libraries. The account is joined to the engine's reports
+    /// as SystemEvent joins it (its listeners by account id), without the post to the UI thread.
+    /// </summary>
+    [Collection("engine")]
+    public class CoreTests : IDisposable
+    {
+        private static readonly AlvofenDll.UpdateOrderCallBack s_orderCallBack = OnOrder;
+        private static readonly AlvofenDll.UpdateTradeCallBack s_tradeCallBack = OnTrade;
+        private static Exception s_callbackError;
+        private static int s_seq;
+
+        private readonly ProgramStart _start;
+        private readonly string _watchlistPath = ConfigFile.GetCustomProductFilePath();
+        private readonly string _watchlist;
+
+        public CoreTests(ProgramStart start)
+        {
+            _start = start;
+            // Positions added to an account join the watchlist, which is saved.
+            _watchlist = File.Exists(_watchlistPath) ? File.ReadAllText(_watchlistPath) : null;
+            AlvofenDll.regAccountOrderUpdate(s_orderCallBack);
+            AlvofenDll.regAccountTradeUpdate(s_tradeCallBack);
+        }
+
+        public void Dispose()
+        {
+            if (_watchlist == null)
+                File.Delete(_watchlistPath);
+            else
+                File.WriteAllText(_watchlistPath, _watchlist);
+            SystemData.Current.getCustomProduct().load();
+        }
+
+        /// <summary>SystemEvent.asyncUpdateOrder without its post.</summary>
+        private static void OnOrder(string accId, ref AlvofenDll.OrderData item, byte isFromQry)
+        {
+            try
+            {
+                var inst = SystemData.Current.findInst(item.code);
+                if (inst != null)
+                    SystemEvent.Current.accountOrderListener.execute(accId, new OrgOrderData(ref item, isFromQry == 1, inst));
+            }
+            catch (Exception ex)
+            {
+                s_callbackError = ex;
+            }
+        }
+
+        /// <summary>SystemEvent.asyncAddTrade without its post.</summary>
+        private static void OnTrade(string accId, ref AlvofenDll.TradeData item, byte isFromQry)
+        {
+            try
+            {
+                var inst = SystemData.Current.findInst(item.code);
+                if (inst != null)
+                    SystemEvent.Current.accountTradeListener.execute(accId, new UITradeData(ref item, isFromQry == 1, inst));
+            }
+            catch (Exception ex)
+            {
+                s_callbackError = ex;
+            }
+        }
+
+        /// <summary>
+        /// A logged-in account of the engine, held by SystemData as the add-account flow holds it
+        /// and listening to its order and trade reports as its LoadOrder / LoadTrade register it.
+        /// </summary>
+        private static FutTradeAccount Account()
+        {
+            var data = new AlvofenDll.AccountData
+            {
+                investorId = "core" + Environment.ProcessId % 10000 + "x" + Interlocked.Increment(ref s_seq),
+                password = "1", brokerNo = "coretest", brokerName = "测试期货",
+                accountType = "CTP", accountTypeName = "CTP", tradeAddress = "tcp://127.0.0.1:1", authCode = "", appID = ""
+            };
+            Assert.True(AlvofenDll.addAccount(ref data));
+            AlvofenDll.openAccount(data.id);
+            var acc = SystemData.Current.AddAccountData(ref data);
+            SystemEvent.Current.accountOrderListener.registry(acc.AccountId, (id, o) => acc.UpdateOrder(o));
+            SystemEvent.Current.accountTradeListener.registry(acc.AccountId, (id, t) => acc.UpdateTrade(t));
+            return acc;
+        }
+
+        /// <summary>An account of its own, fed by hand below (no engine).</summary>
+        private static FutTradeAccount LooseAccount()
+        {
+            var data = new AlvofenDll.AccountData { id = "coretest.loose" + Interlocked.Increment(ref s_seq), investorId = "loose", brokerName = "测试" };
+            return new FutTradeAccount(ref data);
+        }
+
+        /// <summary>The order record as the order panel fills it (SubmitPanel.submitOrder).</summary>
+        private static long Submit(FutTradeAccount acc, string code, double price, int vol, bool isBuy, OrderOffset offset)
+        {
+            var inst = SystemData.Current.findInst(code);
+            var order = new AlvofenDll.SubmitOrderData
+            {
+                accId = acc.AccountId, srcId = 0, exchId = inst == null ? 1 : inst.exchId, code = code,
+                priceType = (byte)ORDER_PRICE_TYPE.LIMIT_PRICE, priceValue = price, vol = vol,
+                isBuy = (byte)(isBuy ? 1 : 0), offset = (byte)offset
+            };
+            return AlvofenDll.sendOrderWithTimeout(ref order, 0);
+        }
+
+        private static AlvofenDll.OrderData Order(long id, int status)
+        {
+            return new AlvofenDll.OrderData
+            {
+                ordId = id, exchId = 1, code = "rb2605", isBuy = 1, offset = 0, price = 3120, originalVol = 2,
+                tradedVol = status == (int)OrderStatus.ORDER_TRADE_ALL ? 2 : 0, status = status, submitTime = 93000000000, tradingDay = 20260105
+            };
+        }
+
+        private static UITradeData Trade(string id, bool isBuy, int offset, int vol, long time)
+        {
+            var t = new AlvofenDll.TradeData
+            {
+                id = id, ordId = 1, exchId = 1, code = "rb2605", isBuy = isBuy ? 1 : 0, offset = offset, price = 3120, vol = vol, datetime = time
+            };
+            return new UITradeData(ref t, false, SystemData.Current.findInst("rb2605"));
+        }
+
+        [Fact]
+        public void StartLoadsTheEnginesReferenceDataAndKeepsTheAccountsAddedBeforeIt()
+        {
+            Assert.True(_start.Started);
+            Assert.Equal(6, SystemData.Current.ExchangeMap().Count);
+            Assert.Equal(10, SystemData.Current.ProductMap().Count);
+            Assert.Equal(13, SystemData.Current.getInstMap().Count);
+
+            var gold = SystemData.Current.findInst("au2606");
+            Assert.Equal(2, gold.dotLen);
+            Assert.Equal("SHFE", gold.exchName);
+            Assert.Contains("20260408", OptionPool.Current.GetExpireDate("m2605"));
+
+            Assert.Same(_start.Strategies.Account, SystemData.Current.findAccountData(_start.Strategies.Account.AccountId));
+        }
+
+        [Fact]
+        public void MarketStartsOnlyWithASavedAddress()
+        {
+            string path = ConfigFile.GetAppConfigPath();
+            string kept = File.Exists(path) ? File.ReadAllText(path) : null;
+            var keptCfg = ConfigFile.AppCfg;
+            try
+            {
+                File.WriteAllText(path, "{\"market\":{\"brokerName\":\"本机\",\"lineName\":\"电信\",\"address\":\"tcp://127.0.0.1:41213\",\"saved\":false},\"subscribeMode\":1}");
+                ConfigFile.LoadAppConfig();
+                Assert.False(AppCore.StartMarket());
+
+                File.WriteAllText(path, "{\"market\":{\"brokerName\":\"本机\",\"lineName\":\"电信\",\"address\":\"tcp://127.0.0.1:41213\",\"saved\":true},\"subscribeMode\":1}");
+                ConfigFile.LoadAppConfig();
+                Assert.True(AppCore.StartMarket());
+            }
+            finally
+            {
+                if (kept == null)
+                    File.Delete(path);
+                else
+                    File.WriteAllText(path, kept);
+                ConfigFile.AppCfg = keptCfg;
+            }
+        }
+
+        [Fact]
+        public void OrderMovesFromRunningToCompletedOnce()
+        {
+            var acc = LooseAccount();
+            var inst = SystemData.Current.findInst("rb2605");
+
+            var accepted = Order(7001, (int)OrderStatus.ORDER_INSERT_ACCEPT);
+            acc.UpdateOrder(new OrgOrderData(ref accepted, false, inst));
+            Assert.Equal(7001, acc.RunningOrderList.Single().id);
+
+            var filled = Order(7001, (int)OrderStatus.ORDER_TRADE_ALL);
+            acc.UpdateOrder(new OrgOrderData(ref filled, false, inst));
+            acc.UpdateOrder(new OrgOrderData(ref filled, false, inst));
+            Assert.Empty(acc.RunningOrderList);
+            Assert.Equal(7001, acc.CompletedOrderList.Single().id);
+        }
+
+        [Fact]
+        public void TradesOpenAndCloseThePositionDetailsOncePerTradeId()
+        {
+            var acc = LooseAccount();
+
+            acc.UpdateTrade(Trade("T1", true, (int)ORDER_OFFSET.OPEN_OFFSET_KAICANG, 2, 93000000000));
+            acc.UpdateTrade(Trade("T1", true, (int)ORDER_OFFSET.OPEN_OFFSET_KAICANG, 2, 93000000000));
+            var longs = acc.FindPositionDetail("rb2605")[1];
+            Assert.Equal(2, longs.Single().Position);
+            Assert.Empty(acc.FindPositionDetail("rb2605")[0]);
+            Assert.Single(acc.TradeList);
+
+            acc.UpdateTrade(Trade("T2", false, (int)ORDER_OFFSET.CLOSE_OFFSET_TODAY_POSITION, 1, 93100000000));
+            Assert.Equal(1, acc.FindPositionDetail("rb2605")[1].Single().Position);
+            Assert.Equal(2, acc.TradeList.Count);
+        }
+
+        [Fact]
+        public void PositionReportWithNoVolumeRemovesThePosition()
+        {
+            var acc = LooseAccount();
+            var inst = SystemData.Current.findInst("rb2605");
+            var pos = new AlvofenDll.PositionData { day = 20260105, exchId = 1, code = "rb2605", isLong = 1, volume = 2, todayVol = 2, avgPrice = 3100 };
+
+            acc.UpdatePosition(new OrgPositionData(ref pos, inst));
+            Assert.Equal(2, acc.GetLongPosition("rb2605").Vol);
+            Assert.Null(acc.GetShortPosition("rb2605"));
+
+            pos.volume = 0;
+            pos.todayVol = 0;
+            acc.UpdatePosition(new OrgPositionData(ref pos, inst));
+            Assert.Empty(acc.PositionList);
+            Assert.Null(acc.GetLongPosition("rb2605"));
+        }
+
+        [Fact]
+        public void AssetInAnotherCurrencyGoesToTheCashListOnce()
+        {
+            var acc = LooseAccount();
+            var cny = new AlvofenDll.AssetData { currency = "CNY", balance = 1000000, avail = 900000 };
+            var usd = new AlvofenDll.AssetData { currency = "USD", balance = 5000, avail = 5000 };
+
+            acc.UpdateAsset(ref cny);
+            acc.UpdateAsset(ref usd);
+            usd.balance = 6000;
+            acc.UpdateAsset(ref usd);
+
+            Assert.Equal("CNY", acc.AssetData.Currency);
+            Assert.Equal(1000000, acc.AssetData.Balance);
+            var cash = acc.CashList.Single();
+            Assert.Equal("USD", cash.Currency);
+            Assert.Equal(6000, cash.Balance);
+        }
+
+        [Fact]
+        public void OrderSentAsTheOrderPanelSendsItReachesTheAccountsOrderAndTradeLists()
+        {
+            var acc = Account();
+            s_callbackError = null;
+
+            long id = Submit(acc, "rb2605", 3120, 2, true, OrderOffset.OPEN);
+
+            Assert.NotEqual(0, id);
+            Assert.Null(s_callbackError);
+            Assert.Empty(acc.RunningOrderList);
+            var order = acc.CompletedOrderList.Single();
+            Assert.Equal(id, order.id);
+            Assert.True(order.isCompleted());
+            var trade = acc.TradeList.Single();
+            Assert.Equal(id, trade.orderId);
+            Assert.Equal(2, trade.vol);
+            Assert.Equal(2, acc.FindPositionDetail("rb2605")[1].Sum(d => d.Position));
+        }
+
+        [Fact]
+        public void EngineRefusesAnUnknownContractAndACloseBeyondTheHolding()
+        {
+            var acc = Account();
+            Assert.NotEqual(0, Submit(acc, "rb2605", 3120, 1, true, OrderOffset.OPEN));
+
+            Assert.Equal(0, Submit(acc, "zz9999", 100, 1, true, OrderOffset.OPEN));
+            Assert.Equal(0, Submit(acc, "rb2605", 3120, 2, false, OrderOffset.CLOSE_TODAY));
+
+            Assert.Single(acc.CompletedOrderList);
+            Assert.Single(acc.TradeList);
+            Assert.Equal(1, acc.FindPositionDetail("rb2605")[1].Sum(d => d.Position));
+        }
+
+        [Fact]
+        public void WeekendsAndListedHolidaysAreRestDays()
+        {
+            var holiday = SystemData.Current.HolidayPool;
+            Assert.True(holiday.IsRestDay(new DateTime(2026, 10, 1)));
+            Assert.False(holiday.IsRestDay(new DateTime(2026, 10, 9)));
+            Assert.True(holiday.IsRestDay(new DateTime(2026, 10, 10)));
+        }
+
+        [Fact]
+        public void NightSessionBelongsToTheNextTradingDayPastHolidaysAndWeekends()
+        {
+            var holiday = SystemData.Current.HolidayPool;
+            Assert.Equal(new DateTime(2026, 10, 8), holiday.GetTradingDay(new DateTime(2026, 9, 30, 17, 0, 0)));
+            Assert.Equal(new DateTime(2026, 10, 12), holiday.GetTradingDay(new DateTime(2026, 10, 10, 10, 0, 0)));
+            Assert.Equal(new DateTime(2026, 10, 9), holiday.GetTradingDay(new DateTime(2026, 10, 9, 10, 0, 0)));
+        }
+
+        [Fact]
+        public void ConfirmSwitchesAreOnUntilSavedOff()
+        {
+            string path = ConfigFile.GetConfirmFilePath();
+            string kept = File.Exists(path) ? File.ReadAllText(path) : null;
+            var load = typeof(ConfirmParam).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static);
+            try
+            {
+                File.Delete(path);
+                var param = (ConfirmParam)load.Invoke(null, null);
+                Assert.True(param.IsEnabled(ConfirmType.ORDER_SUBMIT));
+
+                param.SetParam(ConfirmType.ORDER_SUBMIT, false);
+                param.Save();
+                var saved = (ConfirmParam)load.Invoke(null, null);
+                Assert.False(saved.IsEnabled(ConfirmType.ORDER_SUBMIT));
+                Assert.True(saved.IsEnabled(ConfirmType.POSITION_CLOSE));
+                // Off: the order goes on without asking.
+                Assert.True(saved.Confirm(ConfirmType.ORDER_SUBMIT));
+            }
+            finally
+            {
+                if (kept == null)
+                    File.Delete(path);
+                else
+                    File.WriteAllText(path, kept);
+            }
+        }
+
+        [Fact]
+        public void ErrorInfoIsReadInTheOrderTheSendBufferWritesIt()
+        {
+            var send = new SendMsgBuffer(256);
+            send.WriteInt((int)ZfcientDll.ErrorID.ERR_NOT_EXIST_ROOM);
+            send.WriteString("房间不存在");
+            byte[] bytes = new byte[send.DataSize];
+            Marshal.Copy(send.Addr, bytes, 0, bytes.Length);
+
+            var error = new ZfcientDll.ErrorInfo(new RecvMsgBuffer(bytes, 0));
+
+            Assert.Equal(105, error.ErrNo);
+            Assert.Equal("房间不存在", error.ErrMsg);
+            Assert.True(error.IsError);
+            Assert.Throws<IndexOutOfRangeException>(() => new ZfcientDll.ErrorInfo(new RecvMsgBuffer(bytes.Take(6).ToArray(), 0)));
+        }
+    }
+}
