@@ -68,9 +68,9 @@ namespace zaldenex
                 assetControl.initUI(m_accData);
                 submitControl.initUI(m_accData);
                 positionControl.LoadAccount(m_accData);
-                positionControl.CodeSelectedEvent = (code, vol) =>
+                positionControl.CodeSelectedEvent = (code, side) =>
                 {
-                    submitControl.selectInstrument(code, vol);
+                    submitControl.selectInstrument(code, side);
                 };
                 orderControl.initUI(m_accData);
                 orderControl.CodeSelectedEvent = (code) =>

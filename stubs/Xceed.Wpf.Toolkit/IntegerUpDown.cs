@@ -1,12 +1,11 @@
 /*
  * Stand-in for the Extended.Wpf.Toolkit package (not served by the package registry here): the
- * IntegerUpDown spinner the price ladder uses. A text box holds the value; the ▲▼ buttons, the
- * arrow keys and the mouse wheel step it by Increment, kept within Minimum and Maximum.
+ * IntegerUpDown spinner the price ladder uses (its Value, 1 at first). A text box holds the
+ * value; the ▲▼ buttons step it by one.
  */
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Input;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.xceed.com/wpf/xaml/toolkit", "Xceed.Wpf.Toolkit")]
@@ -17,11 +16,7 @@ namespace Xceed.Wpf.Toolkit
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             "Value", typeof(int?), typeof(IntegerUpDown),
-            new FrameworkPropertyMetadata(1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged, CoerceValue));
-
-        public int Increment { get; set; } = 1;
-        public int Minimum { get; set; } = 1;
-        public int Maximum { get; set; } = int.MaxValue;
+            new FrameworkPropertyMetadata(1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
 
         private readonly TextBox _text = new TextBox { VerticalContentAlignment = VerticalAlignment.Center };
 
@@ -35,8 +30,8 @@ namespace Xceed.Wpf.Toolkit
         {
             var up = new RepeatButton { Content = "▲", FontSize = 7, Padding = new Thickness(2, 0, 2, 0) };
             var down = new RepeatButton { Content = "▼", FontSize = 7, Padding = new Thickness(2, 0, 2, 0) };
-            up.Click += (s, e) => Step(Increment);
-            down.Click += (s, e) => Step(-Increment);
+            up.Click += (s, e) => Step(1);
+            down.Click += (s, e) => Step(-1);
 
             var buttons = new UniformGrid();
             buttons.Rows = 2;
@@ -51,23 +46,12 @@ namespace Xceed.Wpf.Toolkit
 
             _text.Text = Value.ToString();
             _text.LostFocus += (s, e) => Commit();
-            _text.PreviewKeyDown += OnTextKeyDown;
-            _text.PreviewMouseWheel += (s, e) => Step(e.Delta > 0 ? Increment : -Increment);
-        }
-
-        private void OnTextKeyDown(object sender, KeyEventArgs e)
-        {
-            if (e.Key == Key.Up) Step(Increment);
-            else if (e.Key == Key.Down) Step(-Increment);
-            else if (e.Key == Key.Enter) Commit();
-            else return;
-            e.Handled = true;
         }
 
         private void Step(int delta)
         {
             Commit();
-            Value = (Value ?? Minimum) + delta;
+            Value = (Value ?? 0) + delta;
         }
 
         private void Commit()
@@ -77,16 +61,6 @@ namespace Xceed.Wpf.Toolkit
                 Value = v;
             else
                 _text.Text = Value.ToString();
-        }
-
-        private static object CoerceValue(DependencyObject d, object baseValue)
-        {
-            var ctl = (IntegerUpDown)d;
-            var v = (int?)baseValue;
-            if (v == null) return null;
-            if (v < ctl.Minimum) return ctl.Minimum;
-            if (v > ctl.Maximum) return ctl.Maximum;
-            return v;
         }
 
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -515,8 +515,6 @@ static RiskTrigger *g_risk; static int g_nRisk, g_capRisk;
 static SyncTask *g_sync; static int g_nSync, g_capSync;
 static char **g_black; static int g_nBlack, g_capBlack;
 static int64_t g_orderSeq = 1000, g_tradeSeq = 5000, g_algoSeq = 100, g_stSeq = 10000, g_serialSeq = 1;
-static int g_stSystem, g_marketMode;
-static char g_marketAddress[256];
 static __thread ErrorInfo t_err;
 
 #define GROW(arr, n, cap) do { if ((n) >= (cap)) { (cap) = (cap) ? (cap) * 2 : 16; \
@@ -776,7 +774,6 @@ void releaseEngine(void)
     cb_accountStatus = NULL; cb_asset = NULL; cb_position = NULL; cb_positionDetail = NULL;
     cb_order = NULL; cb_trade = NULL; cb_market = NULL; cb_commission = NULL; cb_margin = NULL;
     cb_algoStatus = NULL; cb_cancelTimes = NULL; cb_riskLog = NULL; cb_gridStatus = NULL; cb_stStatus = NULL;
-    g_stSystem = 0;
     g_loaded = 0;   /* the next call reads alvofen.dat again */
     unlock();
 }
@@ -906,7 +903,6 @@ int subscribe(const char *code, int type)
 void startMarket(int subscribeMode)
 {
     lock();
-    g_marketMode = subscribeMode;
     for (int i = 0; i < g_nInst; i++) {
         Inst *in = &g_inst[i];
         int bit = in->d.productType == 1 ? 1 : in->d.productType == 3 ? 2 : 4;
@@ -915,11 +911,10 @@ void startMarket(int subscribeMode)
     unlock();
 }
 
+/* No feed lies behind the stand-in: the quotes come from alvofen.dat whatever the address. */
 void setMarketAddress(const char *address)
 {
-    lock();
-    COPY(g_marketAddress, address);
-    unlock();
+    (void)address;
 }
 
 const char *getExchName(int exchId)
@@ -2331,8 +2326,9 @@ static void reportSt(Strategy *s)
     }
 }
 
-void startSTSystem(void) { lock(); g_stSystem = 1; unlock(); }
-void stopSTSystem(void) { lock(); g_stSystem = 0; unlock(); }
+/* Strategies are kept in this library itself: there is no separate service to start. */
+void startSTSystem(void) { }
+void stopSTSystem(void) { }
 
 void createST(int stType, const char *json, CreateSTCallBack cb)
 {

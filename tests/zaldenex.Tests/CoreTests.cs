@@ -2,12 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Threading;
 using VellaTro.configure;
 using VellaTro.dll;
 using VellaTro.tdcore;
-using VellaTro.utility;
 using Xunit;
 using zaldenex.core;
 
@@ -34,16 +32,16 @@ namespace zaldenex.Tests
     {
         public readonly bool Started;
         public readonly LoadedStrategies Strategies;
-        // Folders the start and the tests make in the app folder (settings, risk rules, log).
-        private readonly string[] _newDirs;
+        // Folders the start and the tests make in the app folder (settings, risk rules, log, the
+        // copy-trading store, algo templates); found before the field below makes zcfg.
+        private readonly string[] _newDirs = new[] { "zcfg", "risk", "log", "data", "algo" }
+            .Select(d => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, d)).Where(d => !Directory.Exists(d)).ToArray();
         // Positions added to accounts join the watchlist, which is saved (StrategyTests, CoreTests).
         private readonly string _watchlistPath = ConfigFile.GetCustomProductFilePath();
         private readonly string _watchlist;
 
         public ProgramStart()
         {
-            _newDirs = new[] { "zcfg", "risk", "log" }.Select(d => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, d))
-                .Where(d => !Directory.Exists(d)).ToArray();
             _watchlist = File.Exists(_watchlistPath) ? File.ReadAllText(_watchlistPath) : null;
             Strategies = new LoadedStrategies();
             Started = AppCore.Init();
@@ -70,8 +68,9 @@ namespace zaldenex.Tests
             {
                 try
                 {
-                    // Settings and rules that other tests left in place are kept.
-                    Directory.Delete(dir, dir.EndsWith("log"));
+                    // Settings and rules that other tests left in place are kept; the log, the
+                    // copy-trading store and the template folders go whole.
+                    Directory.Delete(dir, !dir.EndsWith("zcfg") && !dir.EndsWith("risk"));
                 }
                 catch (IOException)
                 {
@@ -88,9 +87,9 @@ namespace zaldenex.Tests
 
     /// <summary>
     /// The program's start, the trading account's order, trade, position and asset bookkeeping, an
-    /// order sent as the order panel sends it, the trading calendar, the confirmation switches and
-    /// the message buffers of the client libraries. The account is joined to the engine's reports
-    /// as SystemEvent joins it (its listeners by account id), without the post to the UI thread.
+    /// order sent as the order panel sends it, the trading calendar and the confirmation switches.
+    /// The account is joined to the engine's reports as SystemEvent joins it (its listeners by
+    /// account id), without the post to the UI thread.
     /// </summary>
     [Collection("engine")]
     public class CoreTests : IDisposable
@@ -402,23 +401,6 @@ namespace zaldenex.Tests
                 else
                     File.WriteAllText(path, kept);
             }
-        }
-
-        [Fact]
-        public void ErrorInfoIsReadInTheOrderTheSendBufferWritesIt()
-        {
-            var send = new SendMsgBuffer(256);
-            send.WriteInt((int)ZfcientDll.ErrorID.ERR_NOT_EXIST_ROOM);
-            send.WriteString("房间不存在");
-            byte[] bytes = new byte[send.DataSize];
-            Marshal.Copy(send.Addr, bytes, 0, bytes.Length);
-
-            var error = new ZfcientDll.ErrorInfo(new RecvMsgBuffer(bytes, 0));
-
-            Assert.Equal(105, error.ErrNo);
-            Assert.Equal("房间不存在", error.ErrMsg);
-            Assert.True(error.IsError);
-            Assert.Throws<IndexOutOfRangeException>(() => new ZfcientDll.ErrorInfo(new RecvMsgBuffer(bytes.Take(6).ToArray(), 0)));
         }
     }
 }

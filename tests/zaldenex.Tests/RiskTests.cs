@@ -94,7 +94,11 @@ namespace zaldenex.Tests
             var reloaded = new RCAbsLoseConfig();
             Assert.Equal(JsonTools.Obj2Json(rule), JsonTools.Obj2Json(reloaded.Records.Single(r => r.AccountID == acc)));
             reloaded.Start();
-            Assert.Equal(new[] { "绝对亏损风控已设置", "绝对亏损风控已设置" }, RiskLog(0, acc));
+            reloaded.EnabledStatus(reloaded.Records.Single(r => r.AccountID == acc));
+            // each value reaches the engine in its own place, from each of the three calls
+            const string values = "：亏损线 900000，盈利线 1200000，价格类型 2，加减 3 个价位，报单超时 1500 毫秒，重试 4 次";
+            Assert.Equal(new[] { "绝对亏损风控已设置" + values, "绝对亏损风控已设置" + values, "绝对亏损风控已停用" + values },
+                RiskLog(0, acc, true));
         }
 
         [Fact]
@@ -401,26 +405,6 @@ namespace zaldenex.Tests
                 File.Delete(file);
                 Directory.Delete(dir.TrimEnd('\\'));
             }
-        }
-
-        [Fact]
-        public void AbsLoseRuleReachesTheEngineWithEachOfItsValues()
-        {
-            const string acc = "risktest.absvalues";
-            var config = new RCAbsLoseConfig();
-            var rule = new RCAbsLoseConfig.LoseRiskConfig
-            {
-                AccountID = acc, LoseValue = 850000, ProfitValue = 1250000.5, Enabled = true,
-                PriceType = 3, PriceValue = 2, RetryTimes = 5, OrderTimeout = 2500
-            };
-            Assert.True(config.AddRecords(rule));
-            config.EnabledStatus(rule);
-
-            Assert.Equal(new[]
-            {
-                "绝对亏损风控已设置：亏损线 850000，盈利线 1250000.5，价格类型 3，加减 2 个价位，报单超时 2500 毫秒，重试 5 次",
-                "绝对亏损风控已停用：亏损线 850000，盈利线 1250000.5，价格类型 3，加减 2 个价位，报单超时 2500 毫秒，重试 5 次"
-            }, RiskLog(0, acc, true));
         }
     }
 }

@@ -358,9 +358,8 @@ namespace VellaTro.tdcore{
 		}
 
 		public int GetAvailClosePosition(string code, bool isCloseToday, bool isLong) {
-			// isLong is the side of the closing order (LocalGdUnit passes its buy flag); the engine is
-			// asked for the opposite holding, since a buy closes a short. isCloseToday picks today's
-			// holdings or earlier holdings.
+			// The engine is asked with the inverse of isLong, because closing a long position
+			// means selling. isCloseToday picks today's holdings or earlier holdings.
 			return AlvofenDll.getAvailPosition(m_accId, 0, code, !isLong, isCloseToday);
         }
 

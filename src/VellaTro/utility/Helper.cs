@@ -79,8 +79,8 @@ namespace VellaTro.utility
                     : MessageBox.Show(msg, caption, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 return ret == MessageBoxResult.Yes;
             };
-            Dispatcher dispatcher = Application.Current?.Dispatcher;
-            if (dispatcher == null || dispatcher.CheckAccess())
+            Dispatcher dispatcher = Application.Current.Dispatcher;
+            if (dispatcher.CheckAccess())
             {
                 return ask();
             }
@@ -165,23 +165,21 @@ namespace VellaTro.utility
         }
 
         /// <summary>
-        /// Runs at once on the UI thread, or queues onto it from any other thread. Without an
-        /// application (no UI) it runs at once.
+        /// Runs at once on the UI thread, or queues onto it from any other thread.
         /// </summary>
         public static void ExecInMain(Action action)
         {
-            Dispatcher dispatcher = Application.Current?.Dispatcher;
-            ExecOn(dispatcher, action);
+            ExecOn(Application.Current.Dispatcher, action);
         }
 
         public static void ExecInMain(DispatcherObject owner, Action action)
         {
-            ExecOn(owner != null ? owner.Dispatcher : Application.Current?.Dispatcher, action);
+            ExecOn(owner != null ? owner.Dispatcher : Application.Current.Dispatcher, action);
         }
 
         private static void ExecOn(Dispatcher dispatcher, Action action)
         {
-            if (dispatcher == null || dispatcher.CheckAccess())
+            if (dispatcher.CheckAccess())
             {
                 action();
             }
@@ -215,22 +213,7 @@ namespace VellaTro.utility
         /// </summary>
         public static int toInt(string value)
         {
-            int ret;
-            if (string.IsNullOrWhiteSpace(value))
-            {
-                return 0;
-            }
-            if (int.TryParse(value.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out ret))
-            {
-                return ret;
-            }
-            double d;
-            if (double.TryParse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d)
-                && d >= int.MinValue && d <= int.MaxValue)
-            {
-                return (int)d;
-            }
-            return 0;
+            return StringTools.ToInt2(value);
         }
 
         /// <summary>
@@ -238,16 +221,7 @@ namespace VellaTro.utility
         /// </summary>
         public static double toDouble(this string value)
         {
-            double ret;
-            if (string.IsNullOrWhiteSpace(value))
-            {
-                return 0;
-            }
-            if (double.TryParse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out ret))
-            {
-                return ret;
-            }
-            return 0;
+            return StringTools.ToDouble(value);
         }
 
         public static bool isZero(double value)
@@ -316,23 +290,9 @@ namespace VellaTro.utility
 
         #region 颜色
 
-        // The brush lives in its own class, made when first asked for, so that Helper's static
-        // fields hold no WPF type and its other members run without the WPF runtime.
-        private static class ExpandRowBrush
-        {
-            public static readonly Brush Value = CreateBrush(0xE6, 0xEE, 0xF7);
-        }
-
-        private static Brush CreateBrush(byte r, byte g, byte b)
-        {
-            var brush = new SolidColorBrush(Color.FromRgb(r, g, b));
-            brush.Freeze();
-            return brush;
-        }
-
         public static Brush getExpandRowColor()
         {
-            return ExpandRowBrush.Value;
+            return new SolidColorBrush(Color.FromRgb(0xE6, 0xEE, 0xF7));
         }
 
         public static Brush getUpperColor()

@@ -80,11 +80,7 @@ namespace VellaTro.utility
         /// </summary>
         public static string DoubleToCash(double value)
         {
-            if (double.IsNaN(value) || double.IsInfinity(value) || value == double.MaxValue || value == double.MinValue)
-            {
-                value = 0;
-            }
-            return value.ToString("N2", CultureInfo.InvariantCulture);
+            return Helper.NOR_VALUE(value).ToString("N2", CultureInfo.InvariantCulture);
         }
     }
 }

@@ -41,8 +41,6 @@ namespace zaldenex.core
             try
             {
                 Logger.WriteLog("start step 1");
-                // OnExit runs once for each start
-                m_exited = 0;
                 ConfigFile.LoadAppConfig();
 
                 Logger.WriteLog("start step 2");
@@ -97,11 +95,7 @@ namespace zaldenex.core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void InitSystemEvent()
         {
-            var app = System.Windows.Application.Current;
-            if (app != null)
-            {
-                SystemEvent.Current.init(app.Dispatcher);
-            }
+            SystemEvent.Current.init(System.Windows.Application.Current.Dispatcher);
         }
 
         /// <summary>

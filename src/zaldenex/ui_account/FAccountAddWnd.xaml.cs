@@ -134,7 +134,6 @@ namespace zaldenex.ui_account
             // the typed code is written to that file under the data directory before the test
             // login.
             accData.authCode = accData.investorId + ".ac";
-            System.IO.Directory.CreateDirectory(ConfigFile.GetAppDirPath("data"));
             ConfigFile.WriteFile(System.IO.Path.Combine(ConfigFile.GetAppDirPath("data"), accData.authCode), authCode.Text.Trim());
 
             //测试账号是否正确

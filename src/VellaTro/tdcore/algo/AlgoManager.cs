@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using zaldenex.ui_algo;
+using ui_algo = zaldenex.ui_algo;
 using static VellaTro.dll.AlvofenDll;
 
 namespace VellaTro.tdcore.algo
@@ -92,78 +93,78 @@ namespace VellaTro.tdcore.algo
             {
                 AlgoType.ALGO_ORDER,new AlgoMetaData
                 {
-                    Create = (AlgoBase algo) => { return new BAlgoWnd(true, (UIBAlgo)algo); },
-                    Update = (AlgoBase algo) => { return new BAlgoWnd(false, (UIBAlgo)algo); },
-                    Look = (AlgoBase algo) => { return new BAlgoWnd((UIBAlgo)algo); },
+                    Create = (AlgoBase algo) => { return new ui_algo.BAlgoWnd(true, (UIBAlgo)algo); },
+                    Update = (AlgoBase algo) => { return new ui_algo.BAlgoWnd(false, (UIBAlgo)algo); },
+                    Look = (AlgoBase algo) => { return new ui_algo.BAlgoWnd((UIBAlgo)algo); },
                     Load = (string algoJson) => { return new UIBAlgo(algoJson); },
                     StatusType =typeof(AlvofenDll.AlgoOrderStatus),
-                    WinTitle = BAlgoWnd.WND_TITLE
+                    WinTitle = ui_algo.BAlgoWnd.WND_TITLE
                 }
             },
             {
                 AlgoType.ALGO_MOVE,new AlgoMetaData
                 {
-                    Create = (AlgoBase algo) => { return new CAlgoWnd(true, (UICAlgo)algo); },
-                    Update = (AlgoBase algo) => { return new CAlgoWnd(false, (UICAlgo)algo); },
-                    Look = (AlgoBase algo) => { return new CAlgoWnd((UICAlgo)algo); },
+                    Create = (AlgoBase algo) => { return new ui_algo.CAlgoWnd(true, (UICAlgo)algo); },
+                    Update = (AlgoBase algo) => { return new ui_algo.CAlgoWnd(false, (UICAlgo)algo); },
+                    Look = (AlgoBase algo) => { return new ui_algo.CAlgoWnd((UICAlgo)algo); },
                     Load = (string algoJson) => { return new UICAlgo(algoJson); },
                     StatusType =typeof(AlvofenDll.AlgoMoveOrderStatus),
-                    WinTitle = CAlgoWnd.WND_TITLE
+                    WinTitle = ui_algo.CAlgoWnd.WND_TITLE
                 }
             },
             {
                 AlgoType.ALGO_DLEG,new AlgoMetaData
                 {
-                    Create = (AlgoBase algo) => { return new MAlgoWnd(true, (UIMAlgo)algo); },
-                    Update = (AlgoBase algo) => { return new MAlgoWnd(false, (UIMAlgo)algo); },
-                    Look = (AlgoBase algo) => { return new MAlgoWnd((UIMAlgo)algo); },
+                    Create = (AlgoBase algo) => { return new ui_algo.MAlgoWnd(true, (UIMAlgo)algo); },
+                    Update = (AlgoBase algo) => { return new ui_algo.MAlgoWnd(false, (UIMAlgo)algo); },
+                    Look = (AlgoBase algo) => { return new ui_algo.MAlgoWnd((UIMAlgo)algo); },
                     Load = (string algoJson) => { return new UIMAlgo(algoJson); },
                     StatusType =typeof(AlvofenDll.AlgoDLegStatus),
-                    WinTitle = MAlgoWnd.WND_TITLE
+                    WinTitle = ui_algo.MAlgoWnd.WND_TITLE
                 }
             },
             {
                 AlgoType.ALGO_TREND,new AlgoMetaData
                 {
-                    Create = (AlgoBase algo) => { return new TraceAlgoWnd(true, (UITraceAlgo)algo); },
-                    Update = (AlgoBase algo) => { return new TraceAlgoWnd(false, (UITraceAlgo)algo); },
-                    Look = (AlgoBase algo) => { return new TraceAlgoWnd((UITraceAlgo)algo); },
+                    Create = (AlgoBase algo) => { return new ui_algo.TraceAlgoWnd(true, (UITraceAlgo)algo); },
+                    Update = (AlgoBase algo) => { return new ui_algo.TraceAlgoWnd(false, (UITraceAlgo)algo); },
+                    Look = (AlgoBase algo) => { return new ui_algo.TraceAlgoWnd((UITraceAlgo)algo); },
                     Load = (string algoJson) => { return new UITraceAlgo(algoJson); },
                     StatusType =typeof(AlvofenDll.TrendAlgoStatus),
-                    WinTitle = TraceAlgoWnd.WND_TITLE
+                    WinTitle = ui_algo.TraceAlgoWnd.WND_TITLE
                 }
             },
             {
                 AlgoType.ALGO_UA1,new AlgoMetaData
                 {
-                    Create = (AlgoBase algo) => { return new UAlgoWnd(true, (UIU1Algo)algo); },
-                    Update = (AlgoBase algo) => { return new UAlgoWnd(false, (UIU1Algo)algo); },
-                    Look = (AlgoBase algo) => { return new UAlgoWnd((UIU1Algo)algo); },
+                    Create = (AlgoBase algo) => { return new ui_algo.UAlgoWnd(true, (UIU1Algo)algo); },
+                    Update = (AlgoBase algo) => { return new ui_algo.UAlgoWnd(false, (UIU1Algo)algo); },
+                    Look = (AlgoBase algo) => { return new ui_algo.UAlgoWnd((UIU1Algo)algo); },
                     Load = (string algoJson) => { return new UIU1Algo(algoJson); },
                     StatusType =typeof(AlvofenDll.TrendAlgoEXStatus),
-                    WinTitle = UAlgoWnd.WND_TITLE
+                    WinTitle = ui_algo.UAlgoWnd.WND_TITLE
                 }
             },
             {
                 AlgoType.ALGO_UA3,new AlgoMetaData
                 {
-                    Create = (AlgoBase algo) => { return new UA3AlgoWnd(true, (UIMUA3Algo)algo); },
-                    Update = (AlgoBase algo) => { return new UA3AlgoWnd(false, (UIMUA3Algo)algo); },
-                    Look = (AlgoBase algo) => { return new UA3AlgoWnd((UIMUA3Algo)algo); },
+                    Create = (AlgoBase algo) => { return new ui_algo.UA3AlgoWnd(true, (UIMUA3Algo)algo); },
+                    Update = (AlgoBase algo) => { return new ui_algo.UA3AlgoWnd(false, (UIMUA3Algo)algo); },
+                    Look = (AlgoBase algo) => { return new ui_algo.UA3AlgoWnd((UIMUA3Algo)algo); },
                     Load = (string algoJson) => { return new UIMUA3Algo(algoJson); },
                     StatusType =typeof(AlvofenDll.TrendAlgoA3Status),
-                    WinTitle = UA3AlgoWnd.WND_TITLE
+                    WinTitle = ui_algo.UA3AlgoWnd.WND_TITLE
                 }
             },
             {
                 AlgoType.ALGO_SHIKAR,new AlgoMetaData
                 {
-                    Create = (AlgoBase algo) => { return new QDAlgoWnd(true, (UIShikarAlgo)algo); },
-                    Update = (AlgoBase algo) => { return new QDAlgoWnd(false, (UIShikarAlgo)algo); },
-                    Look = (AlgoBase algo) => { return new QDAlgoWnd((UIShikarAlgo)algo); },
+                    Create = (AlgoBase algo) => { return new ui_algo.QDAlgoWnd(true, (UIShikarAlgo)algo); },
+                    Update = (AlgoBase algo) => { return new ui_algo.QDAlgoWnd(false, (UIShikarAlgo)algo); },
+                    Look = (AlgoBase algo) => { return new ui_algo.QDAlgoWnd((UIShikarAlgo)algo); },
                     Load = (string algoJson) => { return new UIShikarAlgo(algoJson); },
                     StatusType =typeof(AlvofenDll.ShikarAlgoStatus),
-                    WinTitle = QDAlgoWnd.WND_TITLE
+                    WinTitle = ui_algo.QDAlgoWnd.WND_TITLE
                 }
             },
 
