@@ -2,10 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using VellaTro.configure;
 using VellaTro.dll;
 using VellaTro.tdcore;
+using VellaTro.utility;
 using Xunit;
 using zaldenex.core;
 
@@ -401,6 +403,23 @@ namespace zaldenex.Tests
                 else
                     File.WriteAllText(path, kept);
             }
+        }
+
+        [Fact]
+        public void ErrorInfoIsReadInTheOrderTheSendBufferWritesIt()
+        {
+            var send = new SendMsgBuffer(256);
+            send.WriteInt((int)ZfcientDll.ErrorID.ERR_NOT_EXIST_ROOM);
+            send.WriteString("房间不存在");
+            byte[] bytes = new byte[send.DataSize];
+            Marshal.Copy(send.Addr, bytes, 0, bytes.Length);
+
+            var error = new ZfcientDll.ErrorInfo(new RecvMsgBuffer(bytes, 0));
+
+            Assert.Equal(105, error.ErrNo);
+            Assert.Equal("房间不存在", error.ErrMsg);
+            Assert.True(error.IsError);
+            Assert.Throws<IndexOutOfRangeException>(() => new ZfcientDll.ErrorInfo(new RecvMsgBuffer(bytes.Take(6).ToArray(), 0)));
         }
     }
 }
