@@ -64,7 +64,7 @@ namespace VellaTro.utility
         /// <summary>
         /// An ObservableCollection whose whole content can be replaced with one Reset notice.
         /// </summary>
-        private class RowCollection : ObservableCollection<TreeTableRow>
+        private class RowCollection : ObservableCollection<object>
         {
             public void ResetTo(List<TreeTableRow> rows)
             {
@@ -86,9 +86,10 @@ namespace VellaTro.utility
         private bool m_dirty = false;
 
         /// <summary>
-        /// The visible rows.
+        /// The visible rows; typed object so a DataGrid that generates its columns takes them
+        /// from the rows' own type.
         /// </summary>
-        public ObservableCollection<TreeTableRow> Source
+        public ObservableCollection<object> Source
         {
             get
             {
