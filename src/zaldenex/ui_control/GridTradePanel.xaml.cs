@@ -190,10 +190,11 @@ namespace zaldenex.ui_control
         private int GetRowNo(double price)
         {
             // Rows count down from the upper limit: end 4000, step 2, price 3990 gives (4000 -
-            // 3990) / 2 = 5. The int cast truncates toward zero, and a NaN price gives -1.
+            // 3990) / 2 = 5, rounded to the nearest row against floating-point error (IF's
+            // 0.2 tick gives 4.999..); a NaN price gives -1.
             if (!double.IsNaN(price))
             {
-                return (int)((_endPrice - price) / _step);
+                return (int)Math.Round((_endPrice - price) / _step);
             }
             return -1;
         }
