@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Extended.Wpf.Toolkit package (not served by the package registry here): the
- * IntegerUpDown spinner the price ladder uses (its Value, 1 at first). A text box holds the
- * value; the ▲▼ buttons step it by one.
+ * IntegerUpDown spinner the price ladder uses (its Value, null at first as in the package). A
+ * text box holds the value and sets it as the user types; the ▲▼ buttons step it by one.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -16,7 +16,7 @@ namespace Xceed.Wpf.Toolkit
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             "Value", typeof(int?), typeof(IntegerUpDown),
-            new FrameworkPropertyMetadata(1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
 
         private readonly TextBox _text = new TextBox { VerticalContentAlignment = VerticalAlignment.Center };
 
@@ -46,6 +46,7 @@ namespace Xceed.Wpf.Toolkit
 
             _text.Text = Value.ToString();
             _text.LostFocus += (s, e) => Commit();
+            _text.TextChanged += (s, e) => { int v; if (int.TryParse(_text.Text.Trim(), out v)) Value = v; };
         }
 
         private void Step(int delta)
