@@ -18,7 +18,9 @@
  *   instrument's last price in alvofen.dat; a sell when at or below it. Otherwise it stays open
  *   (quotes never move, so it stays open until cancelled). Non-limit price types take their price
  *   from the quote: 对手价/市价 the ask (buy) or bid (sell), 最新价 the last, 排队价 the bid (buy) or
- *   ask (sell). A fill sends order (status 8), trade, position, position-detail and asset updates.
+ *   ask (sell), each plus priceValue ticks (up for a buy, down for a sell). A fill sends order
+ *   (status 8), trade, position and asset updates; the account builds today's lots from the
+ *   trades, and a login sends the lots carried from an earlier day as position details.
  *   Closes go first-in first-out over the open details; SHFE/INE separate today (offset 2) from
  *   older positions (offset 1), other exchanges close older first and then today.
  * - Order status codes are those of VellaTro.dll.OrderStatus: 5 accepted, 6 cancelled, 8 filled.
@@ -1073,6 +1075,12 @@ void openAccount(const char *accId)
         if (acc->d.investorId[0] && acc->d.password[0]) {
             acc->loggedIn = 1;
             reportStatus(acc, LOGON_TRADE, 0, "登录成功");
+            /* the open lots carried from an earlier day; the account builds today's from the trades */
+            for (int i = 0; i < acc->nDetails && cb_positionDetail; i++) {
+                if (acc->details[i].today || acc->details[i].d.volume <= 0) continue;
+                PositionDetailData pd = acc->details[i].d;
+                cb_positionDetail(acc->d.id, &pd);
+            }
             sendAsset(acc);
         } else {
             reportStatus(acc, LOGON_FAIL, 3, "账号或密码为空");
@@ -1793,10 +1801,11 @@ static double commissionOf(Inst *in, double price, int vol)
 static double orderPrice(Inst *in, int priceType, double priceValue, int isBuy)
 {
     if (priceType == 0 || !in->hasQuote) return priceValue;
+    double ticks = (isBuy ? priceValue : -priceValue) * in->d.priceTick;
     switch (priceType) {
-    case 1: case 2: return isBuy ? in->q.AskPrice1 : in->q.BidPrice1;  /* 对手价, 市价 */
-    case 3: return in->q.LastPrice;                                     /* 最新价 */
-    case 4: return isBuy ? in->q.BidPrice1 : in->q.AskPrice1;          /* 排队价 */
+    case 1: case 2: return (isBuy ? in->q.AskPrice1 : in->q.BidPrice1) + ticks;  /* 对手价, 市价 */
+    case 3: return in->q.LastPrice + ticks;                                     /* 最新价 */
+    case 4: return (isBuy ? in->q.BidPrice1 : in->q.AskPrice1) + ticks;          /* 排队价 */
     default: return priceValue;
     }
 }
@@ -1815,10 +1824,6 @@ static void addDetail(Account *acc, TradeData *t, int isLong)
     d->d.volume = t->vol;
     d->d.price = t->price;
     d->today = 1;
-    if (cb_positionDetail) {
-        PositionDetailData pd = d->d;
-        cb_positionDetail(acc->d.id, &pd);
-    }
 }
 
 /* Older (not today's) open details, no callbacks: the account is not reported yet. */
@@ -1859,10 +1864,6 @@ static double closeDetails(Account *acc, const char *code, int isLong, int vol, 
             d->d.closeVol += take;
             vol -= take;
             profit += (price - d->d.price) * take * mult * (isLong ? 1 : -1);
-            if (cb_positionDetail) {
-                PositionDetailData pd = d->d;
-                cb_positionDetail(acc->d.id, &pd);
-            }
         }
     }
     return profit;

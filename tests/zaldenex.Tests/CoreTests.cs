@@ -98,6 +98,7 @@ namespace zaldenex.Tests
     {
         private static readonly AlvofenDll.UpdateOrderCallBack s_orderCallBack = OnOrder;
         private static readonly AlvofenDll.UpdateTradeCallBack s_tradeCallBack = OnTrade;
+        private static readonly AlvofenDll.UpdatePositionDetailCallBack s_detailCallBack = OnDetail;
         private static Exception s_callbackError;
         private static int s_seq;
 
@@ -112,6 +113,7 @@ namespace zaldenex.Tests
             _watchlist = File.Exists(_watchlistPath) ? File.ReadAllText(_watchlistPath) : null;
             AlvofenDll.regAccountOrderUpdate(s_orderCallBack);
             AlvofenDll.regAccountTradeUpdate(s_tradeCallBack);
+            AlvofenDll.regAccountPositionDetailUpdate(s_detailCallBack);
         }
 
         public void Dispose()
@@ -153,23 +155,33 @@ namespace zaldenex.Tests
             }
         }
 
+        /// <summary>SystemEvent.asyncUpdatePositionDetail without its post.</summary>
+        private static void OnDetail(string accId, ref AlvofenDll.PositionDetailData item)
+        {
+            var inst = SystemData.Current.findInst(item.code);
+            if (inst != null)
+                SystemEvent.Current.accountPositionDetailListener.execute(accId, new OrgPositionDetailData(ref item, inst));
+        }
+
         /// <summary>
         /// A logged-in account of the engine, held by SystemData as the add-account flow holds it
-        /// and listening to its order and trade reports as its LoadOrder / LoadTrade register it.
+        /// and listening to its order, trade and position-detail reports as its LoadOrder /
+        /// LoadTrade / LoadPosition register them, before it logs in as at the program's start.
         /// </summary>
-        private static FutTradeAccount Account()
+        private static FutTradeAccount Account(string investorId = null)
         {
             var data = new AlvofenDll.AccountData
             {
-                investorId = "core" + Environment.ProcessId % 10000 + "x" + Interlocked.Increment(ref s_seq),
+                investorId = investorId ?? "core" + Environment.ProcessId % 10000 + "x" + Interlocked.Increment(ref s_seq),
                 password = "1", brokerNo = "coretest", brokerName = "测试期货",
                 accountType = "CTP", accountTypeName = "CTP", tradeAddress = "tcp://127.0.0.1:1", authCode = "", appID = ""
             };
             Assert.True(AlvofenDll.addAccount(ref data));
-            AlvofenDll.openAccount(data.id);
             var acc = SystemData.Current.AddAccountData(ref data);
             SystemEvent.Current.accountOrderListener.registry(acc.AccountId, (id, o) => acc.UpdateOrder(o));
             SystemEvent.Current.accountTradeListener.registry(acc.AccountId, (id, t) => acc.UpdateTrade(t));
+            SystemEvent.Current.accountPositionDetailListener.registry(acc.AccountId, (id, d) => acc.UpdatePositionDetail(d));
+            AlvofenDll.openAccount(data.id);
             return acc;
         }
 
@@ -181,13 +193,14 @@ namespace zaldenex.Tests
         }
 
         /// <summary>The order record as the order panel fills it (SubmitPanel.submitOrder).</summary>
-        private static long Submit(FutTradeAccount acc, string code, double price, int vol, bool isBuy, OrderOffset offset)
+        private static long Submit(FutTradeAccount acc, string code, double price, int vol, bool isBuy, OrderOffset offset,
+            ORDER_PRICE_TYPE type = ORDER_PRICE_TYPE.LIMIT_PRICE)
         {
             var inst = SystemData.Current.findInst(code);
             var order = new AlvofenDll.SubmitOrderData
             {
                 accId = acc.AccountId, srcId = 0, exchId = inst == null ? 1 : inst.exchId, code = code,
-                priceType = (byte)ORDER_PRICE_TYPE.LIMIT_PRICE, priceValue = price, vol = vol,
+                priceType = (byte)type, priceValue = price, vol = vol,
                 isBuy = (byte)(isBuy ? 1 : 0), offset = (byte)offset
             };
             return AlvofenDll.sendOrderWithTimeout(ref order, 0);
@@ -222,7 +235,7 @@ namespace zaldenex.Tests
             var gold = SystemData.Current.findInst("au2606");
             Assert.Equal(2, gold.dotLen);
             Assert.Equal("SHFE", gold.exchName);
-            Assert.Contains("20260408", OptionPool.Current.GetExpireDate("m2605"));
+            Assert.Contains("20290408", OptionPool.Current.GetExpireDate("m2605"));
 
             Assert.Same(_start.Strategies.Account, SystemData.Current.findAccountData(_start.Strategies.Account.AccountId));
         }
@@ -342,6 +355,32 @@ namespace zaldenex.Tests
             Assert.Equal(id, trade.orderId);
             Assert.Equal(2, trade.vol);
             Assert.Equal(2, acc.FindPositionDetail("rb2605")[1].Sum(d => d.Position));
+        }
+
+        [Fact]
+        public void OpponentPricePlusTicksGoesThatManyTicksThroughTheAskOrBid()
+        {
+            // IF2601: last 3921.4, tick 0.2, so ask 3921.6 and bid 3921.2; the panel sends 2 ticks
+            var acc = Account();
+            Submit(acc, "IF2601", 2, 1, true, OrderOffset.OPEN, ORDER_PRICE_TYPE.ASK_PRICE);
+            Submit(acc, "IF2601", 2, 1, false, OrderOffset.OPEN, ORDER_PRICE_TYPE.ASK_PRICE);
+
+            Assert.Equal(new[] { 3920.8, 3922.0 }, acc.TradeList.Select(t => Math.Round(t.price, 6)).OrderBy(p => p));
+        }
+
+        [Fact]
+        public void LoginBringsTheCarriedLotsOnceAndTheTradesTodaysLots()
+        {
+            // alvofen.dat carries 1 long m2605 lot at 2970 for coretest.carried (DCE: older lots close first)
+            var acc = Account("carried");
+            Assert.Equal(new[] { 1 }, acc.FindPositionDetail("m2605")[1].Select(d => d.Position));
+
+            Submit(acc, "m2605", 2985, 2, true, OrderOffset.OPEN);
+            Assert.Equal(new[] { 1, 2 }, acc.FindPositionDetail("m2605")[1].Select(d => d.Position));
+
+            Submit(acc, "m2605", 2985, 3, false, OrderOffset.CLOSE);
+            Assert.Empty(acc.FindPositionDetail("m2605")[1]);
+            Assert.Empty(acc.FindPositionDetail("m2605")[0]);
         }
 
         [Fact]

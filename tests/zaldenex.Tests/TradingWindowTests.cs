@@ -205,12 +205,40 @@ namespace zaldenex.Tests
             // What the option T table lists: the underlyings, their expiry dates, the call and
             // put of each strike (m_o in alvofen.dat).
             Assert.Contains("m2605", OptionPool.Current.GetUnderlyCollection());
-            Assert.Equal(new[] { "20260408" }, OptionPool.Current.GetExpireDate("m2605"));
+            Assert.Equal(new[] { "20290408" }, OptionPool.Current.GetExpireDate("m2605"));
 
-            var strike = OptionPool.Current.GetExpireDateOption("m2605", "20260408").OptionMap.Single();
+            var strike = OptionPool.Current.GetExpireDateOption("m2605", "20290408").OptionMap.Single();
             Assert.Equal(3000, strike.Key);
             Assert.Equal("m2605-C-3000", strike.Value.Call.code);
             Assert.Equal("m2605-P-3000", strike.Value.Put.code);
+        }
+
+        [Fact]
+        public void ImpliedVolOfTheChainRepricesTheQuoteUnderBlack76()
+        {
+            // As the T table (OptionMarketDataWnd.UIOptionTItemData) calls the engine: whole days to
+            // the expiry over 365, rate 0.032, the call's and the underlying's last prices.
+            string expiry = OptionPool.Current.GetExpireDate("m2605").Single();
+            var strike = OptionPool.Current.GetExpireDateOption("m2605", expiry).OptionMap.Single();
+            double t = DateTime.ParseExact(expiry, "yyyyMMdd", null).Subtract(DateTime.Now).Days / 365d, k = strike.Key;
+            var call = new AlvofenDll.CThostFtdcDepthMarketDataField();
+            var und = new AlvofenDll.CThostFtdcDepthMarketDataField();
+            Assert.Equal(1, AlvofenDll.qryMarketData(strike.Value.Call.code, ref call));
+            Assert.Equal(1, AlvofenDll.qryMarketData("m2605", ref und));
+
+            double vol = AlvofenDll.calcCallImpVol(call.LastPrice, und.LastPrice, k, t, 0.032), f = und.LastPrice;
+
+            Assert.True(vol > 0);
+            double sd = vol * Math.Sqrt(t), d1 = (Math.Log(f / k) + sd * sd / 2) / sd;
+            Assert.Equal(call.LastPrice, Math.Exp(-0.032 * t) * (f * Cdf(d1) - k * Cdf(d1 - sd)), 2);
+        }
+
+        /// <summary>The standard normal distribution (Zelen and Severo, error under 1e-7).</summary>
+        private static double Cdf(double x)
+        {
+            double t = 1 / (1 + 0.2316419 * Math.Abs(x));
+            double p = Math.Exp(-x * x / 2) / Math.Sqrt(2 * Math.PI) * t * (0.319381530 + t * (-0.356563782 + t * (1.781477937 + t * (-1.821255978 + t * 1.330274429))));
+            return x >= 0 ? 1 - p : p;
         }
 
         [Fact]
