@@ -216,6 +216,15 @@ namespace zaldenex
         }
 
         /// <summary>
+        /// The program ends with the main window, with the windows it opened without an owner.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            Application.Current.Shutdown();
+        }
+
+        /// <summary>
         /// Mirrors a child window's minimize or restore onto this window. Other states, such as
         /// maximized, are ignored.
         /// </summary>

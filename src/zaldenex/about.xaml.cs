@@ -35,7 +35,7 @@ namespace zaldenex
         {
             // Starts the link through the shell so the default handler opens it; marking the event
             // handled stops WPF from navigating by itself.
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(OpenMainPage.NavigateUri.ToString()));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(OpenMainPage.NavigateUri.ToString()) { UseShellExecute = true });
             e.Handled = true;
         }
       

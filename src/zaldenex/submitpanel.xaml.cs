@@ -265,6 +265,10 @@ namespace zaldenex
         private void btCloseAllPos_Click(object sender, RoutedEventArgs e)
         {
             //平仓
+            if (!ConfirmParam.Current.Confirm(ConfirmType.POSITION_CLOSE))
+            {
+                return;
+            }
             AlvofenDll.closeAllPosition(m_accId, m_strategyId);
         }
 

@@ -400,7 +400,7 @@ namespace zaldenex.Tests
         }
 
         [Fact]
-        public void EditingASyncRuleKeepsTheStoredRulesOnState()
+        public void SavingASyncRuleSwitchesTheStoredRuleAsItsEnabledBoxSays()
         {
             var manager = new SyncPositionConfigManager();
             Func<double, SyncPositionConfig> model = rate => new SyncPositionConfig
@@ -410,19 +410,23 @@ namespace zaldenex.Tests
             };
             var first = model(1);
             Assert.True(manager.Update(first));
-            first.Start();
             try
             {
-                // SyncSettingWnd hands over a new object, always off
+                // SyncSettingWnd hands over a new object with 启用 as ticked
                 var edit = model(2);
                 edit.MasterAccountID = first.MasterAccountID;
                 edit.SyncAccountID = first.SyncAccountID;
+                edit.IsEnabled = true;
                 Assert.True(manager.Update(edit));
 
                 var stored = StoredSync(first.Id);
                 Assert.True(stored.IsEnabled);
                 Assert.Equal(2, stored.SyncRate);
                 Assert.Same(first, manager.ConfigList.Single());
+
+                edit.IsEnabled = false;
+                Assert.True(manager.Update(edit));
+                Assert.False(StoredSync(first.Id).IsEnabled);
             }
             finally
             {

@@ -368,6 +368,15 @@ namespace zaldenex.Tests
         }
 
         [Fact]
+        public void SoundAskedForAfterThePlayerStoppedIsDropped()
+        {
+            // AppCore.OnExit stops the player before the accounts' disconnect reports ask for theirs
+            var player = new SoundPlayer();
+            player.Stop();
+            player.Player(AppDomain.CurrentDomain.BaseDirectory + "sound/disconnected");
+        }
+
+        [Fact]
         public void NightSessionBelongsToTheNextTradingDayPastHolidaysAndWeekends()
         {
             var holiday = SystemData.Current.HolidayPool;

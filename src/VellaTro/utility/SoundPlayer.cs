@@ -45,11 +45,16 @@ namespace VellaTro.utility
 
         public void Player(string path)
         {
-            // Paths are dropped, not queued, while the sound setting is off. After Stop, Add
-            // throws InvalidOperationException back to the caller.
+            // Paths are dropped, not queued, while the sound setting is off or after Stop.
             if (ConfirmParam.Current.IsEnabled(ConfirmType.SOUND_CONFIRM))
             {
-                m_playQueue.Add(path);
+                try
+                {
+                    m_playQueue.Add(path);
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
         }
 

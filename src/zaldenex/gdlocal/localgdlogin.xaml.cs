@@ -111,7 +111,7 @@ namespace zaldenex.gdlocal {
             // An empty NavigateUri falls back to a contact message instead of opening a process.
             if ((String.IsNullOrEmpty(PhoneRegistry.NavigateUri.ToString().Trim()) == false))
             {
-                System.Diagnostics.Process.Start(new ProcessStartInfo(PhoneRegistry.NavigateUri.ToString()));
+                System.Diagnostics.Process.Start(new ProcessStartInfo(PhoneRegistry.NavigateUri.ToString()) { UseShellExecute = true });
             }
             else
             {
@@ -123,7 +123,7 @@ namespace zaldenex.gdlocal {
         private void ResetPassword_RequestNavigate(object sender, RequestNavigateEventArgs e) {
             if ((String.IsNullOrEmpty(ResetPassword.NavigateUri.ToString().Trim()) == false))
             {
-                System.Diagnostics.Process.Start(new ProcessStartInfo(ResetPassword.NavigateUri.ToString()));
+                System.Diagnostics.Process.Start(new ProcessStartInfo(ResetPassword.NavigateUri.ToString()) { UseShellExecute = true });
             }
             else
             {

@@ -256,7 +256,7 @@ namespace zaldenex.tradecpsys
 
         private void ExportSignalOrder_Click(object sender, RoutedEventArgs e)
         {
-
+            SignalTable.Export();
         }
 
 

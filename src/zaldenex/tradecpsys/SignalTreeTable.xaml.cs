@@ -116,6 +116,26 @@ namespace zaldenex.tradecpsys
             m_signalList.Add(record);
         }
 
+        /// <summary>
+        /// 导出: each signal row followed by its order rows, in the header's columns (raw values).
+        /// </summary>
+        public void Export()
+        {
+            var grid = new DataGrid { AutoGenerateColumns = false };
+            foreach (var col in "时间:SignalTime,账户:TradeAccountNick,合约:InstrumentCode,买入:IsBuy,开平:Offset,手数:Volume,价格:PriceValue,价格类型:PriceType,反向:IsReversed,本地单号:OrderId,状态:Status,成交:TradedVol,更新时间:UpdateTime".Split(','))
+            {
+                grid.Columns.Add(new DataGridTextColumn { Header = col.Split(':')[0], Binding = new Binding(col.Split(':')[1]) });
+            }
+            var rows = new List<SignalOrderUIRecord>();
+            foreach (var item in m_signalList)
+            {
+                rows.Add(item);
+                rows.AddRange(item.Children);
+            }
+            grid.ItemsSource = rows;
+            VellaTro.utility.Helper.exportFile(grid);
+        }
+
         private Dictionary<string, SignalOrderUIRecord> m_signalDict = new Dictionary<string, SignalOrderUIRecord>();
         private ObservableCollection<SignalOrderUIRecord> m_signalList = new ObservableCollection<SignalOrderUIRecord>();
     }

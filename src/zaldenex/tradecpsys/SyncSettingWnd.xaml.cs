@@ -59,6 +59,7 @@ namespace zaldenex.tradecpsys
             }
             SyncPeriod.Text = syncConfig.SyncPeriod.ToString();
             EnabledTimeSyn.IsChecked = syncConfig.SyncPeriodEnabled;
+            EnabledCheckBox.IsChecked = syncConfig.IsEnabled;
             SyncRate.Text = syncConfig.SyncRate.ToString();
             ExecPriceTypeList.SelectedPriceType = (OrderPriceType)syncConfig.ExecPriceType;
             // A stored tick outside -5 to 5 gives an index outside the list.
@@ -108,6 +109,7 @@ namespace zaldenex.tradecpsys
             // does not range-check them.
             config.SyncPeriod = Helper.toInt(SyncPeriod.Text.Trim());
             config.SyncPeriodEnabled = EnabledTimeSyn.IsChecked.GetValueOrDefault();
+            config.IsEnabled = EnabledCheckBox.IsChecked.GetValueOrDefault();
             config.SyncRate = Helper.toDouble(SyncRate.Text.Trim());
             config.ExecPriceType = (int)ExecPriceTypeList.SelectedPriceType;
             // Inverse of the mapping used when loading, e.g. index 7 saves as +2 ticks.

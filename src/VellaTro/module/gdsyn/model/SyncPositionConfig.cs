@@ -445,9 +445,10 @@ namespace VellaTro.module.gdsyn.model
             });
         }
         /// <summary>
-        /// A rule with the same master and follower is updated in place, saved and re-timed, with
-        /// no loop check. A new pair is refused with false when IsLoopBind hits; otherwise it is
-        /// added to both lists, saved, and its timer is armed.
+        /// A rule with the same master and follower is updated in place, switched on or off as
+        /// spModel.IsEnabled says (its Start/Stop), saved and re-timed, with no loop check. A new
+        /// pair is refused with false when IsLoopBind hits; otherwise it is added to both lists,
+        /// saved, and its timer is armed.
         /// </summary>
         public bool Update(SyncPositionConfig spModel)
         {
@@ -457,6 +458,10 @@ namespace VellaTro.module.gdsyn.model
                     && i.SyncAccountID.Equals(spModel.SyncAccountID))
                 {
                     i.CopyFrom(spModel);
+                    if (spModel.IsEnabled)
+                        i.Start();
+                    else
+                        i.Stop();
                     SyncPositionConfigTable.Insert(i);
                     i.InitTimeTask();
                     return true;
