@@ -520,6 +520,9 @@ namespace zaldenex
                             Helper.SafeExec(() =>
                             {
                                 IntPtr res = AlvofenDll.updateCTPLoginPassword(accData.AccountId, wnd.OldPassword, wnd.NewPassword);
+                                // The edit form fills its password from the account, so it takes the new one.
+                                if (res != IntPtr.Zero && Helper.ConvertError(res).errId == 0)
+                                    accData.Password = wnd.NewPassword;
                                 wnd.ShowResult(res);
                             });
                         }

@@ -10,7 +10,12 @@
  *   takes the positions carried from an earlier day that alvofen.dat's 'Y' records give its id
  *   (code, side, volume, open price); every other position is opened today. openAccount
  *   reports status 1 (connected) and then 2 (logged in) through the account-status callback. Any
- *   non-empty investor id and password log in; the login test refuses empty ones.
+ *   non-empty investor id and password log in; the login test refuses empty ones and answers a
+ *   first login (password equal to the investor id) with 140, or 10006 for the ZFT counter (7).
+ * - The accounts are also kept in alvofen.acc beside alvofen.dat, read at initEngine and written
+ *   when they change after it: one line each, the AccountData strings, character, counter type
+ *   and funds password split by '|'. A new account's funds password is its trading password.
+ * - startMarket pushes the subscribed quotes only when setMarketAddress gave a tcp://host:port.
  * - Orders: a send is refused (returns 0, nothing recorded) when the account is unknown or not
  *   logged in, the instrument unknown, the volume or price not positive, or a close exceeds the
  *   position that can still be closed. Otherwise the order gets an id and is accepted (status 5).
@@ -27,7 +32,7 @@
  *   with. Algo status codes: 0 ready, 1 running, 2 paused, 3 cancelled, 4 ended. Strategy status
  *   codes: 0 stopped, 1 running, 2 deleted.
  * - Every callback fires synchronously on the calling thread, under one recursive lock.
- * - Everything lives in memory and is gone after releaseEngine or the end of the process; the
+ * - Everything else lives in memory and is gone after releaseEngine or the end of the process; the
  *   history queries give today's data for today's date (or day 0) and nothing for other days.
  *   qrySettlementInfo gives today's statement in the CTP text layout (summary from the asset,
  *   the day's trades, the positions) and an empty one for any other day; error 1 for an unknown
@@ -455,6 +460,7 @@ typedef struct {
 
 typedef struct {
     AccountData d;
+    char moneyPwd[64];
     int loggedIn;
     double deposit;
     double withdraw;
@@ -514,6 +520,8 @@ static Strategy *g_st; static int g_nSt, g_capSt;
 static RiskTrigger *g_risk; static int g_nRisk, g_capRisk;
 static SyncTask *g_sync; static int g_nSync, g_capSync;
 static char **g_black; static int g_nBlack, g_capBlack;
+static char g_marketAddr[512];
+static int g_accFile;  /* alvofen.acc: 0 not read yet, 1 being read, 2 read (changes are written) */
 static int64_t g_orderSeq = 1000, g_tradeSeq = 5000, g_algoSeq = 100, g_stSeq = 10000, g_serialSeq = 1;
 static __thread ErrorInfo t_err;
 
@@ -744,9 +752,12 @@ static void loadData(void)
 
 /* ---------------------------------------------------------------- engine */
 
+static void loadAccounts(void);
+
 int initEngine(void)
 {
     lock();
+    loadAccounts();
     int ok = g_nInst > 0;
     unlock();
     return ok;
@@ -774,6 +785,8 @@ void releaseEngine(void)
     cb_accountStatus = NULL; cb_asset = NULL; cb_position = NULL; cb_positionDetail = NULL;
     cb_order = NULL; cb_trade = NULL; cb_market = NULL; cb_commission = NULL; cb_margin = NULL;
     cb_algoStatus = NULL; cb_cancelTimes = NULL; cb_riskLog = NULL; cb_gridStatus = NULL; cb_stStatus = NULL;
+    g_marketAddr[0] = 0;
+    g_accFile = 0;
     g_loaded = 0;   /* the next call reads alvofen.dat again */
     unlock();
 }
@@ -899,10 +912,19 @@ int subscribe(const char *code, int type)
     return ret;
 }
 
-/* subscribeMode bits: 1 futures, 2 combinations, 4 options; the subscribed quotes go out again */
+/* subscribeMode bits: 1 futures, 2 combinations, 4 options; the subscribed quotes go out again,
+ * only with a market address of the tcp://host:port form */
 void startMarket(int subscribeMode)
 {
+    char host[256];
+    int port = 0;
     lock();
+    if (sscanf(g_marketAddr, "tcp://%255[^:/]:%d", host, &port) != 2 || port <= 0) {
+        fprintf(stderr, "alvofen stand-in: no market address (tcp://host:port) set: '%s'\n", g_marketAddr);
+        unlock();
+        return;
+    }
+    fprintf(stderr, "alvofen stand-in: market data from %s\n", g_marketAddr);
     for (int i = 0; i < g_nInst; i++) {
         Inst *in = &g_inst[i];
         int bit = in->d.productType == 1 ? 1 : in->d.productType == 3 ? 2 : 4;
@@ -911,10 +933,12 @@ void startMarket(int subscribeMode)
     unlock();
 }
 
-/* No feed lies behind the stand-in: the quotes come from alvofen.dat whatever the address. */
+/* No feed lies behind the stand-in: the quotes come from alvofen.dat; startMarket checks the address. */
 void setMarketAddress(const char *address)
 {
-    (void)address;
+    lock();
+    COPY(g_marketAddr, address);
+    unlock();
 }
 
 const char *getExchName(int exchId)
@@ -1023,6 +1047,27 @@ int qryAccount(AccountCallBack cb)
 
 static void carryPositions(Account *acc);
 
+static void accPath(char *path, size_t size)
+{
+    dataPath(path, size);
+    strcpy(path + strlen(path) - 3, "acc");   /* alvofen.dat -> alvofen.acc */
+}
+
+static void saveAccounts(void)
+{
+    char path[1024];
+    accPath(path, sizeof(path));
+    FILE *fp = g_accFile == 2 ? fopen(path, "w") : NULL;
+    if (!fp) return;
+    for (int i = 0; i < g_nAcc; i++) {
+        AccountData *d = &g_acc[i]->d;
+        fprintf(fp, "%s|%s|%s|%s|%s|%s|%s|%s|%s|%s|%d|%d|%s\n", d->nick, d->investorId, d->password, d->brokerNo,
+                d->brokerName, d->accountType, d->accountTypeName, d->tradeAddress, d->authCode, d->appID,
+                d->character, d->counterType, g_acc[i]->moneyPwd);
+    }
+    fclose(fp);
+}
+
 /* A new account takes the positions alvofen.dat carries for its id from an earlier day. */
 int addAccount(AccountData *a)
 {
@@ -1036,22 +1081,54 @@ int addAccount(AccountData *a)
         Account *acc = calloc(1, sizeof(Account));
         COPY(a->id, id);
         acc->d = *a;
+        COPY(acc->moneyPwd, a->password);
         acc->bankBalance = g_bankBalance;
         GROW(g_acc, g_nAcc, g_capAcc);
         g_acc[g_nAcc++] = acc;
         carryPositions(acc);
         ok = 1;
+        saveAccounts();
     }
     unlock();
     return ok;
 }
 
+/* The accounts of alvofen.acc that the engine does not hold yet (none after a first read). */
+static void loadAccounts(void)
+{
+    char path[1024], line[2048];
+    char *f[16];
+    accPath(path, sizeof(path));
+    FILE *fp = fopen(path, "r");
+    g_accFile = 1;
+    while (fp && fgets(line, sizeof(line), fp)) {
+        line[strcspn(line, "\r\n")] = 0;
+        if (split(line, f, 16) < 13) continue;
+        AccountData d;
+        memset(&d, 0, sizeof(d));
+        COPY(d.nick, f[0]); COPY(d.investorId, f[1]); COPY(d.password, f[2]); COPY(d.brokerNo, f[3]);
+        COPY(d.brokerName, f[4]); COPY(d.accountType, f[5]); COPY(d.accountTypeName, f[6]);
+        COPY(d.tradeAddress, f[7]); COPY(d.authCode, f[8]); COPY(d.appID, f[9]);
+        d.character = (unsigned char)atoi(f[10]);
+        d.counterType = atoi(f[11]);
+        if (addAccount(&d)) COPY(findAcc(d.id)->moneyPwd, f[12]);
+    }
+    g_accFile = 2;
+    if (fp) fclose(fp);
+}
+
+/* The form's data replaces the account's; the engine's login status stays. */
 int updateAccount(AccountData *a)
 {
     if (!a) return 0;
     lock();
     Account *acc = findAcc(a->id);
-    if (acc) acc->d = *a;
+    if (acc) {
+        int status = acc->d.status;
+        acc->d = *a;
+        acc->d.status = status;
+        saveAccounts();
+    }
     unlock();
     return acc != NULL;
 }
@@ -1100,6 +1177,7 @@ void removeAccount(const char *accId)
             freeAccount(g_acc[i]);
             memmove(&g_acc[i], &g_acc[i + 1], sizeof(Account *) * (size_t)(g_nAcc - i - 1));
             g_nAcc--;
+            saveAccounts();
             break;
         }
     }
@@ -1115,6 +1193,7 @@ void *startTradeLoginTest(AccountData *a, TestCallBack cb, int timeoutSec)
     if (cb) {
         if (!test->investorId[0]) cb(1, "交易账号为空");
         else if (!test->password[0]) cb(2, "密码为空");
+        else if (strcmp(test->password, test->investorId) == 0) cb(test->counterType == 7 ? 10006 : 140, "首次登录，请修改密码");
         else cb(0, "登录成功");
     }
     return test;
@@ -1146,21 +1225,26 @@ ErrorInfo *updateCTPLoginPassword(const char *accId, const char *oldPwd, const c
     else if (!newPwd || !newPwd[0]) e = result(3, "新密码为空");
     else {
         COPY(acc->d.password, newPwd);
+        saveAccounts();
         e = result(0, "");
     }
     unlock();
     return e;
 }
 
-/* The stand-in keeps no separate money password: any old one is taken. */
 ErrorInfo *updateCTPMoneyPassword(const char *accId, const char *oldPwd, const char *newPwd)
 {
-    (void)oldPwd;
     lock();
     ErrorInfo *e;
-    if (!findAcc(accId)) e = result(1, "账户不存在");
+    Account *acc = findAcc(accId);
+    if (!acc) e = result(1, "账户不存在");
+    else if (strcmp(acc->moneyPwd, oldPwd ? oldPwd : "") != 0) e = result(2, "原资金密码错误");
     else if (!newPwd || !newPwd[0]) e = result(3, "新密码为空");
-    else e = result(0, "");
+    else {
+        COPY(acc->moneyPwd, newPwd);
+        saveAccounts();
+        e = result(0, "");
+    }
     unlock();
     return e;
 }

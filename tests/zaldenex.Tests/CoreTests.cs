@@ -26,14 +26,19 @@ namespace zaldenex.Tests
     /// The program's start (AppCore.Init, as LoginProgressWnd runs it) on the stand-in engine, once
     /// for the collection, and its exit (AppCore.OnExit) when the collection is done. The strategy
     /// tests' strategies and their account are made before the start, so that the start's
-    /// StrategyManager.Load finds them as it finds the saved ones. A saved account that the start
-    /// has to initialise itself cannot be used here: FutTradeAccount.Init loads AlgoManager, whose
-    /// static table names WPF windows.
+    /// StrategyManager.Load finds them as it finds the saved ones. First comes the run before this
+    /// one: an account added, its passwords changed and the engine released, so that only the
+    /// engine's file (alvofen.acc) holds it for the start. SystemData keeps it from its add, as the
+    /// add-account flow does: a saved account that the start has to initialise itself cannot be
+    /// used here, FutTradeAccount.Init loads AlgoManager, whose static table names WPF windows.
     /// </summary>
     public class ProgramStart : IDisposable
     {
         public readonly bool Started;
         public readonly LoadedStrategies Strategies;
+        public readonly FutTradeAccount Saved;
+        // No account file of an earlier test run is read, and none is left for a later one.
+        private static readonly string s_accountsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "alvofen.acc");
         // Folders the start and the tests make in the app folder (settings, risk rules, log, the
         // copy-trading store, algo templates); found before the field below makes zcfg.
         private readonly string[] _newDirs = new[] { "zcfg", "risk", "log", "data", "algo" }
@@ -45,6 +50,18 @@ namespace zaldenex.Tests
         public ProgramStart()
         {
             _watchlist = File.Exists(_watchlistPath) ? File.ReadAllText(_watchlistPath) : null;
+            File.Delete(s_accountsPath);
+            var data = new AlvofenDll.AccountData
+            {
+                investorId = "saved", password = "first1", brokerNo = "starttest", brokerName = "测试期货",
+                accountType = "CTP", accountTypeName = "CTP", tradeAddress = "tcp://127.0.0.1:1", authCode = "", appID = ""
+            };
+            Assert.True(AlvofenDll.initEngine());
+            Assert.True(AlvofenDll.addAccount(ref data));
+            Saved = SystemData.Current.AddAccountData(ref data);
+            AlvofenDll.updateCTPLoginPassword(data.id, "first1", "second2");
+            AlvofenDll.updateCTPMoneyPassword(data.id, "first1", "fund22");
+            AlvofenDll.releaseEngine();
             Strategies = new LoadedStrategies();
             Started = AppCore.Init();
             Strategies.AwaitLoad();
@@ -61,6 +78,7 @@ namespace zaldenex.Tests
             AppCore.OnExit();
             Assert.Equal(before + 1, ExitSteps());
             Assert.Equal(0, AlvofenDll.qryAccount((ref AlvofenDll.AccountData a) => { }));
+            File.Delete(s_accountsPath);
 
             if (_watchlist == null)
                 File.Delete(_watchlistPath);
@@ -225,6 +243,39 @@ namespace zaldenex.Tests
             Assert.Contains("20260408", OptionPool.Current.GetExpireDate("m2605"));
 
             Assert.Same(_start.Strategies.Account, SystemData.Current.findAccountData(_start.Strategies.Account.AccountId));
+        }
+
+        [Fact]
+        public void AccountOfTheRunBeforeIsLoggedInByTheStartWithItsChangedPasswords()
+        {
+            var saved = new AlvofenDll.AccountData();
+            AlvofenDll.qryAccount((ref AlvofenDll.AccountData a) => { if (a.id == _start.Saved.AccountId) saved = a; });
+            Assert.Equal("second2", saved.password);
+            Assert.Equal((int)AlvofenDll.BQTD_LogonStatus.LOGON_STATUS_TRADE, saved.status);
+            Assert.Equal(0, Helper.ConvertError(AlvofenDll.updateCTPMoneyPassword(saved.id, "fund22", "fund33")).errId);
+        }
+
+        [Fact]
+        public void PasswordChangesTakeOnlyTheRightOldPassword()
+        {
+            string id = Account().AccountId;
+            Func<IntPtr, int> err = p => Helper.ConvertError(p).errId;
+            Assert.NotEqual(0, err(AlvofenDll.updateCTPLoginPassword(id, "wrong1", "trade2")));
+            Assert.Equal(0, err(AlvofenDll.updateCTPLoginPassword(id, "1", "trade2")));
+            // The funds password is kept apart: it is still the first password.
+            Assert.NotEqual(0, err(AlvofenDll.updateCTPMoneyPassword(id, "trade2", "fund2")));
+            Assert.Equal(0, err(AlvofenDll.updateCTPMoneyPassword(id, "1", "fund2")));
+        }
+
+        [Fact]
+        public void AnEditedAccountTakesNoOrderOnceStopped()
+        {
+            var acc = Account();
+            // As the edit form (AccountAddWnd, mode 1) fills it: status 0.
+            var form = new AlvofenDll.AccountData { id = acc.AccountId, investorId = acc.InvestorId, password = "1", nick = "改名", brokerNo = acc.BrokerNo };
+            Assert.True(AlvofenDll.updateAccount(ref form));
+            AlvofenDll.stopAccount(acc.AccountId);
+            Assert.Equal(0, Submit(acc, "rb2605", 3120, 1, true, OrderOffset.OPEN));
         }
 
         [Fact]

@@ -92,7 +92,7 @@ namespace zaldenex.ui_account
             List<string> addrList = new List<string>();
             foreach (TradeAddress item in m_dataPool)
             {
-                string ip = item.Ip.Trim();
+                string ip = (item.Ip ?? "").Trim();
                 // Rows with a blank IP or a port of zero or less are skipped silently, so the
                 // saved list may be empty.
                 if (ip.Length > 0 && item.Port > 0)
