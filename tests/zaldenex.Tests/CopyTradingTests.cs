@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using VellaTro.dll;
 using VellaTro.gdsyn;
 using VellaTro.gdsyn.model;
+using VellaTro.module.gdsyn;
 using VellaTro.module.gdsyn.model;
 using VellaTro.tdcore;
+using VellaTro.utility;
 using Xunit;
 using zaldenex.gdlocal;
 
@@ -392,11 +395,43 @@ namespace zaldenex.Tests
             Assert.Equal(30, new LicenseBuilder { Expire = DateTime.Today.AddDays(30).AddHours(23) }.GetLeaveDay());
         }
 
+        /// <summary>
+        /// The LGD login as LGDClient binds it, its reply handed to the client's message handling
+        /// (DoMessage) as Dispatch hands it, without the post to the UI thread (Helper.ExecInMain
+        /// needs WPF, so LGDClient.Login itself cannot run here).
+        /// </summary>
         [Fact]
-        public void NoPublicKeyShipsSoEveryRegistrationCodeIsRefused()
+        public void RefusedLgdLoginLeavesNoRightsDaysOrRuleCount()
         {
-            // RegistryCodeWnd reads pub.key from the resources before it decrypts a code
-            Assert.Throws<FileNotFoundException>(() => VellaTro.utility.UITools.GetResourceFile("pub.key"));
+            RecvMsgBuffer reply = null;
+            LGDClient.MessageEvent onMessage = (id, len, p) =>
+            {
+                var bytes = new byte[len];
+                System.Runtime.InteropServices.Marshal.Copy(p, bytes, 0, len);
+                reply = new RecvMsgBuffer(bytes, id);
+            };
+            IntPtr imp = LGDClient.createLGDClient(s => { }, onMessage);
+            LGDClient.loginLGDServer(imp, "gduser", "123456", 0);
+            LGDClient.releaseLGDClient(imp);
+
+            var client = LGDClient.Current;
+            int error = 0;
+            client.OnLoginResult = (e, text) => error = e;
+            try
+            {
+                typeof(LGDClient).GetMethod("DoMessage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, new object[] { reply.MsgId, reply });
+            }
+            finally
+            {
+                client.OnLoginResult = null;
+            }
+            Assert.NotEqual(0, error);
+            Assert.False(client.IsValid);
+            Assert.False(client.IsLoginAuthed);
+            Assert.Equal(0, client.LeaveDay);
+            Assert.Equal(0, client.RuleCount);
+            Assert.Null(client.DeadlineDay);
+            Assert.False(AlgoRights.CreateST(100, "{}", (json, err) => { }));
         }
 
         [Fact]

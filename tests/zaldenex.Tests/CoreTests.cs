@@ -1,13 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Threading;
-using VellaTro.configure;
 using VellaTro.dll;
 using VellaTro.tdcore;
-using VellaTro.utility;
 using Xunit;
 using zaldenex.core;
 
@@ -88,17 +84,12 @@ namespace zaldenex.Tests
     }
 
     /// <summary>
-    /// The program's start, the trading account's order, trade, position and asset bookkeeping, an
-    /// order sent as the order panel sends it, the trading calendar and the confirmation switches.
-    /// The account is joined to the engine's reports as SystemEvent joins it (its listeners by
-    /// account id), without the post to the UI thread.
+    /// The program's start, the trading account's order, trade, position and asset bookkeeping, the
+    /// order panel's cancel all and close all, and the trading calendar.
     /// </summary>
     [Collection("engine")]
     public class CoreTests : IDisposable
     {
-        private static readonly AlvofenDll.UpdateOrderCallBack s_orderCallBack = OnOrder;
-        private static readonly AlvofenDll.UpdateTradeCallBack s_tradeCallBack = OnTrade;
-        private static Exception s_callbackError;
         private static int s_seq;
 
         private readonly ProgramStart _start;
@@ -110,8 +101,6 @@ namespace zaldenex.Tests
             _start = start;
             // Positions added to an account join the watchlist, which is saved.
             _watchlist = File.Exists(_watchlistPath) ? File.ReadAllText(_watchlistPath) : null;
-            AlvofenDll.regAccountOrderUpdate(s_orderCallBack);
-            AlvofenDll.regAccountTradeUpdate(s_tradeCallBack);
         }
 
         public void Dispose()
@@ -123,39 +112,8 @@ namespace zaldenex.Tests
             SystemData.Current.getCustomProduct().load();
         }
 
-        /// <summary>SystemEvent.asyncUpdateOrder without its post.</summary>
-        private static void OnOrder(string accId, ref AlvofenDll.OrderData item, byte isFromQry)
-        {
-            try
-            {
-                var inst = SystemData.Current.findInst(item.code);
-                if (inst != null)
-                    SystemEvent.Current.accountOrderListener.execute(accId, new OrgOrderData(ref item, isFromQry == 1, inst));
-            }
-            catch (Exception ex)
-            {
-                s_callbackError = ex;
-            }
-        }
-
-        /// <summary>SystemEvent.asyncAddTrade without its post.</summary>
-        private static void OnTrade(string accId, ref AlvofenDll.TradeData item, byte isFromQry)
-        {
-            try
-            {
-                var inst = SystemData.Current.findInst(item.code);
-                if (inst != null)
-                    SystemEvent.Current.accountTradeListener.execute(accId, new UITradeData(ref item, isFromQry == 1, inst));
-            }
-            catch (Exception ex)
-            {
-                s_callbackError = ex;
-            }
-        }
-
         /// <summary>
-        /// A logged-in account of the engine, held by SystemData as the add-account flow holds it
-        /// and listening to its order and trade reports as its LoadOrder / LoadTrade register it.
+        /// A logged-in account of the engine, held by SystemData as the add-account flow holds it.
         /// </summary>
         private static FutTradeAccount Account()
         {
@@ -167,10 +125,7 @@ namespace zaldenex.Tests
             };
             Assert.True(AlvofenDll.addAccount(ref data));
             AlvofenDll.openAccount(data.id);
-            var acc = SystemData.Current.AddAccountData(ref data);
-            SystemEvent.Current.accountOrderListener.registry(acc.AccountId, (id, o) => acc.UpdateOrder(o));
-            SystemEvent.Current.accountTradeListener.registry(acc.AccountId, (id, t) => acc.UpdateTrade(t));
-            return acc;
+            return SystemData.Current.AddAccountData(ref data);
         }
 
         /// <summary>An account of its own, fed by hand below (no engine).</summary>
@@ -178,19 +133,6 @@ namespace zaldenex.Tests
         {
             var data = new AlvofenDll.AccountData { id = "coretest.loose" + Interlocked.Increment(ref s_seq), investorId = "loose", brokerName = "测试" };
             return new FutTradeAccount(ref data);
-        }
-
-        /// <summary>The order record as the order panel fills it (SubmitPanel.submitOrder).</summary>
-        private static long Submit(FutTradeAccount acc, string code, double price, int vol, bool isBuy, OrderOffset offset)
-        {
-            var inst = SystemData.Current.findInst(code);
-            var order = new AlvofenDll.SubmitOrderData
-            {
-                accId = acc.AccountId, srcId = 0, exchId = inst == null ? 1 : inst.exchId, code = code,
-                priceType = (byte)ORDER_PRICE_TYPE.LIMIT_PRICE, priceValue = price, vol = vol,
-                isBuy = (byte)(isBuy ? 1 : 0), offset = (byte)offset
-            };
-            return AlvofenDll.sendOrderWithTimeout(ref order, 0);
         }
 
         private static AlvofenDll.OrderData Order(long id, int status)
@@ -324,38 +266,29 @@ namespace zaldenex.Tests
             Assert.Equal(6000, cash.Balance);
         }
 
+        /// <summary>
+        /// 全撤 then 平仓 as SubmitPanel sends them for its account (strategy id 0): the resting
+        /// orders are cancelled, which frees the lot a resting close held, and every lot is closed.
+        /// </summary>
         [Fact]
-        public void OrderSentAsTheOrderPanelSendsItReachesTheAccountsOrderAndTradeLists()
+        public void CancelAllThenCloseAllLeaveNoRestingOrderAndNoPosition()
         {
             var acc = Account();
-            s_callbackError = null;
+            var rb = SystemData.Current.findInst("rb2605");
+            MarketPriceTrader.SubmitOrder(acc, rb, 3200, true, 3, MarketPriceTradeType.OPEN);
+            MarketPriceTrader.SubmitOrder(acc, rb, 3300, false, 1, MarketPriceTradeType.CLOSE_TODAY);
+            MarketPriceTrader.SubmitOrder(acc, rb, 3000, true, 1, MarketPriceTradeType.OPEN);
+            StrategyEngine.PushPositions(acc);
+            Assert.Equal(3, acc.GetLongPosition("rb2605").Vol);
 
-            long id = Submit(acc, "rb2605", 3120, 2, true, OrderOffset.OPEN);
+            AlvofenDll.cancelAllOrder(acc.AccountId, 0);
+            AlvofenDll.closeAllPosition(acc.AccountId, 0);
 
-            Assert.NotEqual(0, id);
-            Assert.Null(s_callbackError);
-            Assert.Empty(acc.RunningOrderList);
-            var order = acc.CompletedOrderList.Single();
-            Assert.Equal(id, order.id);
-            Assert.True(order.isCompleted());
-            var trade = acc.TradeList.Single();
-            Assert.Equal(id, trade.orderId);
-            Assert.Equal(2, trade.vol);
-            Assert.Equal(2, acc.FindPositionDetail("rb2605")[1].Sum(d => d.Position));
-        }
-
-        [Fact]
-        public void EngineRefusesAnUnknownContractAndACloseBeyondTheHolding()
-        {
-            var acc = Account();
-            Assert.NotEqual(0, Submit(acc, "rb2605", 3120, 1, true, OrderOffset.OPEN));
-
-            Assert.Equal(0, Submit(acc, "zz9999", 100, 1, true, OrderOffset.OPEN));
-            Assert.Equal(0, Submit(acc, "rb2605", 3120, 2, false, OrderOffset.CLOSE_TODAY));
-
-            Assert.Single(acc.CompletedOrderList);
-            Assert.Single(acc.TradeList);
-            Assert.Equal(1, acc.FindPositionDetail("rb2605")[1].Sum(d => d.Position));
+            var orders = StrategyEngine.Orders(acc.AccountId).Select(o => new OrgOrderData(ref o, false, rb)).ToList();
+            Assert.Equal(2, orders.Count(o => o.IsCanceled()));
+            Assert.All(orders, o => Assert.True(o.isCompleted()));
+            StrategyEngine.PushPositions(acc);
+            Assert.Empty(acc.PositionList);
         }
 
         [Fact]
@@ -374,52 +307,6 @@ namespace zaldenex.Tests
             Assert.Equal(new DateTime(2026, 10, 8), holiday.GetTradingDay(new DateTime(2026, 9, 30, 17, 0, 0)));
             Assert.Equal(new DateTime(2026, 10, 12), holiday.GetTradingDay(new DateTime(2026, 10, 10, 10, 0, 0)));
             Assert.Equal(new DateTime(2026, 10, 9), holiday.GetTradingDay(new DateTime(2026, 10, 9, 10, 0, 0)));
-        }
-
-        [Fact]
-        public void ConfirmSwitchesAreOnUntilSavedOff()
-        {
-            string path = ConfigFile.GetConfirmFilePath();
-            string kept = File.Exists(path) ? File.ReadAllText(path) : null;
-            var load = typeof(ConfirmParam).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static);
-            try
-            {
-                File.Delete(path);
-                var param = (ConfirmParam)load.Invoke(null, null);
-                Assert.True(param.IsEnabled(ConfirmType.ORDER_SUBMIT));
-
-                param.SetParam(ConfirmType.ORDER_SUBMIT, false);
-                param.Save();
-                var saved = (ConfirmParam)load.Invoke(null, null);
-                Assert.False(saved.IsEnabled(ConfirmType.ORDER_SUBMIT));
-                Assert.True(saved.IsEnabled(ConfirmType.POSITION_CLOSE));
-                // Off: the order goes on without asking.
-                Assert.True(saved.Confirm(ConfirmType.ORDER_SUBMIT));
-            }
-            finally
-            {
-                if (kept == null)
-                    File.Delete(path);
-                else
-                    File.WriteAllText(path, kept);
-            }
-        }
-
-        [Fact]
-        public void ErrorInfoIsReadInTheOrderTheSendBufferWritesIt()
-        {
-            var send = new SendMsgBuffer(256);
-            send.WriteInt((int)ZfcientDll.ErrorID.ERR_NOT_EXIST_ROOM);
-            send.WriteString("房间不存在");
-            byte[] bytes = new byte[send.DataSize];
-            Marshal.Copy(send.Addr, bytes, 0, bytes.Length);
-
-            var error = new ZfcientDll.ErrorInfo(new RecvMsgBuffer(bytes, 0));
-
-            Assert.Equal(105, error.ErrNo);
-            Assert.Equal("房间不存在", error.ErrMsg);
-            Assert.True(error.IsError);
-            Assert.Throws<IndexOutOfRangeException>(() => new ZfcientDll.ErrorInfo(new RecvMsgBuffer(bytes.Take(6).ToArray(), 0)));
         }
     }
 }

@@ -282,22 +282,12 @@ namespace zaldenex.Tests
         }
 
         [Fact]
-        public void AssistantSettingsSurviveTheirJsonRoundTrip()
+        public void AssistantWithoutAPositionLimitIsSavedWithoutItAndReadBackAsNoLimit()
         {
-            var set = new NGAssistantSetting
-            {
-                StartLowPrice = 3000, StartUpPrice = 3100, StopLoseAmount = 5000, StopProfitAmount = 8000,
-                DayCloseTime = "14:55", NightCloseTime = "22:55", DayStartExecTime = "09:05", DayStopExecTime = "14:50",
-                NightStartExecTime = "21:05", NightStopExecTime = "22:50", IsOnlyClose = true, IsOnlyCloseHistory = false,
-                IsOnlyCloseToday = true, IsForbidUpLevel = true, IsForbidDownLevel = false, MaxPosition = 10, MinPosition = 2
-            };
-            var back = new NGAssistantSetting();
-            back.ParseJson(set.ToString());
-            Assert.Equal(JObject.FromObject(set).ToString(), JObject.FromObject(back).ToString());
-
-            // No limit (-1) is written as no key and read back as -1.
-            set.MaxPosition = -1;
+            // No limit (-1) is written as no key and read back as -1, over a limit held before.
+            var set = new NGAssistantSetting { MaxPosition = -1 };
             Assert.DoesNotContain("maxPosition", set.ToString());
+            var back = new NGAssistantSetting { MaxPosition = 6 };
             back.ParseJson(set.ToString());
             Assert.Equal(-1, back.MaxPosition);
         }

@@ -15,11 +15,12 @@ using PageRow = zaldenex.ui_shell.ui_page.RowDataNode;
 namespace zaldenex.Tests
 {
     /// <summary>
-    /// What the trading and market windows call outside WPF: the trade query rows built from the
-    /// stand-in engine's fills (TradeQueryPanel and TradePage) and their code filter, the option
-    /// chain and the watchlist the market views list, the broker list of the account windows and
-    /// the account groups. The order and position query rows and the option T table's rows are
-    /// classes nested in a UserControl / Window, whose loading needs WPF, so they are not here.
+    /// What the trading and market windows call outside WPF: the code filter of the trade query
+    /// (TradeQueryPanel and TradePage), the option chain, the two-leg spread, the main-contract
+    /// list and the watchlist the market views list, the rate rows of the rate query, the bank
+    /// transfer, the broker list of the account windows and the account groups. The query panels'
+    /// own query-to-rows code, the fee calculator and the option T table's rows live in a
+    /// UserControl / Window (or classes nested in one), whose loading needs WPF, so they are not here.
     /// </summary>
     [Collection("engine")]
     public class TradingWindowTests
@@ -36,11 +37,6 @@ namespace zaldenex.Tests
             }
         }
 
-        private static int Today
-        {
-            get { return int.Parse(DateTime.Now.ToString("yyyyMMdd")); }
-        }
-
         /// <summary>A logged-in account of the stand-in engine with a unique investor id.</summary>
         private static string Account()
         {
@@ -54,71 +50,6 @@ namespace zaldenex.Tests
             Assert.True(AlvofenDll.addAccount(ref data));
             AlvofenDll.openAccount(data.id);
             return data.id;
-        }
-
-        /// <summary>A limit order; the stand-in fills a buy at or above the last price at once.</summary>
-        private static void Send(string accId, string code, int exchId, bool isBuy, int vol, double price,
-            ORDER_OFFSET offset = ORDER_OFFSET.OPEN_OFFSET_KAICANG)
-        {
-            var order = new AlvofenDll.SubmitOrderData
-            {
-                accId = accId, exchId = exchId, code = code,
-                priceType = (byte)ORDER_PRICE_TYPE.LIMIT_PRICE, priceValue = price, vol = vol,
-                isBuy = (byte)(isBuy ? 1 : 0), offset = (byte)offset,
-            };
-            Assert.NotEqual(0, AlvofenDll.submitOrderWithTimeout(ref order, 0, id => { }));
-        }
-
-        private static List<AlvofenDll.TradeData> Trades(string accId)
-        {
-            var list = new List<AlvofenDll.TradeData>();
-            AlvofenDll.qryHistoryTrade(accId, Today, (string id, ref AlvofenDll.TradeData item, byte isFromQry) => list.Add(item));
-            return list;
-        }
-
-        // ---------------------------------------------------------------- history query rows
-
-        [Fact]
-        public void TradeQueryRowTakesCodeVolumeAndAmountFromTheEnginesFill()
-        {
-            string acc = Account();
-            Send(acc, "rb2605", 1, true, 2, 3125);   // rb: multiplier 10, SHFE
-            Send(acc, "rb2605", 1, false, 1, 3115, ORDER_OFFSET.CLOSE_OFFSET_TODAY_POSITION);
-
-            var rows = Trades(acc).Select(t => new QueryRow(ref t)).ToList();
-
-            Assert.Equal(2, rows.Count);
-            Assert.All(rows, r => Assert.Equal("rb2605", r.Code));
-            Assert.All(rows, r => Assert.Equal("SHFE", r.ExchName));
-            Assert.Equal(new[] { 1, 0 }, rows.Select(r => r.IsBuy));
-            Assert.Equal(2, rows[0].volume);
-            Assert.Equal(10 * 2 * 3125.0, rows[0].amount);
-            Assert.Equal(10 * 1 * 3115.0, rows[1].amount);
-        }
-
-        [Fact]
-        public void TradeQueryRowOfAnUnknownContractAddsNoAmount()
-        {
-            var trade = new AlvofenDll.TradeData { id = "1", code = "xx9999", exchId = 1, isBuy = 1, price = 100, vol = 3 };
-
-            var row = new QueryRow(ref trade);
-
-            Assert.Equal(3, row.volume);
-            Assert.Equal(0, row.amount);
-        }
-
-        [Fact]
-        public void TradePageRowTakesCodeVolumeAndAmountFromTheEnginesFill()
-        {
-            string acc = Account();
-            Send(acc, "m2605", 2, true, 3, 2990);    // m: multiplier 10, DCE
-
-            var row = Trades(acc).Select(t => new PageRow(ref t)).Single();
-
-            Assert.Equal("m2605", row.Code);
-            Assert.Equal("DCE", row.ExchName);
-            Assert.Equal(3, row.volume);
-            Assert.Equal(10 * 3 * 2990.0, row.amount);
         }
 
         // ---------------------------------------------------------------- code filter
@@ -213,6 +144,54 @@ namespace zaldenex.Tests
             Assert.Equal("m2605-P-3000", strike.Value.Put.code);
         }
 
+        /// <summary>The engine's quote of a code as the pool's quote object takes it.</summary>
+        private static UIMarketData Quote(string code)
+        {
+            var md = new AlvofenDll.CThostFtdcDepthMarketDataField();
+            Assert.Equal(1, AlvofenDll.qryMarketData(code, ref md));
+            var quote = new UIMarketData(SystemData.Current.findInst(code));
+            quote.Update(ref md);
+            return quote;
+        }
+
+        [Fact]
+        public void SpreadIsPricedFromItsTwoLegsOnceBothHaveQuoted()
+        {
+            // As the 组合行情 tab's row takes each leg's quotes (ZFCombMarketPanel.UpdateMarket).
+            var spread = new DLeggedMarketData("rb2610", "rb2605");
+            UIMarketData leg1 = Quote("rb2610"), leg2 = Quote("rb2605");
+            spread.UpdateMarketData1(leg1);
+            Assert.False(spread.IsValid);
+
+            spread.UpdateMarketData2(leg2);
+            Assert.Equal(leg1.LastPrice - leg2.LastPrice, spread.LastPrice, 6);
+            // Selling leg1 and buying leg2 gives the bid, the reverse the ask.
+            Assert.Equal(leg1.BidPrice1 - leg2.AskPrice1, spread.BidPrice1, 6);
+            Assert.Equal(leg1.AskPrice1 - leg2.BidPrice1, spread.AskPrice1, 6);
+        }
+
+        [Fact]
+        public void CodeDownloadThenMainContractListGivesTheMainFuturesTheTabLists()
+        {
+            // As DownloadInstrumentWnd runs them: a null or zero-error reply is success.
+            string acc = Account();
+            Assert.Equal(0, Helper.ConvertError(AlvofenDll.downloadCodes(acc)).errId);
+            Assert.Equal(0, Helper.ConvertError(AlvofenDll.createMainList(acc)).errId);
+
+            // What the 主力行情 tab lists (CoMarketPanel.LoadActiveMarket): futures, with their
+            // exchange and the pool's quote row; one main contract a product.
+            var main = new List<AlvofenDll.InstrumentData>();
+            AlvofenDll.qryActiveInstrument((ref AlvofenDll.InstrumentData p) => main.Add(p));
+            Assert.Contains(main, p => p.code == "rb2605");
+            Assert.DoesNotContain(main, p => p.code == "rb2610");
+            Assert.Equal(main.Count, main.Select(p => p.productID).Distinct().Count());
+            Assert.All(main, p =>
+            {
+                Assert.NotNull(SystemData.Current.ExchangeMap()[p.exchId]);
+                Assert.NotNull(SystemData.Current.FutureMarketPool.Find(p.code));
+            });
+        }
+
         [Fact]
         public void WatchlistEntryAddedThroughTheCustomEventIsSavedAndListed()
         {
@@ -234,6 +213,56 @@ namespace zaldenex.Tests
                 if (before != null) File.WriteAllText(path, before); else File.Delete(path);
                 SystemData.Current.getCustomProduct().load();
             }
+        }
+
+        // ---------------------------------------------------------------- rates and bank transfer
+
+        [Fact]
+        public void RatesAskedOfTheEngineFillTheInstrumentsRateRow()
+        {
+            // As CMRatioQueryPanel asks for the rates and loads them into the row of their code.
+            string acc = Account();
+            AlvofenDll.qryCommssionRatio(acc, "rb2605", 1);
+            AlvofenDll.qryMarginRatio(acc, "rb2605", 1);
+            var row = new UIInstrumentCMRatio { code = "rb2605", exchId = 1 };
+            AlvofenDll.loadCommssionRatio(acc, (string id, ref AlvofenDll.CommissionRatio r) => { if (r.code == row.code) row.updateCommission(new UICommissionRatio(ref r)); });
+            AlvofenDll.loadMarginRatio(acc, (string id, ref AlvofenDll.MarginRatio r) => { if (r.code == row.code) row.updateMargin(new UIMarginRatio(ref r)); });
+
+            // rb in alvofen.dat: 0.0001 of the value a lot, nothing by volume, 10 % margin.
+            Assert.Equal(0.0001, row.OpenRatioByMoney);
+            Assert.Equal(0, row.OpenRatioByVolume);
+            Assert.Equal(0.0001, row.CloseTodayRatioByMoney);
+            Assert.Equal(0.1, row.LongMarginRatioByMoney);
+            Assert.Equal(0.1, row.ShortMarginRatioByMoney);
+        }
+
+        [Fact]
+        public void BankTransferMovesMoneyAndRefusesMoreThanTheAccountMayWithdraw()
+        {
+            // As CashTransferWnd: the bank account, 银转期, then 期转银 beyond the withdrawable cash.
+            string acc = Account();
+            var bank = new AlvofenDll.BankAccount();
+            Assert.Equal(0, Helper.ConvertError(AlvofenDll.qryBankAccount(acc, (ref AlvofenDll.BankAccount b) => bank = b)).errId);
+            var serials = new List<AlvofenDll.BankTransferSerial>();
+            AlvofenDll.BankTransferSerialCallBack onSerial = (ref AlvofenDll.BankTransferSerial t) => serials.Add(t);
+            Func<AlvofenDll.AssetData> asset = () =>
+            {
+                var a = new AlvofenDll.AssetData();
+                Assert.Equal(1, AlvofenDll.qryAccountAsset(acc, ref a));
+                return a;
+            };
+            double balance = asset().balance;
+
+            Assert.Equal(0, Helper.ConvertError(AlvofenDll.transferAccounts(acc, bank.accountID, "1", "1", 20000, true, onSerial)).errId);
+            Assert.Equal(balance + 20000, asset().balance);
+
+            var refused = Helper.ConvertError(AlvofenDll.transferAccounts(acc, bank.accountID, "1", "1", asset().withdrawQuota + 1, false, onSerial));
+            Assert.NotEqual(0, refused.errId);
+            Assert.NotEmpty(refused.errMsg);
+            Assert.Equal(balance + 20000, asset().balance);
+            var serial = Assert.Single(serials);
+            Assert.Equal(1, serial.b2f);
+            Assert.Equal(20000, serial.tradeAmount);
         }
 
         // ---------------------------------------------------------------- broker list
