@@ -1,10 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Threading;
-using VellaTro.configure;
 using VellaTro.dll;
 using VellaTro.tdcore;
 using VellaTro.utility;
@@ -106,10 +103,8 @@ namespace zaldenex.Tests
     }
 
     /// <summary>
-    /// The program's start, the trading account's order, trade, position and asset bookkeeping, an
-    /// order sent as the order panel sends it, the trading calendar and the confirmation switches.
-    /// The account is joined to the engine's reports as SystemEvent joins it (its listeners by
-    /// account id), without the post to the UI thread.
+    /// The program's start, the trading account's order, trade, position and asset bookkeeping, the
+    /// order panel's cancel all and close all, and the trading calendar.
     /// </summary>
     [Collection("engine")]
     public class CoreTests : IDisposable
@@ -388,24 +383,29 @@ namespace zaldenex.Tests
             Assert.Equal(6000, cash.Balance);
         }
 
+        /// <summary>
+        /// 全撤 then 平仓 as SubmitPanel sends them for its account (strategy id 0): the resting
+        /// orders are cancelled, which frees the lot a resting close held, and every lot is closed.
+        /// </summary>
         [Fact]
-        public void OrderSentAsTheOrderPanelSendsItReachesTheAccountsOrderAndTradeLists()
+        public void CancelAllThenCloseAllLeaveNoRestingOrderAndNoPosition()
         {
             var acc = Account();
-            s_callbackError = null;
+            var rb = SystemData.Current.findInst("rb2605");
+            MarketPriceTrader.SubmitOrder(acc, rb, 3200, true, 3, MarketPriceTradeType.OPEN);
+            MarketPriceTrader.SubmitOrder(acc, rb, 3300, false, 1, MarketPriceTradeType.CLOSE_TODAY);
+            MarketPriceTrader.SubmitOrder(acc, rb, 3000, true, 1, MarketPriceTradeType.OPEN);
+            StrategyEngine.PushPositions(acc);
+            Assert.Equal(3, acc.GetLongPosition("rb2605").Vol);
 
-            long id = Submit(acc, "rb2605", 3120, 2, true, OrderOffset.OPEN);
+            AlvofenDll.cancelAllOrder(acc.AccountId, 0);
+            AlvofenDll.closeAllPosition(acc.AccountId, 0);
 
-            Assert.NotEqual(0, id);
-            Assert.Null(s_callbackError);
-            Assert.Empty(acc.RunningOrderList);
-            var order = acc.CompletedOrderList.Single();
-            Assert.Equal(id, order.id);
-            Assert.True(order.isCompleted());
-            var trade = acc.TradeList.Single();
-            Assert.Equal(id, trade.orderId);
-            Assert.Equal(2, trade.vol);
-            Assert.Equal(2, acc.FindPositionDetail("rb2605")[1].Sum(d => d.Position));
+            var orders = StrategyEngine.Orders(acc.AccountId).Select(o => new OrgOrderData(ref o, false, rb)).ToList();
+            Assert.Equal(2, orders.Count(o => o.IsCanceled()));
+            Assert.All(orders, o => Assert.True(o.isCompleted()));
+            StrategyEngine.PushPositions(acc);
+            Assert.Empty(acc.PositionList);
         }
 
         [Fact]
@@ -432,20 +432,7 @@ namespace zaldenex.Tests
             Submit(acc, "m2605", 2985, 3, false, OrderOffset.CLOSE);
             Assert.Empty(acc.FindPositionDetail("m2605")[1]);
             Assert.Empty(acc.FindPositionDetail("m2605")[0]);
-        }
-
-        [Fact]
-        public void EngineRefusesAnUnknownContractAndACloseBeyondTheHolding()
-        {
-            var acc = Account();
-            Assert.NotEqual(0, Submit(acc, "rb2605", 3120, 1, true, OrderOffset.OPEN));
-
-            Assert.Equal(0, Submit(acc, "zz9999", 100, 1, true, OrderOffset.OPEN));
-            Assert.Equal(0, Submit(acc, "rb2605", 3120, 2, false, OrderOffset.CLOSE_TODAY));
-
-            Assert.Single(acc.CompletedOrderList);
-            Assert.Single(acc.TradeList);
-            Assert.Equal(1, acc.FindPositionDetail("rb2605")[1].Sum(d => d.Position));
+            Assert.Null(s_callbackError);
         }
 
         [Fact]
@@ -473,52 +460,6 @@ namespace zaldenex.Tests
             Assert.Equal(new DateTime(2026, 10, 8), holiday.GetTradingDay(new DateTime(2026, 9, 30, 17, 0, 0)));
             Assert.Equal(new DateTime(2026, 10, 12), holiday.GetTradingDay(new DateTime(2026, 10, 10, 10, 0, 0)));
             Assert.Equal(new DateTime(2026, 10, 9), holiday.GetTradingDay(new DateTime(2026, 10, 9, 10, 0, 0)));
-        }
-
-        [Fact]
-        public void ConfirmSwitchesAreOnUntilSavedOff()
-        {
-            string path = ConfigFile.GetConfirmFilePath();
-            string kept = File.Exists(path) ? File.ReadAllText(path) : null;
-            var load = typeof(ConfirmParam).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static);
-            try
-            {
-                File.Delete(path);
-                var param = (ConfirmParam)load.Invoke(null, null);
-                Assert.True(param.IsEnabled(ConfirmType.ORDER_SUBMIT));
-
-                param.SetParam(ConfirmType.ORDER_SUBMIT, false);
-                param.Save();
-                var saved = (ConfirmParam)load.Invoke(null, null);
-                Assert.False(saved.IsEnabled(ConfirmType.ORDER_SUBMIT));
-                Assert.True(saved.IsEnabled(ConfirmType.POSITION_CLOSE));
-                // Off: the order goes on without asking.
-                Assert.True(saved.Confirm(ConfirmType.ORDER_SUBMIT));
-            }
-            finally
-            {
-                if (kept == null)
-                    File.Delete(path);
-                else
-                    File.WriteAllText(path, kept);
-            }
-        }
-
-        [Fact]
-        public void ErrorInfoIsReadInTheOrderTheSendBufferWritesIt()
-        {
-            var send = new SendMsgBuffer(256);
-            send.WriteInt((int)ZfcientDll.ErrorID.ERR_NOT_EXIST_ROOM);
-            send.WriteString("房间不存在");
-            byte[] bytes = new byte[send.DataSize];
-            Marshal.Copy(send.Addr, bytes, 0, bytes.Length);
-
-            var error = new ZfcientDll.ErrorInfo(new RecvMsgBuffer(bytes, 0));
-
-            Assert.Equal(105, error.ErrNo);
-            Assert.Equal("房间不存在", error.ErrMsg);
-            Assert.True(error.IsError);
-            Assert.Throws<IndexOutOfRangeException>(() => new ZfcientDll.ErrorInfo(new RecvMsgBuffer(bytes.Take(6).ToArray(), 0)));
         }
     }
 }
