@@ -194,7 +194,7 @@ namespace zaldenex.ui_algo
             AlgoManager.AlgoMetaData metaData = m_algoCollection.FindAlgoMeta(algo);
             if (metaData != null)
             {
-                (algo.Status == (int)AlgoStatus.ALGO_INIT ? metaData.Update(algo) : metaData.Look(algo)).ShowDialog(); ;
+                (algo.Status == (int)AlgoStatus.ALGO_INIT ? metaData.Update(algo) : metaData.Look(algo))?.ShowDialog(); ;
             }
         }
 

@@ -120,10 +120,11 @@ namespace zaldenex.ui_algo.grid_a {
 		#region 状态行高亮标示
 		private void UpdateMidBackground() {
 			if (this._ngObj.MidValueLevel != null) {
-				// Returns null if the row has no generated container, for example before layout.
+				// A row with no generated container (before layout, or scrolled out of the virtualised
+				// grid) is skipped, here and below.
 				var container = this.NetGridInstStatusList.ItemContainerGenerator.ContainerFromItem(this._ngObj.MidValueLevel);
 				var target = container as System.Windows.Controls.DataGridRow;
-				target.Background = _midValueRowBGColor;
+				if (target != null) target.Background = _midValueRowBGColor;
 			}
 		}
 		/// <summary>
@@ -154,14 +155,14 @@ namespace zaldenex.ui_algo.grid_a {
 			if(_currRow != -1) {
 				var container = this.NetGridInstStatusList.ItemContainerGenerator.ContainerFromItem(this._ngObj.UILevels[_currRow]);
 				var target = container as System.Windows.Controls.DataGridRow;
-				target.Background = _normalRowBGColor;
+				if (target != null) target.Background = _normalRowBGColor;
 			}
 
 			_currRow = rowIdx;
 			if (_currRow != -1) { // only highlight in range
 				var container = this.NetGridInstStatusList.ItemContainerGenerator.ContainerFromItem(this._ngObj.UILevels[_currRow]);
 				var target = container as System.Windows.Controls.DataGridRow;
-				target.Background = _lastPriceRowBGColor;
+				if (target != null) target.Background = _lastPriceRowBGColor;
 			}
 		}
 #endregion
