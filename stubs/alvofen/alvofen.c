@@ -24,8 +24,10 @@
  * - Order status codes are those of VellaTro.dll.OrderStatus: 5 accepted, 6 cancelled, 8 filled.
  * - Algo, strategy, sync and risk calls record their input, give ids and report status through
  *   their callbacks; the risk log message of a rule set or disabled carries the values it came
- *   with. Algo status codes: 0 ready, 1 running, 2 paused, 3 cancelled, 4 ended. Strategy status
- *   codes: 0 stopped, 1 running, 2 deleted.
+ *   with. Algo status codes: 0 ready, 1 running, 2 ended, 3 cancelled, 4 paused. Strategy status
+ *   codes: 0 stopped, 1 running, 2 deleted. openBAlgo opens the lots asked for, one unit per lot
+ *   (an order at the opposite price, the algo as its source); changeAlgoUnit closes a unit or gives
+ *   it up. Starting a strategy subscribes its instrument.
  * - Every callback fires synchronously on the calling thread, under one recursive lock.
  * - Everything lives in memory and is gone after releaseEngine or the end of the process; the
  *   history queries give today's data for today's date (or day 0) and nothing for other days.
@@ -318,6 +320,20 @@ typedef struct {
     char rest[248];
 } AlgoStatusBuffer;
 
+typedef struct {
+    int64_t algoId;
+    int64_t unitNo;
+    char code[32];
+    int isBuy;
+    int status;           /* 0 held, 1 closing, 2 closed, 3 given up */
+    int openVol;
+    double openPrice;
+    int closeVol;
+    double closePrice;
+    double closeProfit;
+    int updateSec;
+} AlgoUnitStatus;
+
 /* ---------------------------------------------------------------- callbacks */
 
 typedef void (*LoginAuth2CallBack)(void *test, const char *accId, int expire, const char *serialID);
@@ -368,6 +384,7 @@ static MarketDataCallBack cb_market;
 static UpdateCommissionRatioCallBack cb_commission;
 static UpdateMarginRatioCallBack cb_margin;
 static AlgoStatusCallBack cb_algoStatus;
+static AlgoUnitStatusCallBack cb_algoUnit;
 static OrderCancelTimesCallBack cb_cancelTimes;
 static RiskLogCallBack cb_riskLog;
 static UpdateGridStatusCallBack cb_gridStatus;
@@ -378,7 +395,7 @@ static UpdateSTCallBack cb_stStatus;
 enum { ORDER_ERR_CTP = 1, ORDER_ACCEPT = 5, ORDER_CANCELED = 6, ORDER_PART = 7, ORDER_ALL = 8 };
 enum { LOGON_NONE = 0, LOGON_CONNECT = 1, LOGON_TRADE = 2, LOGON_FAIL = 3 };
 enum { OFFSET_OPEN = 0, OFFSET_CLOSE = 1, OFFSET_CLOSE_TODAY = 2 };
-enum { ALGO_READY = 0, ALGO_RUNNING = 1, ALGO_PAUSE = 2, ALGO_CANCEL = 3, ALGO_END = 4 };
+enum { ALGO_READY = 0, ALGO_RUNNING = 1, ALGO_END = 2, ALGO_CANCEL = 3, ALGO_PAUSE = 4 };
 enum { ST_STOPPED = 0, ST_RUNNING = 1, ST_DELETED = 2 };
 
 #define MAX_EXCH 16
@@ -510,6 +527,7 @@ static double g_initBalance = 1000000;
 static double g_bankBalance = 500000;
 static Account **g_acc; static int g_nAcc, g_capAcc;
 static BAlgo *g_algo; static int g_nAlgo, g_capAlgo;
+static AlgoUnitStatus *g_unit; static int g_nUnit, g_capUnit;
 static Strategy *g_st; static int g_nSt, g_capSt;
 static RiskTrigger *g_risk; static int g_nRisk, g_capRisk;
 static SyncTask *g_sync; static int g_nSync, g_capSync;
@@ -765,6 +783,7 @@ void releaseEngine(void)
     free(g_acc); g_acc = NULL; g_nAcc = g_capAcc = 0;
     for (int i = 0; i < g_nAlgo; i++) free(g_algo[i].json);
     free(g_algo); g_algo = NULL; g_nAlgo = g_capAlgo = 0;
+    free(g_unit); g_unit = NULL; g_nUnit = g_capUnit = 0; cb_algoUnit = NULL;
     for (int i = 0; i < g_nSt; i++) { free(g_st[i].json); free(g_st[i].assistant); }
     free(g_st); g_st = NULL; g_nSt = g_capSt = 0;
     free(g_risk); g_risk = NULL; g_nRisk = g_capRisk = 0;
@@ -791,7 +810,7 @@ void regMarketDataCallBack(MarketDataCallBack cb) { lock(); cb_market = cb; unlo
 void regCommissionRatioUpdate(UpdateCommissionRatioCallBack cb) { lock(); cb_commission = cb; unlock(); }
 void regMarginRatioUpdate(UpdateMarginRatioCallBack cb) { lock(); cb_margin = cb; unlock(); }
 void regAlgoStatusCallBack(AlgoStatusCallBack cb) { lock(); cb_algoStatus = cb; unlock(); }
-void regAlgoUnitStatusCallBack(AlgoUnitStatusCallBack cb) { (void)cb; /* the stand-in's algos make no units */ }
+void regAlgoUnitStatusCallBack(AlgoUnitStatusCallBack cb) { lock(); cb_algoUnit = cb; unlock(); }
 void regAccOrderCancelTimesCB(OrderCancelTimesCallBack cb) { lock(); cb_cancelTimes = cb; unlock(); }
 void regRiskLogCallBack(RiskLogCallBack cb) { lock(); cb_riskLog = cb; unlock(); }
 void regUpdateGridStatusNtf(UpdateGridStatusCallBack cb) { lock(); cb_gridStatus = cb; unlock(); }
@@ -2224,7 +2243,8 @@ int updateBAlgo(const char *json)
     return ok;
 }
 
-/* A saved algo comes back with its own id (and the status it was saved with, running ones paused). */
+/* A saved algo comes back with its own id (and the status it was saved with, running ones paused):
+   the engine's own "Status", the last one of the file (getBAlgoJson appends it after the model's). */
 void loadBAlgo(const char *json, int algoType)
 {
     lock();
@@ -2233,7 +2253,9 @@ void loadBAlgo(const char *json, int algoType)
     if (id > g_algoSeq) g_algoSeq = id;
     if (!findAlgo(id)) {
         BAlgo *a = storeAlgo(id, json, algoType);
-        int status = (int)jsonInt(json, "Status");
+        const char *own = json, *p;
+        while (json && (p = strstr(own + 1, "\"Status\""))) own = p;
+        int status = (int)jsonInt(own, "Status");
         reportAlgo(a, status == ALGO_RUNNING ? ALGO_PAUSE : status);
     }
     unlock();
@@ -2281,10 +2303,96 @@ static void algoCommand(int64_t algoId, int cmd, int arg1, int arg2, int status)
 
 void stopBAlgo(int64_t algoId) { algoCommand(algoId, 1, 0, 0, ALGO_PAUSE); }
 void cancelBAlgo(int64_t algoId) { algoCommand(algoId, 2, 0, 0, ALGO_CANCEL); }
-/* mode 0 close all, 1 close the profitable; the stand-in's algos hold no position */
-void closeBAlgo(int64_t algoId, int mode) { algoCommand(algoId, 3, mode, 0, -1); }
-void openBAlgo(int64_t algoId, int vol) { algoCommand(algoId, 4, vol, 0, ALGO_RUNNING); }
-void changeAlgoUnit(int64_t algoId, int unitNo, int cmd) { algoCommand(algoId, 5, unitNo, cmd, -1); }
+
+/* One lot of the algo's instrument from its account at the opposite price, the algo as its source. */
+static Order *algoOrder(BAlgo *a, const char *code, int isBuy, int offset)
+{
+    SubmitOrderData s;
+    memset(&s, 0, sizeof(s));
+    COPY(s.accId, a->accId);
+    s.srcId = a->id;
+    COPY(s.code, code);
+    s.priceType = 1;
+    s.vol = 1;
+    s.isBuy = (unsigned char)isBuy;
+    s.offset = (unsigned char)offset;
+    Account *acc = findAcc(a->accId);
+    return placeOrder(&s) ? &acc->orders[acc->nOrders - 1] : NULL;
+}
+
+static void reportUnit(BAlgo *a, AlgoUnitStatus *u)
+{
+    u->updateSec = nowSec();
+    AlgoUnitStatus c = *u;
+    if (cb_algoUnit) cb_algoUnit(a->accId, &c);
+}
+
+/* Opens vol lots of the algo's instrument and side (0 only restarts it), one unit per lot. */
+void openBAlgo(int64_t algoId, int vol)
+{
+    lock();
+    algoCommand(algoId, 4, vol, 0, ALGO_RUNNING);
+    BAlgo *a = findAlgo(algoId);
+    for (int i = 0; a && i < vol; i++) {
+        AlgoUnitStatus u;
+        char isBuy[8] = "";
+        memset(&u, 0, sizeof(u));
+        u.algoId = algoId;
+        jsonValue(a->json, "Code", u.code, sizeof(u.code));
+        jsonValue(a->json, "IsBuy", isBuy, sizeof(isBuy));
+        u.isBuy = strcmp(isBuy, "true") == 0;
+        Order *o = algoOrder(a, u.code, u.isBuy, OFFSET_OPEN);
+        if (!o) break;
+        u.openVol = o->d.tradedVol;
+        u.openPrice = o->d.price;
+        for (int j = 0; j < g_nUnit; j++)
+            if (g_unit[j].algoId == algoId) u.unitNo++;
+        u.unitNo++;
+        GROW(g_unit, g_nUnit, g_capUnit);
+        g_unit[g_nUnit++] = u;
+        reportUnit(a, &g_unit[g_nUnit - 1]);
+    }
+    unlock();
+}
+
+/* 委托平仓 (cmd 0) closes a held unit with an order of the algo; 弃委托 (cmd 1) gives it up. */
+void changeAlgoUnit(int64_t algoId, int unitNo, int cmd)
+{
+    lock();
+    algoCommand(algoId, 5, unitNo, cmd, -1);
+    BAlgo *a = findAlgo(algoId);
+    for (int i = 0; a && i < g_nUnit; i++) {
+        AlgoUnitStatus *u = &g_unit[i];
+        if (u->algoId != algoId || u->unitNo != unitNo || u->status != 0) continue;
+        if (cmd == 1) {
+            u->status = 3;
+        } else {
+            Inst *in = findInst(u->code);
+            Exch *e = findExch(in->d.exchId);
+            Order *o = u->openVol ? algoOrder(a, u->code, !u->isBuy, e && e->closeToday ? OFFSET_CLOSE_TODAY : OFFSET_CLOSE) : NULL;
+            if (!o) break;
+            u->status = o->d.tradedVol ? 2 : 1;
+            u->closeVol = o->d.tradedVol;
+            u->closePrice = o->d.price;
+            u->closeProfit = (u->closePrice - u->openPrice) * u->closeVol * in->d.volumeMultiple * (u->isBuy ? 1 : -1);
+        }
+        reportUnit(a, u);
+    }
+    unlock();
+}
+
+/* mode 0 closes every held unit of the algo, 1 those in profit at the last price */
+void closeBAlgo(int64_t algoId, int mode)
+{
+    lock();
+    algoCommand(algoId, 3, mode, 0, -1);
+    for (int i = 0; i < g_nUnit; i++) {
+        AlgoUnitStatus *u = &g_unit[i];
+        if (u->algoId == algoId && (mode == 0 || (lastPrice(findInst(u->code), u->openPrice) - u->openPrice) * (u->isBuy ? 1 : -1) > 0))
+            changeAlgoUnit(algoId, (int)u->unitNo, 0);
+    }
+    unlock();
+}
 
 /* ---------------------------------------------------------------- strategy service */
 
@@ -2375,6 +2483,10 @@ int controlST(int64_t stId, int stType, int cmd)
         ret = -1;
     } else if (cmd == 0 || cmd == 4) {
         s->status = ST_RUNNING;
+        /* a running strategy needs its instrument's quotes */
+        char sym[32];
+        if (jsonValue(s->json, "symbol", sym, sizeof(sym)) || jsonValue(s->json, "sym", sym, sizeof(sym)))
+            subscribe(sym, 0);
     } else if (cmd == 1) {
         s->status = ST_STOPPED;
     } else if (cmd == 2 || cmd == 3) {

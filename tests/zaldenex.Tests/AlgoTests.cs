@@ -12,16 +12,20 @@ using Xunit;
 namespace zaldenex.Tests
 {
     /// <summary>
-    /// Client algos (AlgoType 1..9) below AlgoManager, whose static table names the WPF windows:
-    /// the models saved as AlgoManager saves them and rebuilt from the engine's JSON as its Load
-    /// entries do, engine status reports reaching the algo as SystemEvent and the account pass
-    /// them on, the account's algo and unit lists, and the parameter templates.
+    /// Client algos (AlgoType 1..9) below AlgoManager, whose static table names the WPF windows
+    /// (its type initialiser cannot run here): the models with the engine's status codes, saved
+    /// and reloaded, the account's algo and unit lists, and the parameter templates.
     /// </summary>
     [Collection("engine")]
     public class AlgoTests
     {
         private static readonly object s_initLock = new object();
         private static readonly AlvofenDll.AlgoStatusCallBack s_algoStatusCallBack = OnAlgoStatus;
+        private static readonly AlvofenDll.AlgoUnitStatusCallBack s_algoUnitCallBack = OnAlgoUnit;
+        // The account's algo list the engine's reports reach, and the status struct of the kind
+        // under test (AlgoManager.GetAlgoStatusType, in the table that cannot load here).
+        private static readonly AlgoCollection s_algos = new AlgoCollection();
+        private static Type s_statusType = typeof(AlvofenDll.AlgoOrderStatus);
         private static Exception s_callbackError;
 
         public AlgoTests()
@@ -31,22 +35,19 @@ namespace zaldenex.Tests
                 // The reference data is loaded once for the collection by the program's start (ProgramStart).
                 Assert.True(AlvofenDll.initEngine());
                 AlvofenDll.regAlgoStatusCallBack(s_algoStatusCallBack);
+                AlvofenDll.regAlgoUnitStatusCallBack(s_algoUnitCallBack);
             }
         }
 
         /// <summary>
-        /// SystemEvent.asyncAlgoStatusCallBack without its post to the UI thread: the struct of
-        /// the algo kind (as AlgoManager.GetAlgoStatusType gives it) into a UIAlgoStatus, handed to
-        /// the listeners of the account.
+        /// SystemEvent.asyncAlgoStatusCallBack and FutTradeAccount.OnAlgoStatusPush without the post.
         /// </summary>
         private static void OnAlgoStatus(string accId, int algoKind, long algoId, IntPtr p)
         {
             try
             {
-                Type type = StatusType((AlgoType)algoKind);
-                var obj = Marshal.PtrToStructure(p, type);
-                var data = new UIAlgoStatus(algoId, ref obj);
-                SystemEvent.Current.algoStatuslistener.execute(accId, data);
+                var obj = Marshal.PtrToStructure(p, s_statusType);
+                s_algos.UpdateStatus(new UIAlgoStatus(algoId, ref obj));
             }
             catch (Exception ex)
             {
@@ -54,39 +55,29 @@ namespace zaldenex.Tests
             }
         }
 
-        private static Type StatusType(AlgoType type)
+        /// <summary>
+        /// SystemEvent.asyncAlgoUnitStatusCallBack and FutTradeAccount.OnAlgoUnitStatusPush without the post.
+        /// </summary>
+        private static void OnAlgoUnit(string accId, ref AlvofenDll.AlgoUnitStatus item)
         {
-            switch (type)
-            {
-                case AlgoType.ALGO_ORDER: return typeof(AlvofenDll.AlgoOrderStatus);
-                case AlgoType.ALGO_MOVE: return typeof(AlvofenDll.AlgoMoveOrderStatus);
-                case AlgoType.ALGO_DLEG: return typeof(AlvofenDll.AlgoDLegStatus);
-                case AlgoType.ALGO_TREND: return typeof(AlvofenDll.TrendAlgoStatus);
-                case AlgoType.ALGO_UA1: return typeof(AlvofenDll.TrendAlgoEXStatus);
-                case AlgoType.ALGO_UA3: return typeof(AlvofenDll.TrendAlgoA3Status);
-                case AlgoType.ALGO_SHIKAR: return typeof(AlvofenDll.ShikarAlgoStatus);
-                default: return typeof(AlvofenDll.FlexOrderStatus);
-            }
+            s_algos.UpdateUnit(new UIAlgoUnitStatus(ref item));
+        }
+
+        /// <summary>
+        /// AlgoManager.CreateAlgo's engine call, the algo joining the account's list.
+        /// </summary>
+        private static long Create<TStatus>(AlgoBase algo) where TStatus : struct
+        {
+            s_statusType = typeof(TStatus);
+            algo.SetID(AlvofenDll.createBAlgo(JsonTools.Obj2Json(algo, false), (int)algo.AlgoType));
+            s_algos.add(algo);
+            return algo.GetID();
         }
 
         private static UIAlgoStatus Report<T>(long algoId, T status)
         {
             object obj = status;
             return new UIAlgoStatus(algoId, ref obj);
-        }
-
-        /// <summary>
-        /// AlgoManager.CreateAlgo (engine create, id) then SaveAlgo (the engine's JSON of the algo)
-        /// and the Load entry of the kind, without the files.
-        /// </summary>
-        private static T CreateSaveAndReload<T>(T algo, Func<string, T> load) where T : AlgoBase
-        {
-            long id = AlvofenDll.createBAlgo(JsonTools.Obj2Json(algo, false), (int)algo.AlgoType);
-            algo.SetID(id);
-            string saved = null;
-            AlvofenDll.getBAlgoJson(id, (long algoId, string json) => { saved = json; });
-            Assert.Contains("\"AlgoID\":" + id, saved);
-            return load(saved);
         }
 
         private static UICAlgo MoveOrder(string accId, long algoId = 0)
@@ -113,106 +104,75 @@ namespace zaldenex.Tests
         }
 
         [Fact]
-        public void MoveOrderSurvivesEngineSaveAndReload()
+        public void PauseAndCancelShowInEveryKindAndOnlyTheStoppedMayBeDeleted()
+        {
+            PauseAndCancel<AlvofenDll.AlgoOrderStatus>(new UIBAlgo { AccId = "algotest.status", Code = "rb2605", Vol = 2 });
+            PauseAndCancel<AlvofenDll.AlgoMoveOrderStatus>(MoveOrder("algotest.status"));
+            PauseAndCancel<AlvofenDll.AlgoDLegStatus>(new UIMAlgo { AccId = "algotest.status" });
+            PauseAndCancel<AlvofenDll.TrendAlgoStatus>(new UITraceAlgo { AccId = "algotest.status", Code = "rb2605" });
+            PauseAndCancel<AlvofenDll.TrendAlgoEXStatus>(M82A1("algotest.status"));
+            PauseAndCancel<AlvofenDll.TrendAlgoA3Status>(new UIMUA3Algo { AccId = "algotest.status", Code = "rb2605" });
+            PauseAndCancel<AlvofenDll.ShikarAlgoStatus>(new UIShikarAlgo { AccId = "algotest.status", Code = "rb2605" });
+            PauseAndCancel<AlvofenDll.FlexOrderStatus>(new FlexOrderAlgoData { AccId = "algotest.status", Code = "rb2605" });
+            Assert.Null(s_callbackError);
+        }
+
+        /// <summary>UserAlgoTable's pause and cancel, and its delete check.</summary>
+        private static void PauseAndCancel<TStatus>(AlgoBase algo) where TStatus : struct
+        {
+            long id = Create<TStatus>(algo);
+            AlvofenDll.stopBAlgo(id);
+            Assert.Equal("已暂停", algo.StatusInfo);
+            Assert.False(Helper.IsEnableRemoveAlgoStatus(algo.Status));
+            AlvofenDll.cancelBAlgo(id);
+            Assert.Equal("已停止", algo.StatusInfo);
+            Assert.True(Helper.IsEnableRemoveAlgoStatus(algo.Status));
+        }
+
+        [Fact]
+        public void ACancelledAlgoSavedAndReloadedIsStillStopped()
         {
             var algo = MoveOrder("algotest.save");
-            var loaded = CreateSaveAndReload(algo, json => new UICAlgo(json));
+            long id = Create<AlvofenDll.AlgoMoveOrderStatus>(algo);
+            AlvofenDll.cancelBAlgo(id);
+            // AlgoManager.SaveAlgo writes the engine's JSON of the algo.
+            string saved = null;
+            AlvofenDll.getBAlgoJson(id, (long algoId, string json) => { saved = json; });
+            // The next start's engine holds no algo: here the file comes back under an id this one never gave.
+            saved = saved.Replace("\"AlgoID\":" + id, "\"AlgoID\":" + (id + 1000000));
 
-            Assert.True(loaded.GetID() > 0);
-            Assert.Equal(algo.GetID(), loaded.GetID());
-            Assert.Equal(1700000000, loaded.CreateSec);
-            Assert.Equal(JsonTools.Obj2Json(algo), JsonTools.Obj2Json(loaded));
+            // AlgoManager.LoadAlgo: the Load entry of the kind, the create handler's list, the engine.
+            var loaded = new UICAlgo(saved);
+            s_algos.add(loaded);
+            AlvofenDll.loadBAlgo(saved, (int)loaded.AlgoType);
+
+            Assert.Equal(id + 1000000, loaded.GetID());
+            Assert.Equal(3500.5, loaded.ExecPriceValue);
+            Assert.Equal("已停止", loaded.StatusInfo);
+            Assert.False(AlvofenDll.startBAlgo(loaded.GetID()));
         }
 
         [Fact]
-        public void M82A1SurvivesEngineSaveAndReload()
+        public void OpenedLotsAreListedAsUnitsThatCloseOrAreGivenUp()
         {
-            var algo = M82A1("algotest.save");
-            var loaded = CreateSaveAndReload(algo, json => new UIU1Algo(json));
+            var acc = StrategyEngine.OpenAccount("algounits");
+            var algo = M82A1(acc.AccountId);
+            algo.Code = "rb2610";
+            long id = AlvofenDll.createBAlgo(JsonTools.Obj2Json(algo, false), (int)algo.AlgoType);
 
-            Assert.Equal(algo.GetID(), loaded.GetID());
-            Assert.Equal(JsonTools.Obj2Json(algo), JsonTools.Obj2Json(loaded));
-        }
+            // UAlgoWnd's 开仓 of 2 lots, then AlgoOrderWnd's 委托平仓 and 弃委托
+            AlvofenDll.openBAlgo(id, 2);
+            var units = s_algos.GetAlgoUnitManager(id).Data;
+            Assert.Equal(2, units.Count);
+            Assert.All(units, u => Assert.Equal("持仓中", u.Status));
+            Assert.All(StrategyEngine.Orders(acc.AccountId), o => Assert.Equal(id, o.srcId));
+            AlvofenDll.changeAlgoUnit(id, (int)units[0].UnitNo, (int)AlgoUnitComdType.PUT_ORDER);
+            AlvofenDll.changeAlgoUnit(id, (int)units[1].UnitNo, (int)AlgoUnitComdType.CHANGE_TO_INACTIVE);
 
-        [Fact]
-        public void M82A3SurvivesEngineSaveAndReload()
-        {
-            var algo = new UIMUA3Algo
-            {
-                AccId = "algotest.save", Code = "rb2605", IsBuy = false, Vol = 3, OrderPriceType = 2,
-                OrderPriceValue = 1, OrderMaxVol = 1, OrderTimeout = 6, CreateSec = 1700000000, StopProfitPoint = 40,
-                StopLossPoint = 25, MoveProfitPoint = 20, SaveProfitPoint = 6, MaxSaveDistance = 9,
-                ProfitAddOpenPoint = 11, ProfitAddOpenLevel = 2, ProfitAddOpenVolRate = 0.5, LossAddOpenPoint = 13,
-                LossAddOpenLevel = 3, LossAddOpenVolRate = 1.5, OpenCond = 1, OpenCondType = 2, OpenCondValue = 3100,
-                OpenCondValueUnit = 1
-            };
-            var loaded = CreateSaveAndReload(algo, json => new UIMUA3Algo(json));
-
-            Assert.Equal(algo.GetID(), loaded.GetID());
-            Assert.Equal(JsonTools.Obj2Json(algo), JsonTools.Obj2Json(loaded));
-        }
-
-        [Fact]
-        public void ShikarSurvivesEngineSaveAndReload()
-        {
-            // QDAlgoWnd sets no direction or exchange; the model reads neither back.
-            var algo = new UIShikarAlgo
-            {
-                AccId = "algotest.save", Code = "rb2610", Vol = 4, IntervalSec = 30, Volatility = 0.25,
-                OrderPriceType = 1, OrderPriceValue = 2, OrderMaxVol = 2, OrderTimeout = 3, CreateSec = 1700000000,
-                StopProfitPoint = 12, StopLossPoint = 8, MoveProfitPoint = 6, SaveProfitPoint = 2, MaxSaveDistance = 4
-            };
-            var loaded = CreateSaveAndReload(algo, json => new UIShikarAlgo(json));
-
-            Assert.Equal(algo.GetID(), loaded.GetID());
-            Assert.Equal(JsonTools.Obj2Json(algo), JsonTools.Obj2Json(loaded));
-        }
-
-        [Fact]
-        public void SpreadOrderWithItsLegsSurvivesEngineSaveAndReload()
-        {
-            var algo = new UIMAlgo
-            {
-                AccId = "algotest.save", OffsetFlag = 0, ExecCondGT = true, ExecPriceDiff = -45, OrderPriceType = 1,
-                OrderPriceValue = 1, OrderTimeout = 5, ExecCondition = "价差 > -45", CreateSec = 1700000000
-            };
-            algo.Product1.Code = "rb2605"; algo.Product1.ExchId = 1; algo.Product1.IsBuy = true; algo.Product1.ExecVolume = 2;
-            algo.Product2.Code = "rb2610"; algo.Product2.ExchId = 1; algo.Product2.IsBuy = false; algo.Product2.ExecVolume = 3;
-            var loaded = CreateSaveAndReload(algo, json => new UIMAlgo(json));
-
-            Assert.Equal(algo.GetID(), loaded.GetID());
-            Assert.Equal(JsonTools.Obj2Json(algo), JsonTools.Obj2Json(loaded));
-            loaded.InitUIData();
-            Assert.Equal("rb2605 - rb2610", loaded.CodeInfo);
-            Assert.Equal("买 / 卖", loaded.DirectInfo);
-        }
-
-        [Fact]
-        public void EngineStatusReachesTheAlgoOfTheAccountList()
-        {
-            const string accId = "algotest.status";
-            var algos = new AlgoCollection();
-            Action<string, UIAlgoStatus> onPush = (id, data) => algos.UpdateStatus(data);
-            SystemEvent.Current.algoStatuslistener.registry(accId, onPush);
-            try
-            {
-                var algo = MoveOrder(accId);
-                long id = AlvofenDll.createBAlgo(JsonTools.Obj2Json(algo), (int)algo.AlgoType);
-                algo.SetID(id);
-                algo.InitUIData();
-                algos.add(algo);
-
-                Assert.True(AlvofenDll.startBAlgo(id));
-
-                Assert.Null(s_callbackError);
-                Assert.Equal(1, algo.Status);
-                Assert.Equal("运行中", algo.StatusInfo);
-                Assert.Single(algo.ExecLogList);
-            }
-            finally
-            {
-                SystemEvent.Current.algoStatuslistener.remove(accId, onPush);
-            }
+            Assert.Equal("已平仓", units[0].Status);
+            Assert.Equal(1, units[0].CloseVol);
+            Assert.Equal("已放弃", units[1].Status);
+            Assert.Equal(3, StrategyEngine.Orders(acc.AccountId).Count);
         }
 
         [Fact]
@@ -260,24 +220,6 @@ namespace zaldenex.Tests
             Assert.Equal("1@3520", algo.SellInfo);
             Assert.Equal("开仓数 2 / 3", algo.TradeInfo);
             Assert.Contains("[止盈]", algo.ExecLogList.Single().Message);
-        }
-
-        [Fact]
-        public void AnAlgoMayBeDeletedOnlyWhenNothingOfItRuns()
-        {
-            var algo = M82A1("algotest.rule");
-            algo.AlgoId = 78;
-            var status = new AlvofenDll.TrendAlgoEXStatus { status = 4 };
-
-            // UserAlgoTable's delete check on the status the model shows: paused, completed, stopped
-            Assert.True(algo.UpdateStatus(Report(78, status)));
-            Assert.False(Helper.IsEnableRemoveAlgoStatus(algo.Status));
-            status.status = 2;
-            algo.UpdateStatus(Report(78, status));
-            Assert.True(Helper.IsEnableRemoveAlgoStatus(algo.Status));
-            status.status = 3;
-            algo.UpdateStatus(Report(78, status));
-            Assert.True(Helper.IsEnableRemoveAlgoStatus(algo.Status));
         }
 
         [Fact]

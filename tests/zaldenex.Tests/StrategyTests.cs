@@ -249,6 +249,43 @@ namespace zaldenex.Tests
             Assert.Equal("螺纹钢", grid.ProductName);
         }
 
+        /// <summary>
+        /// SystemEvent.asyncMarketDataCallBack without its post; the grid's own UpdateMarket posts
+        /// to the UI thread (WPF), which fails here after the quote has reached the grid's market.
+        /// </summary>
+        private static void OnQuote(ref AlvofenDll.CThostFtdcDepthMarketDataField data)
+        {
+            var md = SystemData.Current.FutureMarketPool.UpdateMarket(ref data);
+            try
+            {
+                if (md != null)
+                    SystemData.Current.FutureMarketPool.UpdateMarket(md);
+            }
+            catch (Exception)
+            {
+            }
+        }
+        private static readonly AlvofenDll.MarketDataCallBack s_quoteCallBack = OnQuote;
+
+        [Fact]
+        public void AStartedGridGetsTheQuotesOfItsInstrument()
+        {
+            var grid = GridInstAManager.Current.Find(_loaded.GridId);
+            var quote = new AlvofenDll.CThostFtdcDepthMarketDataField();
+            Assert.Equal(1, AlvofenDll.qryMarketData(grid.Symbol, ref quote));
+            AlvofenDll.regMarketDataCallBack(s_quoteCallBack);
+            try
+            {
+                Assert.Equal(0, AlvofenDll.controlST(_loaded.GridId, (int)AlvofenDll.InstType.QH, 0));
+                Assert.Equal(quote.LastPrice, grid.Market.LastPrice);
+            }
+            finally
+            {
+                AlvofenDll.regMarketDataCallBack(null);
+                AlvofenDll.controlST(_loaded.GridId, (int)AlvofenDll.InstType.QH, 1);
+            }
+        }
+
         [Fact]
         public void GridLevelsFollowMidWidthAndUnit()
         {

@@ -44,6 +44,10 @@ namespace VellaTro.dll
         IN_FAILED,
     }
 
+    /// <summary>
+    /// Status code the engine reports for a client algo, as the models read it (UIAlgoEX,
+    /// UIMUA3Algo: 2 完成, 3 停止, 4 暂停); AlgoBase.ToDisplayStatus maps it for the list.
+    /// </summary>
     enum AlgoStatus
     {
         ALGO_READY,
@@ -52,9 +56,9 @@ namespace VellaTro.dll
         /// </summary>
         ALGO_INIT = ALGO_READY,
         ALGO_RUNNING,
-        ALGO_PAUSE,
+        ALGO_END,
         ALGO_CANCEL,
-        ALGO_END
+        ALGO_PAUSE
     }
 
     public enum AlgoType

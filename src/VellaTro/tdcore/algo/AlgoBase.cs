@@ -303,6 +303,22 @@ namespace VellaTro.tdcore
             return String.Format("{0}@{1}", vol, Math.Round(avgPrice, 4));
         }
 
+        /// <summary>
+        /// Display status (Helper.getAlgoStatusString) of the engine's status code, as UIAlgoEX maps
+        /// it: 2 完成 is 7, 3 停止 is 6, 4 暂停 is 8, and an unknown code shows as running.
+        /// </summary>
+        protected static int ToDisplayStatus(int engineStatus)
+        {
+            switch (engineStatus)
+            {
+                case 0: return 0;
+                case 2: return 7;
+                case 3: return 6;
+                case 4: return 8;
+                default: return 1;
+            }
+        }
+
         protected void SetSingleInfo(string code, bool isBuy, int offsetFlag)
         {
             CodeInfo = code;

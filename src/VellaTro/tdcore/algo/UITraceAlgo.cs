@@ -92,7 +92,7 @@ namespace VellaTro.tdcore
             }
             AlvofenDll.TrendAlgoStatus status = algoStatus.GetInfoObject<AlvofenDll.TrendAlgoStatus>();
             UpdateSec = status.updateSec;
-            Status = status.status;
+            Status = ToDisplayStatus(status.status);
             BuyInfo = GetPQString(status.buyAvg, status.buySumVol);
             SellInfo = GetPQString(status.sellAvg, status.sellSumVol);
             PriceInfo = "开仓价 " + status.openPrice;

@@ -75,7 +75,7 @@ namespace VellaTro.tdcore.algo.model
             }
             AlvofenDll.FlexOrderStatus status = algoStatus.GetInfoObject<AlvofenDll.FlexOrderStatus>();
             UpdateSec = status.updateSec;
-            Status = status.status;
+            Status = ToDisplayStatus(status.status);
             if (IsBuy)
             {
                 BuyInfo = GetPQString(status.tradeAvg, status.tradeVolume);

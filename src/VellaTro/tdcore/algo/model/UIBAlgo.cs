@@ -92,7 +92,7 @@ namespace VellaTro.tdcore.algo.model
             }
             AlvofenDll.AlgoOrderStatus status = algoStatus.GetInfoObject<AlvofenDll.AlgoOrderStatus>();
             UpdateSec = status.updateSec;
-            Status = status.status;
+            Status = ToDisplayStatus(status.status);
             TradeVolume = status.tradeVolume;
             OrderVolume = status.orderVolume;
             if (IsBuy)

@@ -121,7 +121,7 @@ namespace VellaTro.tdcore.algo.model
             // time.
             UpdateSec = dllAlgoStatus.updateSec;
 
-            Status = dllAlgoStatus.status;
+            Status = ToDisplayStatus(dllAlgoStatus.status);
             TradeVolume = dllAlgoStatus.tradeVolume;
             OrderVolume = dllAlgoStatus.orderVolume;
 

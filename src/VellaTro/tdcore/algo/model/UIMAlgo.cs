@@ -107,7 +107,7 @@ namespace VellaTro.tdcore.algo.model
             }
             AlvofenDll.AlgoDLegStatus status = algoStatus.GetInfoObject<AlvofenDll.AlgoDLegStatus>();
             UpdateSec = status.updateSec;
-            Status = status.status;
+            Status = ToDisplayStatus(status.status);
             // Leg 1 and leg 2 fill on opposite sides when their directions differ.
             string leg1 = GetPQString(status.leg1TradeAvg, status.leg1TradeVolume);
             string leg2 = GetPQString(status.leg2TradeAvg, status.leg2TradeVolume);
