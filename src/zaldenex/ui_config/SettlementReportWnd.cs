@@ -7,7 +7,6 @@ using VellaTro.dll;
 using VellaTro.tdcore;
 using VellaTro.utility;
 using MahApps.Metro.Controls;
-using zaldenex.core;
 
 namespace zaldenex.ui_config
 {
@@ -22,11 +21,6 @@ namespace zaldenex.ui_config
         private FutTradeAccount m_acc;
 
         private GCHandle m_gch;
-
-        /// <summary>
-        /// The day last queried (yyyyMMdd); the callback caches the statement under it.
-        /// </summary>
-        private string m_day;
 
         public SettlementReportWnd(FutTradeAccount acc)
         {
@@ -50,16 +44,7 @@ namespace zaldenex.ui_config
             {
                 // Any parse or query exception is reported as a bad trading date.
                 DateTime date = DateTime.Parse(DateSelectPicker.Text);
-                m_day = date.ToString("yyyyMMdd");
-                // A statement already cached for this account and day (shared with the trading
-                // report) is shown without asking the counter again.
-                string file = ConfigFile.GetAccountSettleDir(m_acc.AccountId) + m_day;
-                if (System.IO.File.Exists(file))
-                {
-                    new TextRange(ContentRichTextBox.Document.ContentStart, ContentRichTextBox.Document.ContentEnd).Text = ConfigFile.ReadFileContentByBin(file);
-                    return;
-                }
-                Helper.showApiError(AlvofenDll.qrySettlementInfo(m_acc.AccountId, m_day, m_cb, GCHandle.ToIntPtr(m_gch)), this);
+                Helper.showApiError(AlvofenDll.qrySettlementInfo(m_acc.AccountId, date.ToString("yyyyMMdd"), m_cb, GCHandle.ToIntPtr(m_gch)), this);
             }
             catch (Exception)
             {
@@ -79,10 +64,6 @@ namespace zaldenex.ui_config
             {
                 return;
             }
-            // Only a real statement is cached: like ReportBuilder, 100 characters or fewer means
-            // none yet, so that day is asked again next time.
-            if (content != null && content.Length > 100)
-                ConfigFile.WriteFileByBin(ConfigFile.GetAccountSettleDir(self.m_acc.AccountId) + self.m_day, content);
 
             // The rich text box may only be touched on the UI thread, so the update is marshalled
             // there.
