@@ -31,8 +31,7 @@ namespace zaldenex.crystal.report
                 return;
             }
             // Day holds a yyyyMMdd number, so its decimal text parses directly with this pattern.
-            // The range label starts from the second row, not the first.
-            DateTime start = DateTime.ParseExact(reportData.DayCapitalList[1].Day.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);
+            DateTime start = DateTime.ParseExact(reportData.DayCapitalList[0].Day.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);
             DateTime end = DateTime.ParseExact(reportData.DayCapitalList[reportData.DayCapitalList.Count-1].Day.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);
             this.StatRangeText.Text = String.Format("{0} - {1}",start.ToString("yyyy/MM/dd"),end.ToString("yyyy/MM/dd"));
             this.Cash1.Text = reportData.BeginCapital.ToString("N2");
