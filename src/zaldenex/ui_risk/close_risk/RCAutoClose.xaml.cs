@@ -79,7 +79,7 @@ namespace zaldenex.ui_risk.close_risk
                 var closeTarget = new CloseTarget();
                 closeTarget.AccountID = account.AccountId;
                 closeTarget.CloseRate = rate;
-                closeTarget.CloseTime = CloseTime.Text;
+                closeTarget.CloseTime = CloseTime.Value.ToString("HH:mm:ss", CultureInfo.InvariantCulture);
                 closeTarget.Enabled = true;
                 if (CloseType.SelectedIndex == 0)
                 {
