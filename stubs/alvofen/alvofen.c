@@ -25,7 +25,10 @@
  * - Algo, strategy, sync and risk calls record their input, give ids and report status through
  *   their callbacks; the risk log message of a rule set or disabled carries the values it came
  *   with. Algo status codes: 0 ready, 1 running, 2 paused, 3 cancelled, 4 ended. Strategy status
- *   codes: 0 stopped, 1 running, 2 deleted.
+ *   codes: 0 stopped, 1 running, 2 deleted. A started timed close (algo type 9) sends its close
+ *   order. The risk rules act: an open inside an open-limit window is refused, a crossed loss
+ *   line (checked on fills and quotes) closes the account's positions; each action is logged.
+ * - qryCFMMCTradingAccount gives the monitoring centre's key login form for the account.
  * - Every callback fires synchronously on the calling thread, under one recursive lock.
  * - Everything lives in memory and is gone after releaseEngine or the end of the process; the
  *   history queries give today's data for today's date (or day 0) and nothing for other days.
@@ -862,8 +865,12 @@ static void stampQuote(Inst *in)
     in->q.UpdateMillisec = (int)(tv.tv_usec / 1000);
 }
 
+static void checkRisk(Account *acc);
+
+/* A quote is also checked against the accounts' loss rules. */
 static void pushQuote(Inst *in)
 {
+    for (int i = 0; in->hasQuote && i < g_nAcc; i++) checkRisk(g_acc[i]);
     if (!in->hasQuote || !cb_market) return;
     stampQuote(in);
     CThostFtdcDepthMarketDataField q = in->q;
@@ -1603,11 +1610,25 @@ ErrorInfo *qrySettlementInfo(const char *accId, const char *day, SettlementInfoC
     return e;
 }
 
-/* The monitoring centre (CFMMC) lies outside this machine: the stand-in has no address to give. */
+/* The key login form of the monitoring centre (CFMMC) for the account, as the counter hands it out:
+ * broker, investor, key number and a one-time key made from them and the password. 1 for an
+ * unknown account. */
 int qryCFMMCTradingAccount(const char *accId, StringCallBack cb)
 {
-    (void)accId; (void)cb;
-    return 1;
+    static int keyId;
+    char body[256], src[160];
+    lock();
+    Account *acc = findAcc(accId);
+    if (acc) {
+        snprintf(src, sizeof(src), "%s|%s|%d", acc->d.investorId, acc->d.password, ++keyId);
+        uint32_t h = 2166136261u;
+        for (const char *c = src; *c; c++) h = (h ^ (unsigned char)*c) * 16777619u;
+        snprintf(body, sizeof(body), "companyID=%s&userid=%s&keyid=%d&passwd=%08X", acc->d.brokerNo,
+            acc->d.investorId, keyId, h);
+        if (cb) cb(body);
+    }
+    unlock();
+    return acc ? 0 : 1;
 }
 
 /* ---------------------------------------------------------------- bank transfers */
@@ -1940,7 +1961,10 @@ static void fill(Account *acc, Order *o, Inst *in)
     if (isOpen) addDetail(acc, &t, posLong);
     sendPosition(acc, p);
     sendAsset(acc);
+    checkRisk(acc);
 }
+
+static int openLimited(Account *acc, const char *code);
 
 static int64_t placeOrder(SubmitOrderData *s)
 {
@@ -1948,6 +1972,7 @@ static int64_t placeOrder(SubmitOrderData *s)
     Account *acc = findAcc(s->accId);
     Inst *in = findInst(s->code);
     if (!acc || !acc->loggedIn || !in || s->vol <= 0 || s->offset > OFFSET_CLOSE_TODAY) return 0;
+    if (s->offset == OFFSET_OPEN && openLimited(acc, s->code)) return 0;
     int isBuy = s->isBuy ? 1 : 0;
     double price = orderPrice(in, s->priceType, s->priceValue, isBuy);
     if (price <= 0) return 0;
@@ -2075,36 +2100,42 @@ void cancelAllOrder(const char *accId, int64_t strategyId)
     unlock();
 }
 
+/* Closes every position of the account at the quote of the price type (as orderPrice takes it),
+ * ticks price ticks beyond it. */
+static void closeAll(Account *acc, int priceType, double ticks)
+{
+    for (int i = 0; i < acc->nPos; i++) {
+        Pos p = acc->pos[i];
+        Inst *in = findInst(p.code);
+        Exch *e = in ? findExch(in->d.exchId) : NULL;
+        int t, h;
+        closable(acc, &acc->pos[i], &t, &h);
+        SubmitOrderData s;
+        memset(&s, 0, sizeof(s));
+        COPY(s.accId, acc->d.id);
+        s.exchId = p.exchId;
+        COPY(s.code, p.code);
+        s.isBuy = (unsigned char)!p.isLong;
+        if (in && in->hasQuote)
+            s.priceValue = orderPrice(in, priceType, 0, s.isBuy) + (s.isBuy ? ticks : -ticks) * in->d.priceTick;
+        if (e && e->closeToday) {
+            if (t > 0) { s.vol = t; s.offset = OFFSET_CLOSE_TODAY; placeOrder(&s); }
+            if (h > 0) { s.vol = h; s.offset = OFFSET_CLOSE; placeOrder(&s); }
+        } else if (t + h > 0) {
+            s.vol = t + h;
+            s.offset = OFFSET_CLOSE;
+            placeOrder(&s);
+        }
+    }
+}
+
 /* Closes every position of the account at the opposite quote (which fills). Positions here are
  * the account's; a strategy id other than 0 has none. */
 void closeAllPosition(const char *accId, int64_t strategyId)
 {
     lock();
     Account *acc = findAcc(accId);
-    if (acc && strategyId == 0) {
-        for (int i = 0; i < acc->nPos; i++) {
-            Pos p = acc->pos[i];
-            Inst *in = findInst(p.code);
-            Exch *e = in ? findExch(in->d.exchId) : NULL;
-            int t, h;
-            closable(acc, &acc->pos[i], &t, &h);
-            SubmitOrderData s;
-            memset(&s, 0, sizeof(s));
-            COPY(s.accId, accId);
-            s.exchId = p.exchId;
-            COPY(s.code, p.code);
-            s.priceType = 1;
-            s.isBuy = (unsigned char)!p.isLong;
-            if (e && e->closeToday) {
-                if (t > 0) { s.vol = t; s.offset = OFFSET_CLOSE_TODAY; placeOrder(&s); }
-                if (h > 0) { s.vol = h; s.offset = OFFSET_CLOSE; placeOrder(&s); }
-            } else if (t + h > 0) {
-                s.vol = t + h;
-                s.offset = OFFSET_CLOSE;
-                placeOrder(&s);
-            }
-        }
-    }
+    if (acc && strategyId == 0) closeAll(acc, 1, 0);
     unlock();
 }
 
@@ -2256,12 +2287,44 @@ void getBAlgoJson(int64_t algoId, AlgoJsonCallBack cb)
     unlock();
 }
 
+/* The timed close (定时平仓, algo type 9) sends the close order its JSON describes, with the algo
+ * as its source, and reports its status as AlvofenDll.FlexOrderStatus: what traded, and its end
+ * once the order is filled or refused. */
+static void flexClose(BAlgo *a)
+{
+    struct { int updateSec, status, tradeVolume, orderVolume; double tradeAvg; int retryTimes; } f;
+    SubmitOrderData s;
+    char v[32] = "";
+    memset(&s, 0, sizeof(s));
+    memset(&f, 0, sizeof(f));
+    COPY(s.accId, a->accId);
+    s.srcId = a->id;
+    jsonValue(a->json, "Code", s.code, sizeof(s.code));
+    jsonValue(a->json, "IsBuy", v, sizeof(v));
+    s.isBuy = strcmp(v, "true") == 0;
+    s.offset = (unsigned char)jsonInt(a->json, "OffsetFlag");
+    s.vol = f.orderVolume = (int)jsonInt(a->json, "Vol");
+    s.priceType = (unsigned char)jsonInt(a->json, "OrderPriceType");
+    if (jsonValue(a->json, "OrderPriceValue", v, sizeof(v))) s.priceValue = atof(v);
+    int64_t id = placeOrder(&s);
+    Account *acc = findAcc(a->accId);
+    for (int i = 0; id && i < acc->nOrders; i++)
+        if (acc->orders[i].d.ordId == id && acc->orders[i].d.status == ORDER_ALL) {
+            f.tradeVolume = acc->orders[i].d.tradedVol;
+            f.tradeAvg = acc->orders[i].d.price;
+        }
+    a->status = f.status = !id || f.tradeVolume == s.vol ? ALGO_END : ALGO_RUNNING;
+    f.updateSec = nowSec();
+    if (cb_algoStatus) cb_algoStatus(a->accId, a->type, a->id, &f);
+}
+
 int startBAlgo(int64_t algoId)
 {
     lock();
     BAlgo *a = findAlgo(algoId);
     int ok = a && a->status != ALGO_CANCEL && a->status != ALGO_END;
     if (ok) reportAlgo(a, ALGO_RUNNING);
+    if (ok && a->type == 9) flexClose(a);
     unlock();
     return ok;
 }
@@ -2595,6 +2658,55 @@ static const char *num(char *buf, size_t size, double v)
     return buf;
 }
 
+static void riskLog(int type, const char *accId, const char *msg)
+{
+    char t[32];
+    nowText(t, sizeof(t), "%Y-%m-%d %H:%M:%S");
+    if (cb_riskLog) cb_riskLog(t, type, accId ? accId : "", msg);
+}
+
+/* The loss rules of the account (after a fill or a quote): the absolute rule's loss or profit
+ * line on the balance, the day rule's percentage of the day's starting balance lost, the
+ * cumulative rule's percentage of its initial capital lost. A crossed line closes the account's
+ * positions (the absolute rule with its price type and ticks, the others at the opposite quote),
+ * says so in the risk log and switches the rule off until it is set again. */
+static void checkRisk(Account *acc)
+{
+    for (int i = 0; i < g_nRisk; i++) {
+        RiskTrigger *r = &g_risk[i];
+        if (!r->enabled || r->type > 2 || strcmp(r->accId, acc->d.id) != 0) continue;
+        AssetData a;
+        fillAsset(acc, &a);
+        double start = a.preBalance + a.deposit - a.withdraw;
+        if (r->type == 0 ? !(r->v1 > 0 && a.balance <= r->v1) && !(r->v2 > 0 && a.balance >= r->v2)
+            : r->type == 1 ? start - a.balance < start * r->v1 / 100 : a.balance > r->v1 * (1 - r->v2 / 100))
+            continue;
+        r->enabled = 0;
+        char msg[128];
+        snprintf(msg, sizeof(msg), "%s风控触发：权益 %.2f，全部平仓", riskNames[r->type], a.balance);
+        riskLog(r->type, acc->d.id, msg);
+        closeAll(acc, r->type == 0 ? r->i1 : 1, r->type == 0 ? r->v3 : 0);
+    }
+}
+
+/* An open is refused from the start minute through the end minute (HHmm) of an open-limit rule
+ * of the account (a window past midnight wraps), and the refusal is logged. */
+static int openLimited(Account *acc, const char *code)
+{
+    char t[8], msg[128];
+    nowText(t, sizeof(t), "%H%M");
+    int now = atoi(t);
+    for (int i = 0; i < g_nRisk; i++) {
+        RiskTrigger *r = &g_risk[i];
+        if (!r->enabled || r->type != 3 || strcmp(r->accId, acc->d.id) != 0) continue;
+        if (r->i1 <= r->i2 ? now < r->i1 || now > r->i2 : now < r->i1 && now > r->i2) continue;
+        snprintf(msg, sizeof(msg), "开仓时段限制风控：%04d-%04d 禁止开仓，%s 开仓已拒绝", r->i1, r->i2, code);
+        riskLog(3, acc->d.id, msg);
+        return 1;
+    }
+    return 0;
+}
+
 /* op 0 set, 1 disable, 2 delete; every change is written to the risk log callback, a set or
  * disable with the values the rule came with, after "：". Returns 1. */
 static int setRisk(int type, int op, const char *accId, double v1, double v2, double v3,
@@ -2620,9 +2732,8 @@ static int setRisk(int type, int op, const char *accId, double v1, double v2, do
         r->v1 = v1; r->v2 = v2; r->v3 = v3;
         r->i1 = i1; r->i2 = i2; r->i3 = i3; r->i4 = i4;
     }
-    if (cb_riskLog) {
-        char t[32], msg[512], values[384], a[32], b[32], c[32];
-        nowText(t, sizeof(t), "%Y-%m-%d %H:%M:%S");
+    {
+        char msg[512], values[384], a[32], b[32], c[32];
         values[0] = 0;
         if (type == 0)
             snprintf(values, sizeof(values), "：亏损线 %s，盈利线 %s，价格类型 %d，加减 %s 个价位，报单超时 %d 毫秒，重试 %d 次",
@@ -2635,7 +2746,7 @@ static int setRisk(int type, int op, const char *accId, double v1, double v2, do
             snprintf(values, sizeof(values), "：禁止开仓时段 %04d-%04d", i1, i2);
         snprintf(msg, sizeof(msg), "%s风控%s%s", riskNames[type], op == 0 ? "已设置" : op == 1 ? "已停用" : "已删除",
             op == 2 ? "" : values);
-        cb_riskLog(t, type, accId ? accId : "", msg);
+        riskLog(type, accId, msg);
     }
     unlock();
     return 1;
