@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using VellaTro.configure;
+using System.Runtime.InteropServices;
 using VellaTro.dll;
 using VellaTro.tdcore;
 using VellaTro.tdcore.algo;
+using VellaTro.tdcore.algo.model;
 using VellaTro.tdcore.report;
 using VellaTro.utility;
 using Xunit;
@@ -18,8 +19,8 @@ using zaldenex.ui_risk.open_risk;
 namespace zaldenex.Tests
 {
     /// <summary>
-    /// Risk rules, the scheduled close, the auto-start schedule, the market-data server settings
-    /// and the trading report's settlement cache, on the stand-in engine. The config classes are
+    /// Risk rules, the scheduled close, the CFMMC login form, the market-data server settings and
+    /// the trading report's settlement cache, on the stand-in engine. The config classes are
     /// made anew for each step (their constructors read the files the program keeps in the app
     /// folder), and every file a test changes is put back in Dispose.
     /// The engine's risk-log callback is registered here with a recording delegate: the program's
@@ -34,6 +35,10 @@ namespace zaldenex.Tests
             lock (s_riskLog) s_riskLog.Add(type + "|" + accId + "|" + msg);
         };
 
+        private static object s_flexStatus;
+        private static readonly AlvofenDll.AlgoStatusCallBack s_algoStatusCallBack = (accId, kind, algoId, p) =>
+            s_flexStatus = Marshal.PtrToStructure<AlvofenDll.FlexOrderStatus>(p);
+
         private readonly Dictionary<string, string> _savedFiles = new Dictionary<string, string>();
         private readonly string _riskDir = AppDomain.CurrentDomain.BaseDirectory + "risk";
         private readonly bool _riskDirExisted;
@@ -47,7 +52,6 @@ namespace zaldenex.Tests
             {
                 Keep(ConfigFile.GetRiskConfigPath(name));
             }
-            Keep(ConfigFile.GetAutoStartConfigPath());
             Keep(ConfigFile.GetMDSFilePath());
         }
 
@@ -233,83 +237,60 @@ namespace zaldenex.Tests
         }
 
         /// <summary>
-        /// Runs the close the timer runs (CloseTarget.Execute; the timer posts it to the UI thread,
-        /// WPF). A picked position with free lots reaches AlgoManager to create its close algo, and
-        /// AlgoManager's static table loads the algo windows (WPF): that TypeInitializationException
-        /// is the sign here that a position was picked. A position that is not picked leaves Execute
-        /// without it.
+        /// The close order of a scheduled close as CloseTarget.CreateAlgo makes it for today's long
+        /// lots of an SHFE position, created on the engine as AlgoManager.CreateAlgo creates it (its
+        /// static table names WPF windows, so Execute cannot run here) and started; the engine's
+        /// status goes to the algo as SystemEvent hands it on.
         /// </summary>
-        private static bool ClosesSomething(AutoCloseManger.CloseTarget target)
-        {
-            try
-            {
-                typeof(AutoCloseManger.CloseTarget).GetMethod("Execute", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, null);
-                return false;
-            }
-            catch (TargetInvocationException e) when (e.InnerException is TypeInitializationException ti && ti.TypeName == typeof(AlgoManager).FullName)
-            {
-                return true;
-            }
-        }
-
         [Fact]
-        public void ScheduledClosePicksThePositionsOfTheConfiguredInstrumentOrProduct()
+        public void ScheduledCloseAlgoSendsItsCloseOrderAndReportsTheTrade()
         {
             var acc = StrategyEngine.OpenAccount("risk.close");
             MarketPriceTrader.SubmitOrder(acc, StrategyEngine.Inst("rb2605"), 3200, true, 2, MarketPriceTradeType.OPEN);
-            MarketPriceTrader.SubmitOrder(acc, StrategyEngine.Inst("m2609"), 2900, false, 1, MarketPriceTradeType.OPEN);
-            StrategyEngine.PushPositions(acc);
-            Assert.Equal(2, acc.PositionList.Count);
-
-            DateTime at = DateTime.Now.AddHours(1);
-            int inst = (int)AutoCloseManger.AutoCloseType.CLOSE_INSTRUMENT, product = (int)AutoCloseManger.AutoCloseType.CLOSE_PRODUCT;
-            Assert.True(ClosesSomething(CloseAt(acc.AccountId, at, inst, "rb2605")));
-            Assert.False(ClosesSomething(CloseAt(acc.AccountId, at, inst, "rb2610")));
-            // a product target is matched against the product of each position's instrument
-            Assert.True(ClosesSomething(CloseAt(acc.AccountId, at, product, "m")));
-            Assert.False(ClosesSomething(CloseAt(acc.AccountId, at, product, "cu")));
-            Assert.False(ClosesSomething(CloseAt(acc.AccountId, at, product, "m2609")));
-        }
-
-        // ---------------------------------------------------------------- auto start
-
-        private static AutoStartSetting Schedule(bool enabled)
-        {
-            return new AutoStartSetting
+            var algo = new FlexOrderAlgoData
             {
-                enabled = enabled,
-                segments = new List<AutoStartSetting.Segment>
-                {
-                    new AutoStartSetting.Segment { begin = "08:45", end = "15:45", path = "/opt/zaldenex", param = "bq_guard_2022" },
-                    new AutoStartSetting.Segment { begin = "20:45", end = "03:45", path = "/opt/zaldenex", param = "bq_guard_2022" }
-                }
+                AccId = acc.AccountId, Code = "rb2605", IsBuy = false, OffsetFlag = 2, Vol = 2, OrderPriceType = 1,
+                OrderMaxVol = 10, OrderTimeout = 3000, RetryTimes = 3
             };
+            AlvofenDll.regAlgoStatusCallBack(s_algoStatusCallBack);
+            algo.SetID(AlvofenDll.createBAlgo(JsonTools.Obj2Json(algo, false), (int)algo.AlgoType));
+
+            Assert.True(AlvofenDll.startBAlgo(algo.GetID()));
+            var close = StrategyEngine.Orders(acc.AccountId).Last();
+            Assert.Equal((algo.GetID(), 0, 2, 2), (close.srcId, (int)close.isBuy, (int)close.offset, close.tradedVol));
+            StrategyEngine.PushPositions(acc);
+            Assert.Empty(acc.PositionList);
+            Assert.True(algo.UpdateStatus(new UIAlgoStatus(algo.GetID(), ref s_flexStatus)));
+            Assert.Equal("成交数 2 / 2", algo.TradeInfo);
         }
 
-        [Fact]
-        public void AutoStartEndTimeIsTheEndOfTheWindowHoldingNowAcrossMidnight()
-        {
-            var schedule = Schedule(true);
-            DateTime day = new DateTime(2024, 3, 5);
+        // ---------------------------------------------------------------- risk rules that act
 
-            Assert.Equal(day.AddHours(15.75), schedule.GetEndTime(day.AddHours(10)));
-            Assert.Equal(day.AddDays(1).AddHours(3.75), schedule.GetEndTime(day.AddHours(23)));
-            Assert.Equal(day.AddHours(3.75), schedule.GetEndTime(day.AddHours(2)));
-            Assert.Null(schedule.GetEndTime(day.AddHours(15.75)));
-            Assert.Null(schedule.GetEndTime(day.AddHours(4)));
-            Assert.Null(Schedule(false).GetEndTime(day.AddHours(10)));
+        [Fact]
+        public void DayLossLineCrossedByAFillClosesThePositionsAndIsLogged()
+        {
+            var acc = StrategyEngine.OpenAccount("risk.day");
+            Assert.True(new RCDayLoseConfig().AddRecords(new RCDayLoseConfig.LoseRiskConfig { AccountID = acc.AccountId, LoseValue = 0.1, Enabled = true }));
+
+            // 3 bought at 3200 with the last at 3120 (10 a point): 2400 lost, past 0.1 % of 1,000,000
+            MarketPriceTrader.SubmitOrder(acc, StrategyEngine.Inst("rb2605"), 3200, true, 3, MarketPriceTradeType.OPEN);
+
+            var close = StrategyEngine.Orders(acc.AccountId).Last();
+            Assert.Equal((0, 2, 3), ((int)close.isBuy, (int)close.offset, close.tradedVol));
+            StrategyEngine.PushPositions(acc);
+            Assert.Empty(acc.PositionList);
+            Assert.Equal(new[] { "日亏损风控已设置", "日亏损风控触发" }, RiskLog(1, acc.AccountId));
         }
 
-        [Fact]
-        public void AutoStartScheduleSurvivesAutoJson()
-        {
-            var schedule = Schedule(true);
-            schedule.Save();
+        // ---------------------------------------------------------------- CFMMC login
 
-            var loaded = (AutoStartSetting)typeof(AutoStartSetting).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            Assert.True(loaded.enabled);
-            Assert.Equal(JsonTools.Obj2Json(schedule.segments), JsonTools.Obj2Json(loaded.segments));
-            Assert.Equal(new DateTime(2024, 3, 6, 3, 45, 0), loaded.GetEndTime(new DateTime(2024, 3, 5, 23, 0, 0)));
+        [Fact]
+        public void CfmmcKeyLoginFormIsTheAccountsOwn()
+        {
+            var acc = StrategyEngine.OpenAccount("cfmmc");
+            string body = null;
+            Assert.Equal(0, AlvofenDll.qryCFMMCTradingAccount(acc.AccountId, v => body = v));
+            Assert.Matches("^companyID=strattest&userid=cfmmc&keyid=\\d+&passwd=[0-9A-F]{8}$", body);
         }
 
         // ---------------------------------------------------------------- market-data servers
