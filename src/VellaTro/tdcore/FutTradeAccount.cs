@@ -813,10 +813,10 @@ namespace VellaTro.tdcore{
 		}
 
 		private void LoadAlgo() {
-			m_algoCollection.Init(m_accId);
-
 			SystemEvent.Current.algoStatuslistener.registry(m_accId, OnAlgoStatusPush);
 			SystemEvent.Current.algoUnitStatuslistener.registry(m_accId, OnAlgoUnitStatusPush);
+
+			m_algoCollection.Init(m_accId);
 		}
 
 		private void OnAlgoStatusPush(string id, UIAlgoStatus data) {

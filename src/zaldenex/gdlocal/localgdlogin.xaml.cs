@@ -107,9 +107,9 @@ namespace zaldenex.gdlocal {
             }
         }
         
-        private void PhoneRegistry_RequestNavigate(object sender, RequestNavigateEventArgs e) {
-            // An empty NavigateUri falls back to a contact message instead of opening a process.
-            if ((String.IsNullOrEmpty(PhoneRegistry.NavigateUri.ToString().Trim()) == false))
+        private void PhoneRegistry_RequestNavigate(object sender, RoutedEventArgs e) {
+            // An empty (null) NavigateUri falls back to a contact message instead of opening a process.
+            if ((String.IsNullOrEmpty(PhoneRegistry.NavigateUri?.ToString().Trim()) == false))
             {
                 System.Diagnostics.Process.Start(new ProcessStartInfo(PhoneRegistry.NavigateUri.ToString()) { UseShellExecute = true });
             }
@@ -120,8 +120,8 @@ namespace zaldenex.gdlocal {
             e.Handled = true;
         }
         
-        private void ResetPassword_RequestNavigate(object sender, RequestNavigateEventArgs e) {
-            if ((String.IsNullOrEmpty(ResetPassword.NavigateUri.ToString().Trim()) == false))
+        private void ResetPassword_RequestNavigate(object sender, RoutedEventArgs e) {
+            if ((String.IsNullOrEmpty(ResetPassword.NavigateUri?.ToString().Trim()) == false))
             {
                 System.Diagnostics.Process.Start(new ProcessStartInfo(ResetPassword.NavigateUri.ToString()) { UseShellExecute = true });
             }

@@ -249,13 +249,14 @@ namespace zaldenex.ui_control
             PriceTable.Items.Refresh(); 
 
             // Example: lower 3900, upper 4000, tick 2 gives (4000 - 3900) / 2 = 50, then 51 rows
-            // once incremented so both limits get a row. A count of zero or less leaves the ladder
-            // empty with the bounds already stored.
+            // once incremented so both limits get a row; the count is rounded to the nearest
+            // whole number as in GetRowNo (au's 0.02 tick gives 6104.99..). A count of zero or
+            // less leaves the ladder empty with the bounds already stored.
             this._beginPrice = marketData.LowerLimitPrice;
             this._endPrice = marketData.UpperLimitPrice;
             this._step = marketData.PriceTick;
 
-            _levelCount = (int)((_endPrice - _beginPrice) / _step);
+            _levelCount = (int)Math.Round((_endPrice - _beginPrice) / _step);
             if (_levelCount <= 0)
             {
                 return;
