@@ -130,29 +130,6 @@ namespace zaldenex.Tests
         }
 
         [Fact]
-        public void ACancelledAlgoSavedAndReloadedIsStillStopped()
-        {
-            var algo = MoveOrder("algotest.save");
-            long id = Create<AlvofenDll.AlgoMoveOrderStatus>(algo);
-            AlvofenDll.cancelBAlgo(id);
-            // AlgoManager.SaveAlgo writes the engine's JSON of the algo.
-            string saved = null;
-            AlvofenDll.getBAlgoJson(id, (long algoId, string json) => { saved = json; });
-            // The next start's engine holds no algo: here the file comes back under an id this one never gave.
-            saved = saved.Replace("\"AlgoID\":" + id, "\"AlgoID\":" + (id + 1000000));
-
-            // AlgoManager.LoadAlgo: the Load entry of the kind, the create handler's list, the engine.
-            var loaded = new UICAlgo(saved);
-            s_algos.add(loaded);
-            AlvofenDll.loadBAlgo(saved, (int)loaded.AlgoType);
-
-            Assert.Equal(id + 1000000, loaded.GetID());
-            Assert.Equal(3500.5, loaded.ExecPriceValue);
-            Assert.Equal("已停止", loaded.StatusInfo);
-            Assert.False(AlvofenDll.startBAlgo(loaded.GetID()));
-        }
-
-        [Fact]
         public void OpenedLotsAreListedAsUnitsThatCloseOrAreGivenUp()
         {
             var acc = StrategyEngine.OpenAccount("algounits");

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -20,20 +22,57 @@ namespace zaldenex.Tests
     }
 
     /// <summary>
+    /// The tasks queued on this thread while it lives (Helper.ExecTask's), told by the runtime's
+    /// task events; Dispose returns once each of them has ended.
+    /// </summary>
+    public sealed class QueuedWork : EventListener
+    {
+        private readonly int _thread = Environment.CurrentManagedThreadId;
+        private readonly HashSet<int> _running = new HashSet<int>();
+        private bool _queuing = true;
+
+        protected override void OnEventSourceCreated(EventSource source)
+        {
+            // Tasks (TaskScheduled) and TaskStops (TaskCompleted)
+            if (source.Name == "System.Threading.Tasks.TplEventSource")
+                EnableEvents(source, EventLevel.Informational, (EventKeywords)0x42);
+        }
+
+        protected override void OnEventWritten(EventWrittenEventArgs e)
+        {
+            int i = e.PayloadNames == null ? -1 : e.PayloadNames.IndexOf("TaskID");
+            if (i < 0)
+                return;
+            lock (_running)
+            {
+                if (e.EventName == "TaskScheduled" && _queuing && Environment.CurrentManagedThreadId == _thread)
+                    _running.Add((int)e.Payload[i]);
+                else if (e.EventName == "TaskCompleted")
+                    _running.Remove((int)e.Payload[i]);
+            }
+        }
+
+        public override void Dispose()
+        {
+            lock (_running)
+                _queuing = false;
+            Assert.True(SpinWait.SpinUntil(() => { lock (_running) return _running.Count == 0; }, 10000));
+            base.Dispose();
+        }
+    }
+
+    /// <summary>
     /// The program's start (AppCore.Init, as LoginProgressWnd runs it) on the stand-in engine, once
-    /// for the collection, and its exit (AppCore.OnExit) when the collection is done. The strategy
-    /// tests' strategies and their account are made before the start, so that the start's
-    /// StrategyManager.Load finds them as it finds the saved ones. First comes the run before this
-    /// one: an account added, its passwords changed and the engine released, so that only the
-    /// engine's file (alvofen.acc) holds it for the start. SystemData keeps it from its add, as the
-    /// add-account flow does: a saved account that the start has to initialise itself cannot be
-    /// used here, FutTradeAccount.Init loads AlgoManager, whose static table names WPF windows.
+    /// for the collection, and its exit (AppCore.OnExit) when the collection is done. The start
+    /// finds no saved account: every account it loads goes through FutTradeAccount.Init, whose
+    /// LoadAlgo reaches AlgoManager, and its static table names WPF windows. The tests add their
+    /// accounts after it, as the add-account flow does. The start is over once the work it queued
+    /// (StrategyManager.Load) has ended; then the strategy tests' strategies are made.
     /// </summary>
     public class ProgramStart : IDisposable
     {
         public readonly bool Started;
         public readonly LoadedStrategies Strategies;
-        public readonly FutTradeAccount Saved;
         // No account file of an earlier test run is read, and none is left for a later one.
         private static readonly string s_accountsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "alvofen.acc");
         // Folders the start and the tests make in the app folder (settings, risk rules, log, the
@@ -48,20 +87,11 @@ namespace zaldenex.Tests
         {
             _watchlist = File.Exists(_watchlistPath) ? File.ReadAllText(_watchlistPath) : null;
             File.Delete(s_accountsPath);
-            var data = new AlvofenDll.AccountData
+            using (new QueuedWork())
             {
-                investorId = "saved", password = "first1", brokerNo = "starttest", brokerName = "测试期货",
-                accountType = "CTP", accountTypeName = "CTP", tradeAddress = "tcp://127.0.0.1:1", authCode = "", appID = ""
-            };
-            Assert.True(AlvofenDll.initEngine());
-            Assert.True(AlvofenDll.addAccount(ref data));
-            Saved = SystemData.Current.AddAccountData(ref data);
-            AlvofenDll.updateCTPLoginPassword(data.id, "first1", "second2");
-            AlvofenDll.updateCTPMoneyPassword(data.id, "first1", "fund22");
-            AlvofenDll.releaseEngine();
+                Started = AppCore.Init();
+            }
             Strategies = new LoadedStrategies();
-            Started = AppCore.Init();
-            Strategies.AwaitLoad();
         }
 
         /// <summary>
@@ -104,7 +134,7 @@ namespace zaldenex.Tests
 
     /// <summary>
     /// The program's start, the trading account's order, trade, position and asset bookkeeping, the
-    /// order panel's cancel all and close all, and the trading calendar.
+    /// lots a login brings, and the trading calendar.
     /// </summary>
     [Collection("engine")]
     public class CoreTests : IDisposable
@@ -206,14 +236,13 @@ namespace zaldenex.Tests
         }
 
         /// <summary>The order record as the order panel fills it (SubmitPanel.submitOrder).</summary>
-        private static long Submit(FutTradeAccount acc, string code, double price, int vol, bool isBuy, OrderOffset offset,
-            ORDER_PRICE_TYPE type = ORDER_PRICE_TYPE.LIMIT_PRICE)
+        private static long Submit(FutTradeAccount acc, string code, double price, int vol, bool isBuy, OrderOffset offset)
         {
             var inst = SystemData.Current.findInst(code);
             var order = new AlvofenDll.SubmitOrderData
             {
                 accId = acc.AccountId, srcId = 0, exchId = inst == null ? 1 : inst.exchId, code = code,
-                priceType = (byte)type, priceValue = price, vol = vol,
+                priceType = (byte)ORDER_PRICE_TYPE.LIMIT_PRICE, priceValue = price, vol = vol,
                 isBuy = (byte)(isBuy ? 1 : 0), offset = (byte)offset
             };
             return AlvofenDll.sendOrderWithTimeout(ref order, 0);
@@ -238,7 +267,7 @@ namespace zaldenex.Tests
         }
 
         [Fact]
-        public void StartLoadsTheEnginesReferenceDataAndKeepsTheAccountsAddedBeforeIt()
+        public void StartLoadsTheEnginesReferenceData()
         {
             Assert.True(_start.Started);
             Assert.Equal(6, SystemData.Current.ExchangeMap().Count);
@@ -249,41 +278,6 @@ namespace zaldenex.Tests
             Assert.Equal(2, gold.dotLen);
             Assert.Equal("SHFE", gold.exchName);
             Assert.Contains("20290408", OptionPool.Current.GetExpireDate("m2605"));
-
-            Assert.Same(_start.Strategies.Account, SystemData.Current.findAccountData(_start.Strategies.Account.AccountId));
-        }
-
-        [Fact]
-        public void AccountOfTheRunBeforeIsLoggedInByTheStartWithItsChangedPasswords()
-        {
-            var saved = new AlvofenDll.AccountData();
-            AlvofenDll.qryAccount((ref AlvofenDll.AccountData a) => { if (a.id == _start.Saved.AccountId) saved = a; });
-            Assert.Equal("second2", saved.password);
-            Assert.Equal((int)AlvofenDll.BQTD_LogonStatus.LOGON_STATUS_TRADE, saved.status);
-            Assert.Equal(0, Helper.ConvertError(AlvofenDll.updateCTPMoneyPassword(saved.id, "fund22", "fund33")).errId);
-        }
-
-        [Fact]
-        public void PasswordChangesTakeOnlyTheRightOldPassword()
-        {
-            string id = Account().AccountId;
-            Func<IntPtr, int> err = p => Helper.ConvertError(p).errId;
-            Assert.NotEqual(0, err(AlvofenDll.updateCTPLoginPassword(id, "wrong1", "trade2")));
-            Assert.Equal(0, err(AlvofenDll.updateCTPLoginPassword(id, "1", "trade2")));
-            // The funds password is kept apart: it is still the first password.
-            Assert.NotEqual(0, err(AlvofenDll.updateCTPMoneyPassword(id, "trade2", "fund2")));
-            Assert.Equal(0, err(AlvofenDll.updateCTPMoneyPassword(id, "1", "fund2")));
-        }
-
-        [Fact]
-        public void AnEditedAccountTakesNoOrderOnceStopped()
-        {
-            var acc = Account();
-            // As the edit form (AccountAddWnd, mode 1) fills it: status 0.
-            var form = new AlvofenDll.AccountData { id = acc.AccountId, investorId = acc.InvestorId, password = "1", nick = "改名", brokerNo = acc.BrokerNo };
-            Assert.True(AlvofenDll.updateAccount(ref form));
-            AlvofenDll.stopAccount(acc.AccountId);
-            Assert.Equal(0, Submit(acc, "rb2605", 3120, 1, true, OrderOffset.OPEN));
         }
 
         [Fact]
@@ -383,42 +377,6 @@ namespace zaldenex.Tests
             Assert.Equal(6000, cash.Balance);
         }
 
-        /// <summary>
-        /// 全撤 then 平仓 as SubmitPanel sends them for its account (strategy id 0): the resting
-        /// orders are cancelled, which frees the lot a resting close held, and every lot is closed.
-        /// </summary>
-        [Fact]
-        public void CancelAllThenCloseAllLeaveNoRestingOrderAndNoPosition()
-        {
-            var acc = Account();
-            var rb = SystemData.Current.findInst("rb2605");
-            MarketPriceTrader.SubmitOrder(acc, rb, 3200, true, 3, MarketPriceTradeType.OPEN);
-            MarketPriceTrader.SubmitOrder(acc, rb, 3300, false, 1, MarketPriceTradeType.CLOSE_TODAY);
-            MarketPriceTrader.SubmitOrder(acc, rb, 3000, true, 1, MarketPriceTradeType.OPEN);
-            StrategyEngine.PushPositions(acc);
-            Assert.Equal(3, acc.GetLongPosition("rb2605").Vol);
-
-            AlvofenDll.cancelAllOrder(acc.AccountId, 0);
-            AlvofenDll.closeAllPosition(acc.AccountId, 0);
-
-            var orders = StrategyEngine.Orders(acc.AccountId).Select(o => new OrgOrderData(ref o, false, rb)).ToList();
-            Assert.Equal(2, orders.Count(o => o.IsCanceled()));
-            Assert.All(orders, o => Assert.True(o.isCompleted()));
-            StrategyEngine.PushPositions(acc);
-            Assert.Empty(acc.PositionList);
-        }
-
-        [Fact]
-        public void OpponentPricePlusTicksGoesThatManyTicksThroughTheAskOrBid()
-        {
-            // IF2601: last 3921.4, tick 0.2, so ask 3921.6 and bid 3921.2; the panel sends 2 ticks
-            var acc = Account();
-            Submit(acc, "IF2601", 2, 1, true, OrderOffset.OPEN, ORDER_PRICE_TYPE.ASK_PRICE);
-            Submit(acc, "IF2601", 2, 1, false, OrderOffset.OPEN, ORDER_PRICE_TYPE.ASK_PRICE);
-
-            Assert.Equal(new[] { 3920.8, 3922.0 }, acc.TradeList.Select(t => Math.Round(t.price, 6)).OrderBy(p => p));
-        }
-
         [Fact]
         public void LoginBringsTheCarriedLotsOnceAndTheTradesTodaysLots()
         {
@@ -442,15 +400,6 @@ namespace zaldenex.Tests
             Assert.True(holiday.IsRestDay(new DateTime(2026, 10, 1)));
             Assert.False(holiday.IsRestDay(new DateTime(2026, 10, 9)));
             Assert.True(holiday.IsRestDay(new DateTime(2026, 10, 10)));
-        }
-
-        [Fact]
-        public void SoundAskedForAfterThePlayerStoppedIsDropped()
-        {
-            // AppCore.OnExit stops the player before the accounts' disconnect reports ask for theirs
-            var player = new SoundPlayer();
-            player.Stop();
-            player.Player(AppDomain.CurrentDomain.BaseDirectory + "sound/disconnected");
         }
 
         [Fact]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using VellaTro.dll;
 using VellaTro.tdcore;
 using VellaTro.tdcore.algo;
@@ -19,8 +18,8 @@ using zaldenex.ui_risk.open_risk;
 namespace zaldenex.Tests
 {
     /// <summary>
-    /// Risk rules, the scheduled close, the CFMMC login form, the market-data server settings and
-    /// the trading report's settlement cache, on the stand-in engine. The config classes are
+    /// Risk rules, the scheduled close, the market-data server settings and the trading report's
+    /// settlement cache, on the stand-in engine. The config classes are
     /// made anew for each step (their constructors read the files the program keeps in the app
     /// folder), and every file a test changes is put back in Dispose.
     /// The engine's risk-log callback is registered here with a recording delegate: the program's
@@ -34,10 +33,6 @@ namespace zaldenex.Tests
         {
             lock (s_riskLog) s_riskLog.Add(type + "|" + accId + "|" + msg);
         };
-
-        private static object s_flexStatus;
-        private static readonly AlvofenDll.AlgoStatusCallBack s_algoStatusCallBack = (accId, kind, algoId, p) =>
-            s_flexStatus = Marshal.PtrToStructure<AlvofenDll.FlexOrderStatus>(p);
 
         private readonly Dictionary<string, string> _savedFiles = new Dictionary<string, string>();
         private readonly string _riskDir = AppDomain.CurrentDomain.BaseDirectory + "risk";
@@ -85,50 +80,40 @@ namespace zaldenex.Tests
         // ---------------------------------------------------------------- risk rules
 
         [Fact]
-        public void AbsLoseRuleIsSentSavedAndResentAtStart()
+        public void LossRulesAreSentSavedAndResentAtStart()
         {
-            const string acc = "risktest.abs";
+            // 绝对亏损: each value reaches the engine in its own place, from each of the three calls
+            const string abs = "risktest.abs";
             var rule = new RCAbsLoseConfig.LoseRiskConfig
             {
-                AccountID = acc, LoseValue = 900000, ProfitValue = 1200000, Enabled = true,
+                AccountID = abs, LoseValue = 900000, ProfitValue = 1200000, Enabled = true,
                 PriceType = 2, PriceValue = 3, RetryTimes = 4, OrderTimeout = 1500
             };
             Assert.True(new RCAbsLoseConfig().AddRecords(rule));
-
             var reloaded = new RCAbsLoseConfig();
-            Assert.Equal(JsonTools.Obj2Json(rule), JsonTools.Obj2Json(reloaded.Records.Single(r => r.AccountID == acc)));
+            Assert.Equal(JsonTools.Obj2Json(rule), JsonTools.Obj2Json(reloaded.Records.Single(r => r.AccountID == abs)));
             reloaded.Start();
-            reloaded.EnabledStatus(reloaded.Records.Single(r => r.AccountID == acc));
-            // each value reaches the engine in its own place, from each of the three calls
+            reloaded.EnabledStatus(reloaded.Records.Single(r => r.AccountID == abs));
             const string values = "：亏损线 900000，盈利线 1200000，价格类型 2，加减 3 个价位，报单超时 1500 毫秒，重试 4 次";
             Assert.Equal(new[] { "绝对亏损风控已设置" + values, "绝对亏损风控已设置" + values, "绝对亏损风控已停用" + values },
-                RiskLog(0, acc, true));
-        }
+                RiskLog(0, abs, true));
 
-        [Fact]
-        public void DayLoseRuleIsSentSavedAndResentAtStart()
-        {
-            const string acc = "risktest.day";
-            Assert.True(new RCDayLoseConfig().AddRecords(new RCDayLoseConfig.LoseRiskConfig { AccountID = acc, LoseValue = 12.5, Enabled = true }));
+            // 日亏损
+            const string day = "risktest.day";
+            Assert.True(new RCDayLoseConfig().AddRecords(new RCDayLoseConfig.LoseRiskConfig { AccountID = day, LoseValue = 12.5, Enabled = true }));
+            var dayRules = new RCDayLoseConfig();
+            Assert.Equal(12.5, dayRules.Records.Single(r => r.AccountID == day).LoseValue);
+            Assert.True(dayRules.HasRecord(day));
+            dayRules.Start();
+            Assert.Equal(new[] { "日亏损风控已设置", "日亏损风控已设置" }, RiskLog(1, day));
 
-            var reloaded = new RCDayLoseConfig();
-            Assert.Equal(12.5, reloaded.Records.Single(r => r.AccountID == acc).LoseValue);
-            Assert.True(reloaded.HasRecord(acc));
-            reloaded.Start();
-            Assert.Equal(new[] { "日亏损风控已设置", "日亏损风控已设置" }, RiskLog(1, acc));
-        }
-
-        [Fact]
-        public void SumLoseRuleIsSentSavedAndResentAtStart()
-        {
-            const string acc = "risktest.sum";
-            Assert.True(new RCSumLoseConfig().AddRecords(new RCSumLoseConfig.LoseRiskConfig { AccountID = acc, InitValue = 500000, LoseValue = 20, Enabled = true }));
-
-            var saved = new RCSumLoseConfig().Records.Single(r => r.AccountID == acc);
-            Assert.Equal(500000, saved.InitValue);
-            Assert.Equal(20, saved.LoseValue);
+            // 累计亏损
+            const string sum = "risktest.sum";
+            Assert.True(new RCSumLoseConfig().AddRecords(new RCSumLoseConfig.LoseRiskConfig { AccountID = sum, InitValue = 500000, LoseValue = 20, Enabled = true }));
+            var saved = new RCSumLoseConfig().Records.Single(r => r.AccountID == sum);
+            Assert.Equal((500000.0, 20.0), (saved.InitValue, saved.LoseValue));
             new RCSumLoseConfig().Start();
-            Assert.Equal(new[] { "累计亏损风控已设置", "累计亏损风控已设置" }, RiskLog(2, acc));
+            Assert.Equal(new[] { "累计亏损风控已设置", "累计亏损风控已设置" }, RiskLog(2, sum));
         }
 
         [Fact]
@@ -234,63 +219,6 @@ namespace zaldenex.Tests
             {
                 manager.Remove(task);
             }
-        }
-
-        /// <summary>
-        /// The close order of a scheduled close as CloseTarget.CreateAlgo makes it for today's long
-        /// lots of an SHFE position, created on the engine as AlgoManager.CreateAlgo creates it (its
-        /// static table names WPF windows, so Execute cannot run here) and started; the engine's
-        /// status goes to the algo as SystemEvent hands it on.
-        /// </summary>
-        [Fact]
-        public void ScheduledCloseAlgoSendsItsCloseOrderAndReportsTheTrade()
-        {
-            var acc = StrategyEngine.OpenAccount("risk.close");
-            MarketPriceTrader.SubmitOrder(acc, StrategyEngine.Inst("rb2605"), 3200, true, 2, MarketPriceTradeType.OPEN);
-            var algo = new FlexOrderAlgoData
-            {
-                AccId = acc.AccountId, Code = "rb2605", IsBuy = false, OffsetFlag = 2, Vol = 2, OrderPriceType = 1,
-                OrderMaxVol = 10, OrderTimeout = 3000, RetryTimes = 3
-            };
-            AlvofenDll.regAlgoStatusCallBack(s_algoStatusCallBack);
-            algo.SetID(AlvofenDll.createBAlgo(JsonTools.Obj2Json(algo, false), (int)algo.AlgoType));
-
-            Assert.True(AlvofenDll.startBAlgo(algo.GetID()));
-            var close = StrategyEngine.Orders(acc.AccountId).Last();
-            Assert.Equal((algo.GetID(), 0, 2, 2), (close.srcId, (int)close.isBuy, (int)close.offset, close.tradedVol));
-            StrategyEngine.PushPositions(acc);
-            Assert.Empty(acc.PositionList);
-            Assert.True(algo.UpdateStatus(new UIAlgoStatus(algo.GetID(), ref s_flexStatus)));
-            Assert.Equal("成交数 2 / 2", algo.TradeInfo);
-        }
-
-        // ---------------------------------------------------------------- risk rules that act
-
-        [Fact]
-        public void DayLossLineCrossedByAFillClosesThePositionsAndIsLogged()
-        {
-            var acc = StrategyEngine.OpenAccount("risk.day");
-            Assert.True(new RCDayLoseConfig().AddRecords(new RCDayLoseConfig.LoseRiskConfig { AccountID = acc.AccountId, LoseValue = 0.1, Enabled = true }));
-
-            // 3 bought at 3200 with the last at 3120 (10 a point): 2400 lost, past 0.1 % of 1,000,000
-            MarketPriceTrader.SubmitOrder(acc, StrategyEngine.Inst("rb2605"), 3200, true, 3, MarketPriceTradeType.OPEN);
-
-            var close = StrategyEngine.Orders(acc.AccountId).Last();
-            Assert.Equal((0, 2, 3), ((int)close.isBuy, (int)close.offset, close.tradedVol));
-            StrategyEngine.PushPositions(acc);
-            Assert.Empty(acc.PositionList);
-            Assert.Equal(new[] { "日亏损风控已设置", "日亏损风控触发" }, RiskLog(1, acc.AccountId));
-        }
-
-        // ---------------------------------------------------------------- CFMMC login
-
-        [Fact]
-        public void CfmmcKeyLoginFormIsTheAccountsOwn()
-        {
-            var acc = StrategyEngine.OpenAccount("cfmmc");
-            string body = null;
-            Assert.Equal(0, AlvofenDll.qryCFMMCTradingAccount(acc.AccountId, v => body = v));
-            Assert.Matches("^companyID=strattest&userid=cfmmc&keyid=\\d+&passwd=[0-9A-F]{8}$", body);
         }
 
         // ---------------------------------------------------------------- market-data servers

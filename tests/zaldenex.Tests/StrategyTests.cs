@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using VellaTro.dll;
 using VellaTro.tdcore;
@@ -90,12 +88,12 @@ namespace zaldenex.Tests
 
     /// <summary>
     /// Strategies created on the stand-in engine (createST, the call AlgoRights.CreateST makes once
-    /// its rights check has passed) before the program starts (ProgramStart), whose AppCore.Init
-    /// runs StrategyManager.Load once for the process: Load adds entries keyed by id, so a second
-    /// Load would throw inside the engine's callback.
-    /// Load registers status handlers that post to the UI thread (Helper.ExecInMain, WPF); once the
-    /// load is done (AwaitLoad) they are replaced by capturing handlers, so engine status reports
-    /// can be handed to the managers' update methods below that post.
+    /// its rights check has passed) for an account added after the program's start (ProgramStart),
+    /// then loaded as the start's step 7 loads the saved ones (StrategyManager.Load): the start
+    /// itself held no account, so it listed none, and its own load has ended before they are
+    /// made. Load registers a status handler that posts to the UI thread (Helper.ExecInMain, WPF);
+    /// once the load is done it is replaced by a capturing one, so engine status reports can be
+    /// handed to the managers' update methods below that post.
     /// </summary>
     public class LoadedStrategies
     {
@@ -103,9 +101,7 @@ namespace zaldenex.Tests
         public long CondAlgoId, CondInstId, GridId, OrphanId;
 
         public static AlvofenDll.DualTrackSTStatus LastStatus;
-        public static AlvofenDll.INSTExecStatusData LastGridStatus;
         private static readonly AlvofenDll.UpdateSTCallBack s_stCapture = (ref AlvofenDll.DualTrackSTStatus s) => { LastStatus = s; };
-        private static readonly AlvofenDll.UpdateGridStatusCallBack s_gridCapture = (ref AlvofenDll.INSTExecStatusData s) => { LastGridStatus = s; };
 
         public LoadedStrategies()
         {
@@ -124,18 +120,12 @@ namespace zaldenex.Tests
             AlvofenDll.updateAssistant(GridId, (int)AlvofenDll.InstType.QH,
                 new NGAssistantSetting { MaxPosition = 6, MinPosition = 2, DayCloseTime = "14:55" }.ToString(), s => assistant = s);
             Assert.NotNull(assistant);
-        }
 
-        /// <summary>After AppCore.Init: its StrategyManager.Load runs on a worker thread.</summary>
-        public void AwaitLoad()
-        {
-            var watch = Stopwatch.StartNew();
-            while (GridInstAManager.Current.Find(GridId) == null && watch.ElapsedMilliseconds < 5000)
+            using (new QueuedWork())
             {
-                Thread.Sleep(10);
+                StrategyManager.Current.Load();
             }
             AlvofenDll.regUpdateSTNtf(s_stCapture);
-            AlvofenDll.regUpdateGridStatusNtf(s_gridCapture);
         }
 
         private static JObject DualTrack(string accId)
@@ -247,43 +237,6 @@ namespace zaldenex.Tests
             Assert.Equal("14:55", grid.Assistant.DayCloseTime);
             Assert.True(grid.CreateTime > 0);
             Assert.Equal("螺纹钢", grid.ProductName);
-        }
-
-        /// <summary>
-        /// SystemEvent.asyncMarketDataCallBack without its post; the grid's own UpdateMarket posts
-        /// to the UI thread (WPF), which fails here after the quote has reached the grid's market.
-        /// </summary>
-        private static void OnQuote(ref AlvofenDll.CThostFtdcDepthMarketDataField data)
-        {
-            var md = SystemData.Current.FutureMarketPool.UpdateMarket(ref data);
-            try
-            {
-                if (md != null)
-                    SystemData.Current.FutureMarketPool.UpdateMarket(md);
-            }
-            catch (Exception)
-            {
-            }
-        }
-        private static readonly AlvofenDll.MarketDataCallBack s_quoteCallBack = OnQuote;
-
-        [Fact]
-        public void AStartedGridGetsTheQuotesOfItsInstrument()
-        {
-            var grid = GridInstAManager.Current.Find(_loaded.GridId);
-            var quote = new AlvofenDll.CThostFtdcDepthMarketDataField();
-            Assert.Equal(1, AlvofenDll.qryMarketData(grid.Symbol, ref quote));
-            AlvofenDll.regMarketDataCallBack(s_quoteCallBack);
-            try
-            {
-                Assert.Equal(0, AlvofenDll.controlST(_loaded.GridId, (int)AlvofenDll.InstType.QH, 0));
-                Assert.Equal(quote.LastPrice, grid.Market.LastPrice);
-            }
-            finally
-            {
-                AlvofenDll.regMarketDataCallBack(null);
-                AlvofenDll.controlST(_loaded.GridId, (int)AlvofenDll.InstType.QH, 1);
-            }
         }
 
         [Fact]

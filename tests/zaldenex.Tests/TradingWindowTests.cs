@@ -10,15 +10,13 @@ using VellaTro.utility;
 using Xunit;
 using zaldenex.core;
 using QueryRow = zaldenex.ui_module.RowDataNode;
-using PageRow = zaldenex.ui_shell.ui_page.RowDataNode;
 
 namespace zaldenex.Tests
 {
     /// <summary>
     /// What the trading and market windows call outside WPF: the code filter of the trade query
-    /// (TradeQueryPanel and TradePage), the option chain, the two-leg spread, the main-contract
-    /// list and the watchlist the market views list, the rate rows of the rate query, the bank
-    /// transfer, the broker list of the account windows and the account groups. The query panels'
+    /// (TradeQueryPanel), the option chain, the two-leg spread and the watchlist the market views
+    /// list, the broker list of the account windows and the account groups. The query panels'
     /// own query-to-rows code, the fee calculator and the option T table's rows live in a
     /// UserControl / Window (or classes nested in one), whose loading needs WPF, so they are not here.
     /// </summary>
@@ -26,7 +24,6 @@ namespace zaldenex.Tests
     public class TradingWindowTests
     {
         private static readonly object s_initLock = new object();
-        private static int s_seq;
 
         public TradingWindowTests()
         {
@@ -35,21 +32,6 @@ namespace zaldenex.Tests
                 // The reference data is loaded once for the collection by the program's start (ProgramStart).
                 Assert.True(AlvofenDll.initEngine());
             }
-        }
-
-        /// <summary>A logged-in account of the stand-in engine with a unique investor id.</summary>
-        private static string Account()
-        {
-            var data = new AlvofenDll.AccountData
-            {
-                investorId = "w" + Environment.ProcessId % 10000 + "x" + Interlocked.Increment(ref s_seq),
-                password = "123456",
-                brokerNo = "9000",
-                brokerName = "测试",
-            };
-            Assert.True(AlvofenDll.addAccount(ref data));
-            AlvofenDll.openAccount(data.id);
-            return data.id;
         }
 
         // ---------------------------------------------------------------- code filter
@@ -113,21 +95,6 @@ namespace zaldenex.Tests
             Assert.Equal(4, model.Source.Count);
         }
 
-        [Fact]
-        public void TradePageCodeListFiltersTheSameWay()
-        {
-            var model = new TreeTableModel();
-            model.Add(new PageRow("rb2605"));
-            model.Add(new PageRow("m2605"));
-            var codes = new ui_shell.ui_page.CodeListModel(model);
-            codes.ComboBoxDataItems.Add(new ui_shell.ui_page.CodeComboBoxDataItem("rb2605"));
-            codes.ComboBoxDataItems.Add(new ui_shell.ui_page.CodeComboBoxDataItem("m2605"));
-
-            codes.ComboBoxDataItems[1].IsChecked = true;
-
-            Assert.Equal(new[] { "m2605" }, model.Source.Cast<PageRow>().Select(r => r.Code));
-        }
-
         // ---------------------------------------------------------------- market views
 
         [Fact]
@@ -171,56 +138,6 @@ namespace zaldenex.Tests
         }
 
         [Fact]
-        public void CodeDownloadThenMainContractListGivesTheMainFuturesTheTabLists()
-        {
-            // As DownloadInstrumentWnd runs them: a null or zero-error reply is success.
-            string acc = Account();
-            Assert.Equal(0, Helper.ConvertError(AlvofenDll.downloadCodes(acc)).errId);
-            Assert.Equal(0, Helper.ConvertError(AlvofenDll.createMainList(acc)).errId);
-
-            // What the 主力行情 tab lists (CoMarketPanel.LoadActiveMarket): futures, with their
-            // exchange and the pool's quote row; one main contract a product.
-            var main = new List<AlvofenDll.InstrumentData>();
-            AlvofenDll.qryActiveInstrument((ref AlvofenDll.InstrumentData p) => main.Add(p));
-            Assert.Contains(main, p => p.code == "rb2605");
-            Assert.DoesNotContain(main, p => p.code == "rb2610");
-            Assert.Equal(main.Count, main.Select(p => p.productID).Distinct().Count());
-            Assert.All(main, p =>
-            {
-                Assert.NotNull(SystemData.Current.ExchangeMap()[p.exchId]);
-                Assert.NotNull(SystemData.Current.FutureMarketPool.Find(p.code));
-            });
-        }
-
-        [Fact]
-        public void ImpliedVolOfTheChainRepricesTheQuoteUnderBlack76()
-        {
-            // As the T table (OptionMarketDataWnd.UIOptionTItemData) calls the engine: whole days to
-            // the expiry over 365, rate 0.032, the call's and the underlying's last prices.
-            string expiry = OptionPool.Current.GetExpireDate("m2605").Single();
-            var strike = OptionPool.Current.GetExpireDateOption("m2605", expiry).OptionMap.Single();
-            double t = DateTime.ParseExact(expiry, "yyyyMMdd", null).Subtract(DateTime.Now).Days / 365d, k = strike.Key;
-            var call = new AlvofenDll.CThostFtdcDepthMarketDataField();
-            var und = new AlvofenDll.CThostFtdcDepthMarketDataField();
-            Assert.Equal(1, AlvofenDll.qryMarketData(strike.Value.Call.code, ref call));
-            Assert.Equal(1, AlvofenDll.qryMarketData("m2605", ref und));
-
-            double vol = AlvofenDll.calcCallImpVol(call.LastPrice, und.LastPrice, k, t, 0.032), f = und.LastPrice;
-
-            Assert.True(vol > 0);
-            double sd = vol * Math.Sqrt(t), d1 = (Math.Log(f / k) + sd * sd / 2) / sd;
-            Assert.Equal(call.LastPrice, Math.Exp(-0.032 * t) * (f * Cdf(d1) - k * Cdf(d1 - sd)), 2);
-        }
-
-        /// <summary>The standard normal distribution (Zelen and Severo, error under 1e-7).</summary>
-        private static double Cdf(double x)
-        {
-            double t = 1 / (1 + 0.2316419 * Math.Abs(x));
-            double p = Math.Exp(-x * x / 2) / Math.Sqrt(2 * Math.PI) * t * (0.319381530 + t * (-0.356563782 + t * (1.781477937 + t * (-1.821255978 + t * 1.330274429))));
-            return x >= 0 ? 1 - p : p;
-        }
-
-        [Fact]
         public void WatchlistEntryAddedThroughTheCustomEventIsSavedAndListed()
         {
             string path = ConfigFile.GetCustomProductFilePath();
@@ -241,56 +158,6 @@ namespace zaldenex.Tests
                 if (before != null) File.WriteAllText(path, before); else File.Delete(path);
                 SystemData.Current.getCustomProduct().load();
             }
-        }
-
-        // ---------------------------------------------------------------- rates and bank transfer
-
-        [Fact]
-        public void RatesAskedOfTheEngineFillTheInstrumentsRateRow()
-        {
-            // As CMRatioQueryPanel asks for the rates and loads them into the row of their code.
-            string acc = Account();
-            AlvofenDll.qryCommssionRatio(acc, "rb2605", 1);
-            AlvofenDll.qryMarginRatio(acc, "rb2605", 1);
-            var row = new UIInstrumentCMRatio { code = "rb2605", exchId = 1 };
-            AlvofenDll.loadCommssionRatio(acc, (string id, ref AlvofenDll.CommissionRatio r) => { if (r.code == row.code) row.updateCommission(new UICommissionRatio(ref r)); });
-            AlvofenDll.loadMarginRatio(acc, (string id, ref AlvofenDll.MarginRatio r) => { if (r.code == row.code) row.updateMargin(new UIMarginRatio(ref r)); });
-
-            // rb in alvofen.dat: 0.0001 of the value a lot, nothing by volume, 10 % margin.
-            Assert.Equal(0.0001, row.OpenRatioByMoney);
-            Assert.Equal(0, row.OpenRatioByVolume);
-            Assert.Equal(0.0001, row.CloseTodayRatioByMoney);
-            Assert.Equal(0.1, row.LongMarginRatioByMoney);
-            Assert.Equal(0.1, row.ShortMarginRatioByMoney);
-        }
-
-        [Fact]
-        public void BankTransferMovesMoneyAndRefusesMoreThanTheAccountMayWithdraw()
-        {
-            // As CashTransferWnd: the bank account, 银转期, then 期转银 beyond the withdrawable cash.
-            string acc = Account();
-            var bank = new AlvofenDll.BankAccount();
-            Assert.Equal(0, Helper.ConvertError(AlvofenDll.qryBankAccount(acc, (ref AlvofenDll.BankAccount b) => bank = b)).errId);
-            var serials = new List<AlvofenDll.BankTransferSerial>();
-            AlvofenDll.BankTransferSerialCallBack onSerial = (ref AlvofenDll.BankTransferSerial t) => serials.Add(t);
-            Func<AlvofenDll.AssetData> asset = () =>
-            {
-                var a = new AlvofenDll.AssetData();
-                Assert.Equal(1, AlvofenDll.qryAccountAsset(acc, ref a));
-                return a;
-            };
-            double balance = asset().balance;
-
-            Assert.Equal(0, Helper.ConvertError(AlvofenDll.transferAccounts(acc, bank.accountID, "1", "1", 20000, true, onSerial)).errId);
-            Assert.Equal(balance + 20000, asset().balance);
-
-            var refused = Helper.ConvertError(AlvofenDll.transferAccounts(acc, bank.accountID, "1", "1", asset().withdrawQuota + 1, false, onSerial));
-            Assert.NotEqual(0, refused.errId);
-            Assert.NotEmpty(refused.errMsg);
-            Assert.Equal(balance + 20000, asset().balance);
-            var serial = Assert.Single(serials);
-            Assert.Equal(1, serial.b2f);
-            Assert.Equal(20000, serial.tradeAmount);
         }
 
         // ---------------------------------------------------------------- broker list

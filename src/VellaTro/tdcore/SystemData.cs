@@ -53,7 +53,6 @@ namespace VellaTro.tdcore {
         /// negatives add none.
         /// </summary>
         public void LoadAccountData(int n = -1) {
-            List<FutTradeAccount> known = getAccountList();
             AlvofenDll.qryAccount((ref AlvofenDll.AccountData accData) =>
             {
                 if (n > 0)
@@ -67,12 +66,10 @@ namespace VellaTro.tdcore {
             });
 
             
-            // Initialises the accounts this call added; ones added before it (the add-account
-            // flow) were initialised when they were added.
+            // Initialises every account known so far, including ones added before this call.
             foreach (FutTradeAccount acc in Current.getAccountList())
             {
-                if (!known.Contains(acc))
-                    acc.Init();
+                acc.Init();
             }
         }
         public Holiday HolidayPool { get { return m_holiday; } }
