@@ -13,8 +13,8 @@ namespace zaldenex.Tests
 {
     /// <summary>
     /// Client algos (AlgoType 1..9) below AlgoManager, whose static table names the WPF windows
-    /// (its type initialiser cannot run here): the models with the engine's status codes, saved
-    /// and reloaded, the account's algo and unit lists, and the parameter templates.
+    /// (its type initialiser cannot run here): the models with the engine's status codes, the
+    /// account's algo and unit lists, and the parameter templates.
     /// </summary>
     [Collection("engine")]
     public class AlgoTests
