@@ -99,6 +99,7 @@ namespace VellaTro.gdsyn
         private bool m_isAuthed = false;
         private bool m_isKickout = false;
         private long m_lastLoginTime = 0;
+        private readonly object m_lock = new object();
 
         public bool IsLoginAuthed => (m_isAuthed && !m_isKickout);
 
@@ -138,11 +139,14 @@ namespace VellaTro.gdsyn
                 // Logs in on the first connection, and on reconnects only while still authorised
                 // and not kicked out, so a rejected or kicked session does not log in again by
                 // itself.
-                if (!m_isLogined || (m_isAuthed && !m_isKickout))
+                lock (m_lock)
                 {
-                    m_isLogined = true;
-                    m_lastLoginTime = Helper.getCurrentSec();
-                    loginLGDServer(m_imp, m_loginID, m_loginPasswd, 0);
+                    if (m_imp != IntPtr.Zero && (!m_isLogined || (m_isAuthed && !m_isKickout)))
+                    {
+                        m_isLogined = true;
+                        m_lastLoginTime = Helper.getCurrentSec();
+                        loginLGDServer(m_imp, m_loginID, m_loginPasswd, 0);
+                    }
                 }
             }
             else if (status == 1)
@@ -263,11 +267,14 @@ namespace VellaTro.gdsyn
             else if (msgId == (int)LGDMessage.LGD_KICKOUT_NTF)
             {
                 // Setting the kicked-out flag also blocks automatic re-login on reconnect.
-                m_isKickout = true;
-                LeaveDay = 0;
-                RuleCount = 0;
+                lock (m_lock)
+                {
+                    m_isKickout = true;
+                    LeaveDay = 0;
+                    RuleCount = 0;
 
-                ReleaseImp();
+                    ReleaseImp();
+                }
 
                 if (OnKickout != null)
                 {
@@ -461,10 +468,13 @@ namespace VellaTro.gdsyn
 
         public void ReleaseImp()
         {
-            if (m_imp != IntPtr.Zero)
+            lock (m_lock)
             {
-                releaseLGDClient(m_imp);
-                m_imp = IntPtr.Zero;
+                if (m_imp != IntPtr.Zero)
+                {
+                    releaseLGDClient(m_imp);
+                    m_imp = IntPtr.Zero;
+                }
             }
         }
 
@@ -482,26 +492,29 @@ namespace VellaTro.gdsyn
         /// </summary>
         public IntPtr  Login(String userId, String passwd)
         {
-            m_loginID = userId;
-            m_loginPasswd = passwd;
-
-            if (m_imp != IntPtr.Zero)
+            lock (m_lock)
             {
-                releaseLGDClient(m_imp);
-            }
-            m_isLogined = false;
-            m_isAuthed = false;
-            m_isKickout = false;
+                m_loginID = userId;
+                m_loginPasswd = passwd;
 
-            // Delegates are created only when no handle exists; otherwise the kept delegates are
-            // reused so their pointers stay stable.
-            if (m_imp == IntPtr.Zero)
-            {
-                m_ConnectedEvent = new ConnectedEvent(OnConnectEvent);
-                m_MessageEvent = new MessageEvent(Dispatch);
-            }
+                if (m_imp != IntPtr.Zero)
+                {
+                    releaseLGDClient(m_imp);
+                }
+                m_isLogined = false;
+                m_isAuthed = false;
+                m_isKickout = false;
 
-            m_imp = createLGDClient(m_ConnectedEvent, m_MessageEvent);
+                // Delegates are created only when no handle exists; otherwise the kept delegates are
+                // reused so their pointers stay stable.
+                if (m_imp == IntPtr.Zero)
+                {
+                    m_ConnectedEvent = new ConnectedEvent(OnConnectEvent);
+                    m_MessageEvent = new MessageEvent(Dispatch);
+                }
+
+                m_imp = createLGDClient(m_ConnectedEvent, m_MessageEvent);
+            }
             // Only the connection is started here; the login request goes out from the connected
             // callback.
             return connectToLGDServer(m_imp, ServerIp, ServerPort, Helper.GetResource<int>("BSEnabled", 0), Helper.GetResource<string>("ORG_ID"));
