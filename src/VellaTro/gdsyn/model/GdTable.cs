@@ -80,7 +80,7 @@ namespace VellaTro.gdsyn.model
         }
         public static void Query(Action<LocalGdConfig> action)
         {
-            SQLiteDataReader reader = GdLocalData.Current.Query(QUERY_SQL);
+            using (SQLiteDataReader reader = GdLocalData.Current.Query(QUERY_SQL))
             while (reader.Read())
             {
                 // Only the JSON column is used; the key columns are rebuilt from the deserialized
@@ -118,7 +118,7 @@ namespace VellaTro.gdsyn.model
         }
         public static void Query(Action<VellaTro.module.gdsyn.model.GdTrigger> action)
         {
-            SQLiteDataReader reader = GdLocalData.Current.Query(QUERY_SQL);
+            using (SQLiteDataReader reader = GdLocalData.Current.Query(QUERY_SQL))
             while (reader.Read())
             {
                 action(JsonTools.JsonDeserialize<VellaTro.module.gdsyn.model.GdTrigger>(reader.GetString(1)));
@@ -174,7 +174,7 @@ namespace VellaTro.gdsyn.model
           
             // Only the latest trading day in the table is read, capped at 100 rows, newest first.
             string sql = @"select signal_id, content, unit_id from TradeSignalTable2 where trading_day in (select MAX(trading_day) from TradeSignalTable2) order by timestamp desc limit 100";
-            SQLiteDataReader reader = GdLocalData.Current.Query(sql);
+            using (SQLiteDataReader reader = GdLocalData.Current.Query(sql))
             while (reader.Read())
             {
                 action(reader.GetString(0), JsonTools.JsonDeserialize<TradeSignal>(reader.GetString(1)), reader.GetString(2));
@@ -185,7 +185,7 @@ namespace VellaTro.gdsyn.model
         public static void Query(int tradingDay, Action<string, TradeSignal, string> action)
         {
             string sql = String.Format(QUERY_SQL, tradingDay);
-            SQLiteDataReader reader = GdLocalData.Current.Query(sql);
+            using (SQLiteDataReader reader = GdLocalData.Current.Query(sql))
             while (reader.Read())
             {
                 action(reader.GetString(0), JsonTools.JsonDeserialize<TradeSignal>(reader.GetString(1)), reader.GetString(2));
@@ -232,7 +232,7 @@ namespace VellaTro.gdsyn.model
             // The latest trading day only, at most 100 rows, newest first; column 2 holds the
             // JSON.
             string sql = @"select order_id, signal_id, content, unit_id from SignalOrderTable2 where trading_day in (select MAX(trading_day) from SignalOrderTable2) order by timestamp desc limit 100";
-            SQLiteDataReader reader = GdLocalData.Current.Query(sql);
+            using (SQLiteDataReader reader = GdLocalData.Current.Query(sql))
             while (reader.Read())
             {
                 action(reader.GetString(0), JsonTools.JsonDeserialize<SignalOrder>(reader.GetString(2)), reader.GetString(3));
@@ -243,7 +243,7 @@ namespace VellaTro.gdsyn.model
         public static void Query(int tradingDay, Action<string, SignalOrder, string> action)
         {
             string sql = String.Format(QUERY_SQL, tradingDay);
-            SQLiteDataReader reader = GdLocalData.Current.Query(sql);
+            using (SQLiteDataReader reader = GdLocalData.Current.Query(sql))
             while (reader.Read())
             {
                 action(reader.GetString(0), JsonTools.JsonDeserialize<SignalOrder>(reader.GetString(2)), reader.GetString(3));
@@ -275,7 +275,7 @@ namespace VellaTro.gdsyn.model
         }
         public static void Query(Action<VellaTro.module.gdsyn.model.SyncPositionConfig> action)
         {
-            SQLiteDataReader reader = GdLocalData.Current.Query(QUERY_SQL);
+            using (SQLiteDataReader reader = GdLocalData.Current.Query(QUERY_SQL))
             while (reader.Read())
             {
                 action(Newtonsoft.Json.JsonConvert.DeserializeObject<VellaTro.module.gdsyn.model.SyncPositionConfig>(reader.GetString(2)));
