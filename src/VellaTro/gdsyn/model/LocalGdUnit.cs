@@ -129,6 +129,9 @@ namespace VellaTro.gdsyn.model {
                 m_trigger = null;
                 return;
             }
+            if (m_trigger != null && m_trigger != trigger && m_trigger.IsEnabled) {
+                m_trigger.Stop();
+            }
             m_trigger = trigger;
             if (trigger.IsEnabled && m_rule.IsEnabled) {
                 m_trigger.Start(m_rule);
@@ -149,6 +152,7 @@ namespace VellaTro.gdsyn.model {
                 });
                 LocalGdSystem.Current.OnSignalEvent(signalTracer.TradeSignal);
             } else {
+                if (m_signalTracerDict.ContainsKey(signalData.OrderId)) return;
                 if (!m_rule.IsEnabled) return;
                 // A trigger that exists but is not passing blocks new signals. With no trigger,
                 // signals always pass.
@@ -415,7 +419,7 @@ namespace VellaTro.gdsyn.model {
             signalOrder.IsBuy = cfg.IsReversed ? order._data.isBuy != 1 : order._data.isBuy == 1;
             // The price type depends on open versus close. The source price is kept in PriceValue
             // and the adjusted price goes in OrderPrice.
-            signalOrder.PriceType = cfg.GetPriceType(order._data.offset == (int)ORDER_OFFSET.OPEN_OFFSET_KAICANG);
+            signalOrder.PriceType = cfg.GetPriceType(orderOffset == (int)ORDER_OFFSET.OPEN_OFFSET_KAICANG);
 
             signalOrder.PriceValue = order._data.price;
             if (signalOrder.PriceType == (int)ORDER_PRICE_TYPE.LIMIT_PRICE) {
@@ -427,7 +431,7 @@ namespace VellaTro.gdsyn.model {
                 } else {
                     // Shifts the price against the follower by a number of ticks. For example, 2
                     // ticks × 0.2 on a buy at 3500 gives 3500.4, and on a sell gives 3499.6.
-                    double addPrice = (order._data.offset == (int)ORDER_OFFSET.OPEN_OFFSET_KAICANG ? cfg.OpenAddPriceTick : cfg.CloseAddPriceTick) *
+                    double addPrice = (orderOffset == (int)ORDER_OFFSET.OPEN_OFFSET_KAICANG ? cfg.OpenAddPriceTick : cfg.CloseAddPriceTick) *
                         inst.priceTick;
                     signalOrder.OrderPrice = signalOrder.IsBuy ? order._data.price + addPrice : order._data.price - addPrice;
                 }
@@ -435,7 +439,7 @@ namespace VellaTro.gdsyn.model {
                 signalOrder.PriceType == (int)ORDER_PRICE_TYPE.BEST_PRICE ||
                 signalOrder.PriceType == (int)ORDER_PRICE_TYPE.NEW_PRICE) {
                 // For these price types OrderPrice holds the configured tick count, not a price.
-                signalOrder.OrderPrice = order._data.offset == (int)ORDER_OFFSET.OPEN_OFFSET_KAICANG ?
+                signalOrder.OrderPrice = orderOffset == (int)ORDER_OFFSET.OPEN_OFFSET_KAICANG ?
                     cfg.OpenAddPriceTick : cfg.CloseAddPriceTick;
             } else if (signalOrder.PriceType == (int)ORDER_PRICE_TYPE.MARKET_PRICE) {
                 signalOrder.OrderPrice = 0;
