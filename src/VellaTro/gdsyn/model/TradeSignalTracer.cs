@@ -189,10 +189,10 @@ namespace VellaTro.gdsyn.model {
                     tmpLoaclSigOrder.OrderPrice = 0;
                 } else {
                     tmpLoaclSigOrder.PriceType = (int)ORDER_PRICE_TYPE.LIMIT_PRICE;
-                    if (m_guardModel.OrderPriceType == GDGuardModel.FollowPriceType.DUI_PRICE) {
+                    if (m_guardModel.OrderPriceType == GDGuardModel.FollowPriceType.LAST_PRICE) {
                         tmpLoaclSigOrder.OrderPrice = own.IsBuy ? m_marketData.LastPrice + m_guardModel.AddPriceTick * m_marketData.PriceTick :
                             m_marketData.LastPrice - m_guardModel.AddPriceTick * m_marketData.PriceTick;
-                    } else if (m_guardModel.OrderPriceType == GDGuardModel.FollowPriceType.LAST_PRICE) {
+                    } else if (m_guardModel.OrderPriceType == GDGuardModel.FollowPriceType.DUI_PRICE) {
                         tmpLoaclSigOrder.OrderPrice = own.IsBuy ? m_marketData.AskPrice1 + m_guardModel.AddPriceTick * m_marketData.PriceTick :
                             m_marketData.BidPrice1 - m_guardModel.AddPriceTick * m_marketData.PriceTick;
                     } else {
