@@ -50,13 +50,15 @@ namespace VellaTro.module.gdsyn.model
         {
             _gdConfig = gdConfig;
             // ExecStep values: 0 idle, 1 watching assets, 2 matched and syncing, 3 done. Start
-            // resumes at the saved step, so a persisted step-2 trigger syncs again right away.
-            if (ExecStep == 0)
+            // resumes at the saved step, so a persisted step-2 trigger that is not report-only
+            // syncs again right away.
+            if (ExecStep == 0 || ExecStep == 1)
             {
                 ExecStep = 1;
+                _gdConfig.MasterTradeAccount.AssetUpdateNotify -= OnAssetUpdate;
                 _gdConfig.MasterTradeAccount.AssetUpdateNotify += OnAssetUpdate;
             }
-            else if (ExecStep == 2)
+            else if (ExecStep == 2 && IsOnlyReport == false)
             {
                 SyncStep();
             }
@@ -103,6 +105,8 @@ namespace VellaTro.module.gdsyn.model
 
         void OnSynCompleted()
         {
+            if (_gdConfig == null)
+                return;
             var param = new SyncAccountParam()
             {
                 targetAccId = _gdConfig.TradeAccountID,
@@ -186,7 +190,7 @@ namespace VellaTro.module.gdsyn.model
                 _timer.AutoReset = false;
                 _timer.Elapsed += (object sender, ElapsedEventArgs e) =>
                 {
-                    SyncStep();
+                    Helper.ExecInMain(() => SyncStep());
                 };
             }
             _timer.Interval = 20000;
