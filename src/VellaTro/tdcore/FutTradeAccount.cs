@@ -734,7 +734,9 @@ namespace VellaTro.tdcore{
                     Logger.WriteLog("drop load trade, not found {0}", org.code);
                     continue;
                 }
-                InsertTradeData(new UITradeData(ref org, true, instData));
+                var tradeData = new UITradeData(ref org, true, instData);
+                m_tradeIdSet.Add(tradeData.id);
+                InsertTradeData(tradeData);
 			}
 			AlvofenDll.releaseArrayPtr(pResult);
 
