@@ -323,10 +323,12 @@ namespace VellaTro.tdcore.algo
                     // this shape must not change.
                     string _root = string.Format(@"{0}{1}\{2}", _rootDir, m_accId, (int)algoType);
                     Directory.CreateDirectory(_root);
-                    StreamWriter sw = File.CreateText(string.Format(@"{0}\{1}", _root, id));
-                    sw.Write(algoJson);
-                    sw.Flush();
-                    sw.Close();
+                    using (StreamWriter sw = File.CreateText(string.Format(@"{0}\{1}", _root, id)))
+                    {
+                        sw.Write(algoJson);
+                        sw.Flush();
+                        sw.Close();
+                    }
                 }
                 return;
             });
