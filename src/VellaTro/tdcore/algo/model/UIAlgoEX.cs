@@ -187,10 +187,10 @@ namespace VellaTro.tdcore.algo.model
 
         void UpdateMarket(UIMarketData data)
         {
-            // A stopped (0) or paused (8) algo, or one whose buy and sell volumes are equal, drops
-            // its market feed. OpenProfit then keeps its last value, and a later "running" report
-            // resubscribes.
-            if (Status == 0 || Status == 8 || SellVolume == BuyVolume)
+            // A ready (0), paused (8), finished (7) or stopped (6) algo, or one whose buy and
+            // sell volumes are equal, drops its market feed. OpenProfit then keeps its last value,
+            // and a later "running" report resubscribes.
+            if (Status == 0 || Status == 8 || Status == 7 || Status == 6 || SellVolume == BuyVolume)
             {
                 if (m_codeUnit != null)
                 {
@@ -672,7 +672,7 @@ namespace VellaTro.tdcore.algo.model
             // Here only a completely empty fill (no buys and no sells) counts as idle, and
             // OpenProfit is reset to 0. This differs from UIShikarAlgo, which compares the two
             // volumes.
-            if (Status == 0 || Status == 8 || (SellVolume == 0 && BuyVolume == 0))
+            if (Status == 0 || Status == 8 || Status == 7 || Status == 6 || (SellVolume == 0 && BuyVolume == 0))
             {
                 if (m_codeUnit != null)
                 {

@@ -212,9 +212,9 @@ namespace VellaTro.tdcore.algo.model
 
         private void UpdateMarket(UIMarketData data)
         {
-            // Stopped, state-8, or flat strategies have no floating profit, so the market feed is
-            // released and the value is cleared.
-            if (this.Status == 0 || this.Status == 8 || this.SellVolume == this.BuyVolume)
+            // Ready (0), paused (8), finished (7), stopped (6) or flat strategies have no floating
+            // profit, so the market feed is released and the value is cleared.
+            if (this.Status == 0 || this.Status == 8 || this.Status == 7 || this.Status == 6 || this.SellVolume == this.BuyVolume)
             {
                 if (m_codeUnit != null)
                 {
