@@ -755,9 +755,7 @@ namespace VellaTro.tdcore.algo.model
                 if (_isBuy != value)
                 {
                     _isBuy = value;
-                    // A change of direction raises a notification for BuyInfo rather than for
-                    // IsBuy.
-                    SendPropertyChanged("BuyInfo");
+                    SendPropertyChanged("IsBuy");
                 }
             }
         }

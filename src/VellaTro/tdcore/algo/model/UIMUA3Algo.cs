@@ -291,9 +291,8 @@ namespace VellaTro.tdcore.algo.model
                 if (_isBuy != value)
                 {
                     _isBuy = value;
-                    // A direction change refreshes BuyInfo, because its display depends on the
-                    // side.
-                    this.SendPropertyChanged("BuyInfo");
+                    // A direction change refreshes views bound to IsBuy.
+                    this.SendPropertyChanged("IsBuy");
                 }
             }
         }
