@@ -85,21 +85,24 @@ namespace VellaTro.tdcore.report
 			int last = 0;
 			int next = s.IndexOf(LINE_FLAG, last);
 			int currentLine = 0;
-			// Stops at the first empty line or end of text, since next must lie past last; when
-			// two line breaks are adjacent, next is pushed forward so the blank line is stepped
-			// over.
+			// Stops at the end of text, since next must lie past last; blank lines are stepped
+			// over, so last always starts a line with content.
 			while (next > last) {
 				currentLine++;
 				string line = s.Substring(last, (next - last));
 				ParseLine(line, currentLine);
 				last = next + 2;
 				next = s.IndexOf(LINE_FLAG, last);
-				if (next == last)
-					next += 2;
+				while (next == last) {
+					last = next + 2;
+					next = s.IndexOf(LINE_FLAG, last);
+				}
 				// Once every header field has been read the rest of the text is left to the table
-				// scans, which begin from next.
-				if (m_readFieldType == FieldType.FIELD_END)
+				// scans, which begin from next, set to the start of the line after the header.
+				if (m_readFieldType == FieldType.FIELD_END) {
+					next = last;
 					break;
+				}
 			}
 
 			// Throws if a header field was never found, because its slot in m_fieldsList is still

@@ -59,10 +59,14 @@ namespace VellaTro.tdcore.report
 				ParseLine(line, currentLine);
 				last = next + 2;
 				next = s.IndexOf(LINE_FLAG, last);
-				if (next == last)
-					next += 2;
-				if (m_readFieldType == FieldType.FIELD_END)
+				while (next == last) {
+					last = next + 2;
+					next = s.IndexOf(LINE_FLAG, last);
+				}
+				if (m_readFieldType == FieldType.FIELD_END) {
+					next = last;
 					break;
+				}
 			}
 
 			this.Date = Int32.Parse(m_fieldsList[(int)FieldType.FIELD_DATE]);
