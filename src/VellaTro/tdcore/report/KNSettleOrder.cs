@@ -91,8 +91,8 @@ namespace VellaTro.tdcore.report
 					if (fieldList.Length < 10)
 						break;
 					// Buy and sell sides of the same instrument arrive as separate rows and are
-					// merged into one record; MTM P/L is summed, while Margin keeps the value from
-					// the last row.
+					// merged into one record; MTM P/L and Margin are both summed over
+					// the rows.
 					PositionRecord posRecord = null;
 					// Index 0 is the empty piece before the leading '|'.
 					int fieldListIndex = 1;
@@ -116,13 +116,13 @@ namespace VellaTro.tdcore.report
 						// Skips one column between the price and the MTM P/L.
 						fieldListIndex++;
 						posRecord.MTMPL += Double.Parse(fieldList[fieldListIndex++].Trim());
-						posRecord.Margin = Double.Parse(fieldList[fieldListIndex++].Trim());
+						posRecord.Margin += Double.Parse(fieldList[fieldListIndex++].Trim());
 					} else {
 						posRecord.BuyPos = Int32.Parse(fieldList[fieldListIndex++].Trim());
 						posRecord.BuyPrice = Double.Parse(fieldList[fieldListIndex++].Trim());
 						fieldListIndex++;
 						posRecord.MTMPL += Double.Parse(fieldList[fieldListIndex++].Trim());
-						posRecord.Margin = Double.Parse(fieldList[fieldListIndex++].Trim());
+						posRecord.Margin += Double.Parse(fieldList[fieldListIndex++].Trim());
 					}
 
 					currentIndex = next + 2;
@@ -177,9 +177,9 @@ namespace VellaTro.tdcore.report
 					string tradeNo = fieldList[10].Trim();
 					TradeRecord valueRef;
 					// A closed row whose trade number has no matching trade is ignored; a later
-					// row with the same number overwrites the earlier one.
+					// row with the same number adds to the earlier one.
 					if (m_closeProfitMap.TryGetValue(tradeNo, out valueRef))
-						valueRef.RealizedPL = closeProfit;
+						valueRef.RealizedPL += closeProfit;
 					currentIndex = next + 2;
 				}
 			}
