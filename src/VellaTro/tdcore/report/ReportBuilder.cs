@@ -17,8 +17,8 @@ namespace VellaTro.tdcore.report
 	{
 		public ReportBuilder()
 		{
-			// The handle is passed to the native call as its user parameter so the static callback
-			// can find this instance; Release must free it.
+			// Each query passes its own handle as the native user parameter, which the static
+			// callback frees; Release must free this one.
 			m_gch = GCHandle.Alloc(this);
 		}
 
@@ -26,7 +26,8 @@ namespace VellaTro.tdcore.report
 		{
 			m_isEnd = true;
 			m_event.Set();
-			m_gch.Free();
+			if (m_gch.IsAllocated)
+				m_gch.Free();
 		}
 
 		public bool IsExit
@@ -73,11 +74,14 @@ namespace VellaTro.tdcore.report
 		{
 			try {
 				m_event.Reset();
+				string date = m_currentDate.ToString("yyyyMMdd");
+				GCHandle qryGch = GCHandle.Alloc(new object[] { this, m_accId, date });
 				// The callback writes the file and sets the event; the wait is capped at 30
 				// seconds and returns true even on timeout.
-				var ret = Helper.ConvertError(AlvofenDll.qrySettlementInfo(m_accId, m_currentDate.ToString("yyyyMMdd"),
-																		   m_cb, (IntPtr)m_gch));
+				var ret = Helper.ConvertError(AlvofenDll.qrySettlementInfo(m_accId, date,
+																		   m_cb, (IntPtr)qryGch));
 				if (ret.errId != 0) {
+					qryGch.Free();
 					Helper.showErrorMsg(ret.errMsg, null);
 					return false;
 				}
@@ -95,17 +99,21 @@ namespace VellaTro.tdcore.report
 
 		/// <summary>
 		/// Static so that m_cb can be a static delegate kept alive for as long as native code may
-		/// call it; it writes to the date held in m_currentDate.
+		/// call it; it writes to the account and date passed with the query.
 		/// </summary>
 		static void OnQueryCompleted(string content, IntPtr param)
 		{
 			GCHandle gch = (GCHandle)param;
-			ReportBuilder reportBuilder = (ReportBuilder)gch.Target;
+			object[] state = gch.Target as object[];
+			gch.Free();
+			if (state == null)
+				return;
+			ReportBuilder reportBuilder = (ReportBuilder)state[0];
 			if (reportBuilder == null)
 				return;
 
 			ConfigFile.WriteFileByBin(
-				ConfigFile.GetAccountSettleDir(reportBuilder.m_accId) + reportBuilder.m_currentDate.ToString("yyyyMMdd"),
+				ConfigFile.GetAccountSettleDir((string)state[1]) + (string)state[2],
 				content);
 			reportBuilder.m_event.Set();
 		}
