@@ -285,6 +285,7 @@ namespace zaldenex
                         // 140, so the add is abandoned.
                         if (error != 0)
                         {
+                            AlvofenDll.releaseTradeTest(testObject);
                             return;
                         }
 
@@ -292,6 +293,7 @@ namespace zaldenex
                     else if (error != 0)
                     {
                         Helper.showErrorMsg(string.Format("添加账号失败【{0}, {1}】,请确认账号密码!", errorMsg, error));
+                        AlvofenDll.releaseTradeTest(testObject);
                         return;
                     }
                 }
@@ -300,8 +302,8 @@ namespace zaldenex
                     Helper.showErrorMsg("添加账号失败：" + ex.Message, this);
                 }
 
-                // Reached only if the checks pass or an exception is caught, so an early return
-                // skips this release.
+                // Reached only if the checks pass or an exception is caught; each early return
+                // releases the test object itself.
                 AlvofenDll.releaseTradeTest(testObject);
 
                 if (m_addDelegate(accData))
