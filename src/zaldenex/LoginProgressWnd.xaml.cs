@@ -44,6 +44,7 @@ namespace zaldenex
         protected override void OnClosing(CancelEventArgs e)
         {
             Current = null;
+            base.OnClosing(e);
         }
 
 
@@ -88,10 +89,14 @@ namespace zaldenex
                 catch (Exception ex)
                 {
                     Logger.WriteLog("load fail ({0})", ex.Message);
-                    // This path never calls OnError, so the window stays open until the two-minute
-                    // timeout ends the process.
+                    // This path also calls OnError, so the window does not wait for the two-minute
+                    // timeout.
                     Helper.showErrorMsg("程序初始化失败: "+ex.Message);
-                    
+                    Helper.ExecInMain(delegate()
+                    {
+                        OnError();
+                    }
+                    );
                 }
             }
             );
