@@ -34,6 +34,7 @@ namespace zaldenex
             SystemEvent.Current.addCustomlistener -= addCustom;
             SystemEvent.Current.delCustomlistener -= removeCustom;
             WndManager.RemoveWnd(_wndID);
+            base.OnClosing(e);
         }
 
         //期货/期权行情
