@@ -21,6 +21,10 @@ namespace zaldenex
         /// </summary>
         public void initUI(FutTradeAccount accData)
         {
+            if (m_accountData != null) {
+                m_accountData.StatusListeners.Remove(OnAccountStatus);
+                SystemEvent.Current.accountAssetListener.remove(m_accountData.AccountId, Update);
+            }
             m_accountData = accData;
             m_accountData.StatusListeners.Remove(OnAccountStatus);
             m_accountData.StatusListeners.Add(OnAccountStatus);
