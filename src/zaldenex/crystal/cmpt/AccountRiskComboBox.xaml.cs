@@ -43,6 +43,7 @@ namespace zaldenex.crystal.cmpt
                 lstInst = VellaTro.tdcore.SystemData.Current.getTradeInstList();
             }
 
+            m_code2Row.Clear();
             foreach (var inst in lstInst)
             {
                 // The row is recorded before Add, so it equals the item's index. For a repeated
