@@ -281,7 +281,7 @@ namespace zaldenex.crystal.panel
             {
                 double res = tbVolume.Value.GetValueOrDefault() + 1.0;
                 if (res > m_currCode.maxLimitOrderVolume) { 
-                    res = m_currCode.maxMarketOrderVolume;
+                    res = m_currCode.maxLimitOrderVolume;
                 }
                 tbVolume.Value = res;
             }
