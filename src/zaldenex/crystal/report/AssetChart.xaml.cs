@@ -216,7 +216,7 @@ namespace zaldenex.crystal.report
             // scrollbar may take.
             double w = this.MainCanvas.ActualWidth - System.Windows.SystemParameters.VerticalScrollBarWidth;
             double h = this.MainCanvas.ActualHeight - System.Windows.SystemParameters.HorizontalScrollBarHeight;
-            DrawRect = new Rect(MarginLeft, MarginTop, w - (MarginLeft + MarginRight), h - (MarginTop + MarginButtom));
+            DrawRect = new Rect(MarginLeft, MarginTop, Math.Max(0, w - (MarginLeft + MarginRight)), Math.Max(0, h - (MarginTop + MarginButtom)));
 
             TextBlock label = new TextBlock() {
                 Text = "（万元）",
@@ -421,7 +421,7 @@ namespace zaldenex.crystal.report
             // X is mapped through ConvertX and scaled into DrawRect. Y is flipped, because canvas
             // Y grows downwards: MaxY lands on DrawRect.Y and MinY on DrawRect.Bottom.
             double x = DrawRect.X + (ConvertX(point.X) - MinX) * DrawRect.Width / (MaxX - MinX);
-            double y = DrawRect.Y + (MaxY - point.Y) * DrawRect.Height / (MaxY - MinY);
+            double y = MaxY > MinY ? DrawRect.Y + (MaxY - point.Y) * DrawRect.Height / (MaxY - MinY) : DrawRect.Y + DrawRect.Height / 2;
             return new Point(x, y);
         }
         /// <summary>
