@@ -27,9 +27,9 @@ namespace zaldenex.crystal.report
             {
                 return;
             }
-            // Day is a yyyyMMdd number. The range label uses the second row as its start and the
+            // Day is a yyyyMMdd number. The range label uses the first row as its start and the
             // last row as its end.
-            DateTime start = DateTime.ParseExact(reportData.DayCapitalList[1].Day.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);
+            DateTime start = DateTime.ParseExact(reportData.DayCapitalList[0].Day.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);
             DateTime end = DateTime.ParseExact(reportData.DayCapitalList[reportData.DayCapitalList.Count-1].Day.ToString(), "yyyyMMdd", CultureInfo.CurrentCulture);
             this.StatRangeText.Text = String.Format("{0} - {1}",start.ToString("yyyy/MM/dd"),end.ToString("yyyy/MM/dd"));
             this.Cash1.Text = reportData.BeginCapital.ToString("N2");
