@@ -37,6 +37,8 @@ namespace zaldenex.crystal.report
         /// </summary>
         private ReportBuilder m_reportBuilder;
 
+        private readonly object m_builderLock = new object();
+
         public TradeReportWnd(VellaTro.tdcore.FutTradeAccount tradeAccount)
         {
             m_tradeAccount = tradeAccount;
@@ -55,12 +57,15 @@ namespace zaldenex.crystal.report
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            if (m_reportBuilder != null)
+            lock (m_builderLock)
             {
-                m_reportBuilder.Release();
-            }
+                if (m_reportBuilder != null)
+                {
+                    m_reportBuilder.Release();
+                }
 
-            m_reportBuilder = null;
+                m_reportBuilder = null;
+            }
         }
 
         /// <summary>
@@ -90,16 +95,27 @@ namespace zaldenex.crystal.report
 
         private void Execute(DateTime beginDate, DateTime endDate)
         {
+            ReportBuilder builder = null;
             try
             {
-                m_reportBuilder = new ReportBuilder();
-                var assetReport = m_reportBuilder.Create(m_tradeAccount.AccountId,m_tradeAccount.CounterType, beginDate, endDate);
-
-                // The field is read again after Create. OnClosing releases it and sets it to null,
-                // and in that case the panel is not updated.
-                if (m_reportBuilder == null)
+                lock (m_builderLock)
                 {
-                    return;
+                    if (m_reportBuilder != null)
+                    {
+                        m_reportBuilder.Release();
+                    }
+                    builder = m_reportBuilder = new ReportBuilder();
+                }
+                var assetReport = builder.Create(m_tradeAccount.AccountId,m_tradeAccount.CounterType, beginDate, endDate);
+
+                // The field is read again after Create. OnClosing releases the builder and sets the
+                // field to null, and in that case the panel is not updated.
+                lock (m_builderLock)
+                {
+                    if (m_reportBuilder != builder)
+                    {
+                        return;
+                    }
                 }
 
                 // The panel and the controls are touched only inside this ExecInMain callback.
