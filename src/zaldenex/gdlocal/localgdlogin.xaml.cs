@@ -96,11 +96,13 @@ namespace zaldenex.gdlocal {
                 this.TipText.Text = "连接成功，认证...";
             }
             else if ((status == 1)) {
+                LGDClient.Current.OnLoginResult -= OnLoginResult;
                 this.btLogin.IsEnabled = true;
                 this.btCancel.IsEnabled = true;
                 this.TipText.Text = "连接失败，请检查网络重试...";
             }
             else if ((status == 2)) {
+                LGDClient.Current.OnLoginResult -= OnLoginResult;
                 this.btLogin.IsEnabled = true;
                 this.btCancel.IsEnabled = true;
                 this.TipText.Text = "断开连接，请检查网络重试...";
