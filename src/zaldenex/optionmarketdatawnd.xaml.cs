@@ -693,7 +693,7 @@ namespace zaldenex
                     oldIdx++;
                 }
             }
-            if (oldIdx == -1 || beginIdx == -1 || beginIdx == m_optionList.Count) 
+            if (oldIdx == -1 || beginIdx == -1 || beginIdx == m_optionList.Count - 1) 
                 return;
             Int32 length = oldIdx - beginIdx + 1;
             // Skips the repaint when the range is unchanged, so steady ticks do not touch the
