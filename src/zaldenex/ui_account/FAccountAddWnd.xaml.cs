@@ -186,12 +186,14 @@ namespace zaldenex.ui_account
                     // and abandons the add.
                     if (error != 0)
                     {
+                        AlvofenDll.releaseTradeTest(testObject);
                         return;
                     }
                 }
                 else if (error != 0)
                 {
                     Helper.showErrorMsg(string.Format("添加账号失败【{0}, {1}】,请确认账号密码!", errorMsg, error));
+                    AlvofenDll.releaseTradeTest(testObject);
                     return;
                 }
             }
