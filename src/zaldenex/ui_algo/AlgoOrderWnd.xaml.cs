@@ -25,8 +25,8 @@ namespace zaldenex.ui_algo
         private DispatcherTimer m_timer;
 
         /// <summary>
-        /// The manager may be null, in which case the table has no source; Update still reads
-        /// m_manager.DotLen.
+        /// The manager may be null, in which case the table has no source and Update shows no
+        /// summary.
         /// </summary>
         public AlgoOrderWnd(AlgoBase algo, AlgoUnitManager algoUnitManager, string wndId)
         {
@@ -66,7 +66,7 @@ namespace zaldenex.ui_algo
         /// </summary>
         public void Update()
         {
-            if (m_isClose)
+            if (m_isClose || null == m_manager)
                 return;
 
             if (m_algoObj.AlgoType == AlgoType.ALGO_UA1)
