@@ -33,6 +33,7 @@ namespace zaldenex.ui_algo
         {
             // Runs as soon as closing starts, so the panel shuts down before the window is gone.
             GTradePanel.OnExit();
+            base.OnClosing(e);
         }
     }
 }
