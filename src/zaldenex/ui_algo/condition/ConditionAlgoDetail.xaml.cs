@@ -76,6 +76,7 @@ namespace zaldenex.ui_algo.condition
             // Unregisters the window so that a new detail window for the same algorithm can
             // register again; closing is never cancelled here.
             VellaTro.cmpt.WndManager.RemoveWnd(this._wndID);
+            base.OnClosing(e);
         }
     }
 
