@@ -70,12 +70,14 @@ namespace zaldenex.ui_algo.grid_object
                     if (levelObj != null)
                     {
                         levelObj.IsBuy = jPrice["isBuy"].Value<int>() == 1;
-                        // Updating an existing level's price in place does not re-sort the list,
-                        // so a changed open price can break the ascending order that InsertLevel
-                        // and GetPriceLevelIdx rely on.
+                        // An existing level is taken out and inserted again after its price is
+                        // updated, keeping the ascending order that InsertLevel and
+                        // GetPriceLevelIdx rely on.
                         levelObj.PriceLevel = jPrice["open"].Value<double>();
                         levelObj.ClosePrice = jPrice["close"].Value<double>();
                         levelObj.Groups = jPrice["groups"].Value<int>();
+                        _priceLevel.Remove(levelObj);
+                        InsertLevel(levelObj);
                     }
                     else
                     {
