@@ -109,6 +109,7 @@ namespace zaldenex.ui_algo
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
+            base.OnClosing(e);
             if (m_codeUnit[0] != null)
             {
                 m_codeUnit[0].Dispose();
@@ -383,7 +384,10 @@ namespace zaldenex.ui_algo
         {
             foreach(MarketSubscriber item in m_codeUnit)
             {
-                item.Dispose();
+                if (item != null)
+                {
+                    item.Dispose();
+                }
             }
         }
     }
