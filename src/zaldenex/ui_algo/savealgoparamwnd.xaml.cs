@@ -69,10 +69,12 @@ namespace zaldenex.ui_algo
                 // This also succeeds when the directory already exists.
                 Directory.CreateDirectory(path);
 
-                StreamWriter writer = File.CreateText(string.Format("{0}\\{1}", path, name));
-                writer.Write(m_param);
-                writer.Flush();
-                writer.Close();
+                using (StreamWriter writer = File.CreateText(string.Format("{0}\\{1}", path, name)))
+                {
+                    writer.Write(m_param);
+                    writer.Flush();
+                    writer.Close();
+                }
 
                 // The name is registered only after the file is written, so a failed write leaves
                 // no template entry.
