@@ -156,8 +156,13 @@ namespace zaldenex.ui_config
                 Helper.showErrorMsg("请输入资金密码!", null);
                 return;
             }
-            // Text that is not a number throws here, before any transfer is sent.
-            double amount = double.Parse(CashTextBox.Text.Trim());
+            // Text that is not a number is rejected here, before any transfer is sent.
+            double amount;
+            if (!double.TryParse(CashTextBox.Text.Trim(), out amount))
+            {
+                Helper.showErrorMsg("请输入正确的金额!", null);
+                return;
+            }
             BankAccountNode bankAccount = (BankAccountNode)BankAccountComboBox.SelectedItem;
             Helper.SafeExec(delegate ()
             {
