@@ -34,21 +34,25 @@ namespace zaldenex.ui_config
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            // After this call the IntPtr passed to an unfinished query is no longer valid.
-            m_gch.Free();
+            // The IntPtr passed to an unfinished query stays valid but no longer refers to this window.
+            m_gch.Target = null;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                // Any parse or query exception is reported as a bad trading date.
+                // A parse failure is reported as a bad trading date.
                 DateTime date = DateTime.Parse(DateSelectPicker.Text);
                 Helper.showApiError(AlvofenDll.qrySettlementInfo(m_acc.AccountId, date.ToString("yyyyMMdd"), m_cb, GCHandle.ToIntPtr(m_gch)), this);
             }
-            catch (Exception)
+            catch (FormatException)
             {
                 Helper.showErrorMsg("交易日期输入错误，请重新输入!", this);
+            }
+            catch (Exception ex)
+            {
+                Helper.showErrorMsg(ex.Message, this);
             }
         }
 
