@@ -221,13 +221,13 @@ namespace zaldenex
             {
                 foreach (DLeggedMarketData dli in dlis)
                 {
-                    // One quote updates only one leg per pair. The InstrumentID1 check wins when
-                    // both legs share a code.
+                    // Each leg is checked on its own, so a pair with identical legs gets both legs
+                    // updated.
                     if (dli.InstrumentID1 == marketData.InstrumentID)
                     {
                         dli.UpdateMarketData1(marketData);
                     }
-                    else if (dli.InstrumentID2 == marketData.InstrumentID)
+                    if (dli.InstrumentID2 == marketData.InstrumentID)
                     {
                         dli.UpdateMarketData2(marketData);
                     }

@@ -197,13 +197,13 @@ namespace zaldenex.ui_market
             {
                 foreach (DLeggedMarketData combData in foundList)
                 {
-                    // Checked as if/else, so a pair with identical legs only ever gets its first
-                    // leg updated.
+                    // Each leg is checked on its own, so a pair with identical legs gets both legs
+                    // updated.
                     if (combData.InstrumentID1 == marketData.InstrumentID)
                     {
                         combData.UpdateMarketData1(marketData);
                     }
-                    else if (combData.InstrumentID2 == marketData.InstrumentID)
+                    if (combData.InstrumentID2 == marketData.InstrumentID)
                     {
                         combData.UpdateMarketData2(marketData);
                     }
