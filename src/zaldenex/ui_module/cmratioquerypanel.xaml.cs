@@ -154,7 +154,7 @@ namespace zaldenex.ui_module
                     index++;
                 }
 
-                codesComboBox.SelectedIndex = index;
+                codesComboBox.SelectedIndex = index < m_items.Count ? index : -1;
 
             }
         }
