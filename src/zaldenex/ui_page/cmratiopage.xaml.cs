@@ -127,7 +127,7 @@ namespace zaldenex.ui_page {
                     nIndex = (nIndex + 1);
                 }
                 // An index past the end is an out-of-range value for the combo box.
-                this.codesComboBox.SelectedIndex = nIndex;
+                this.codesComboBox.SelectedIndex = ((nIndex < this.m_items.Count) ? nIndex : -1);
             }
         }
         
