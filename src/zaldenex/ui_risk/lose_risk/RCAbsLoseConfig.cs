@@ -99,7 +99,7 @@ namespace zaldenex.ui_risk.lose_risk
         public bool EnabledStatus(LoseRiskConfig record)
         {
             // The flag is flipped before the call so mode 0 means enable and 1 means disable. On
-            // failure the flip stays in memory but is not saved.
+            // failure the flip is undone and nothing is saved.
             record.Enabled = !record.Enabled;
             if (AlvofenDll.setAbcLoseRiskTrigger0(record.Enabled?0:1, record.AccountID, record.LoseValue, record.ProfitValue,
                 record.PriceType, record.PriceValue, record.OrderTimeout, record.RetryTimes) == 1)
@@ -107,6 +107,7 @@ namespace zaldenex.ui_risk.lose_risk
                 _configFile.SaveConfig(_dataList);
                 return true;
             }
+            record.Enabled = !record.Enabled;
             return false;
         }
     }
