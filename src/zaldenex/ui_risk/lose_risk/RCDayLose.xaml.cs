@@ -161,6 +161,7 @@ namespace zaldenex.ui_risk.lose_risk
                 _configFile.SaveConfig(_dataList);
                 return true;
             }
+            record.Enabled = !record.Enabled;
             return false;
         }
 
