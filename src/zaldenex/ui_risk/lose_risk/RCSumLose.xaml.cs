@@ -159,6 +159,7 @@ namespace zaldenex.ui_risk.lose_risk
                 _configFile.SaveConfig(_dataList);
                 return true;
             }
+            record.Enabled = !record.Enabled;
             return false;
         }
 
