@@ -103,11 +103,12 @@ namespace zaldenex.ui_risk.open_risk
             record.Enabled = !record.Enabled;
             if (AlvofenDll.setOpenLimitRiskTrigger(record.Enabled ? 0 : 1, record.AccountID, record.StartTimeValue, record.EndTimeValue) == 1)
             {
-                // When the engine does not return 1, the flipped flag stays in memory but is not
+                // When the engine does not return 1, the flag is flipped back and nothing is
                 // saved.
                 _configFile.SaveConfig(_dataList);
                 return true;
             }
+            record.Enabled = !record.Enabled;
             return false;
         }
     }
