@@ -217,6 +217,21 @@ namespace zaldenex.Tests
         }
 
         [Fact]
+        public void CloseFirstPricesTheCloseWithTheCloseTicksAndTheOpenWithTheOpenTicks()
+        {
+            var master = Account("M");
+            var follower = Account("F");
+            Hold(follower, M2605, false, 3, 2900);
+            var rule = Rule(master, follower);
+            rule.CloseFirstMode = 2; // 平仓优先
+            rule.CloseAddPriceTick = 2;
+
+            var orders = Follow(rule, MasterOrder(M2605, true, ORDER_OFFSET.OPEN_OFFSET_KAICANG, 5, 3000));
+
+            Assert.Equal(new[] { 3002.0, 3000.0 }, orders.Select(o => o.OrderPrice));
+        }
+
+        [Fact]
         public void ShfeCloseOfYesterdayIsSentAsCloseTodayWhenTheFollowerHoldsOnlyToday()
         {
             var master = Account("M");
@@ -320,6 +335,26 @@ namespace zaldenex.Tests
                 GDTriggerManager.Current.Remove(rule.Id);
             }
             Assert.Null(StoredTrigger(rule.Id));
+        }
+
+        [Fact]
+        public void TriggerSavedWhileWatchingWatchesAgainWhenStarted()
+        {
+            var master = Account("M");
+            var rule = Rule(master, Account("F"));
+            // step 1 is stored when the trigger is saved again while it watches the assets
+            var trigger = StartTrigger(rule, t => { t.LossThresholdValue = 900000; t.ExecStep = 1; });
+            try
+            {
+                var asset = Asset(1000000, 900000);
+                master.UpdateAsset(ref asset);
+                Assert.Equal(2, trigger.ExecStep);
+            }
+            finally
+            {
+                rule.IsEnabled = false;
+                GDTriggerManager.Current.Remove(rule.Id);
+            }
         }
 
         [Fact]
