@@ -660,10 +660,12 @@ namespace VellaTro.gdsyn
             String jsonStr = json.ToString();
             jsonStr = Convert.ToBase64String(Encoding.Default.GetBytes(jsonStr));
 
-            StreamWriter sw = File.CreateText(m_filePath);
-            sw.Write(jsonStr);
-            sw.Flush();
-            sw.Close();
+            using (StreamWriter sw = File.CreateText(m_filePath))
+            {
+                sw.Write(jsonStr);
+                sw.Flush();
+                sw.Close();
+            }
         }
     }
 }

@@ -50,10 +50,12 @@ namespace VellaTro.gdsyn
         {
             // File.CreateText truncates or creates the file, so the whole setting set is rewritten
             // on each save.
-            StreamWriter sw = File.CreateText(ConfigFile.GetNotifyServiceConfigPath());
-            sw.Write(JsonTools.JsonSerializer(this));
-            sw.Flush();
-            sw.Close();
+            using (StreamWriter sw = File.CreateText(ConfigFile.GetNotifyServiceConfigPath()))
+            {
+                sw.Write(JsonTools.JsonSerializer(this));
+                sw.Flush();
+                sw.Close();
+            }
         }
     }
 }
