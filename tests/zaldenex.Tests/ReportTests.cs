@@ -73,6 +73,11 @@ namespace zaldenex.Tests
             Assert.Equal("rb2310", pos.Instrument);
             Assert.Equal(2, pos.BuyPos);
             Assert.Equal(2500, pos.Margin);
+
+            // a label that starts the line after a blank line is read whole
+            var noCaption = new CTPSettleOrder(CtpStatement("20230301", 10000, 10393, 200, 200, 7.02)
+                .Replace("                   资金状况  币种：人民币  Account Summary  Currency：CNY\r\n", ""));
+            Assert.Equal(10000, noCaption.BalanceBF);
         }
 
         [Fact]
@@ -121,6 +126,7 @@ namespace zaldenex.Tests
             Assert.Equal(2, pos.BuyPos);
             Assert.Equal(1, pos.SellPos);
             Assert.Equal(-93, pos.MTMPL, 6);
+            Assert.Equal(3000, pos.Margin, 6);
             var trade = order.TradeList.Single();
             Assert.False(trade.IsBuy);
             Assert.False(trade.IsOpen);
