@@ -179,6 +179,7 @@ namespace zaldenex
                 this.m_timer.Stop();
                 this.m_algoTimer.Stop();
                 AppCore.OnExit();
+                base.OnClosing(e);
                 return;
             }
             if (!m_isForceClose && MessageBox.Show(this, (string)Application.Current.FindResource("PROGRAM_EXIT_TIP"), "确认", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
@@ -213,6 +214,7 @@ namespace zaldenex
             // ShowDialog blocks until the worker above closes the progress window, so the main
             // window finishes closing only after OnExit has returned or thrown.
             wnd.ShowDialog();
+            base.OnClosing(e);
         }
 
         /// <summary>

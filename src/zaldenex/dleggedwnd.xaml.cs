@@ -111,6 +111,7 @@ namespace zaldenex
                 p.Value.Dispose();
             }
             WndManager.RemoveWnd(DLeggedWnd.ID);
+            base.OnClosing(e);
         }
 
         /// <summary>

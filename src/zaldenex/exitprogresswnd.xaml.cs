@@ -48,6 +48,7 @@ namespace zaldenex
             {
                 this.m_timer.Stop();
             }
+            base.OnClosing(e);
         }
 
         protected override void OnKeyDown(KeyEventArgs e)

@@ -554,6 +554,7 @@ namespace zaldenex
         {
             SystemData.Current.FutureMarketPool.UnRegistry(onUpdateMarket);
             WndManager.RemoveWnd(WND_ID);
+            base.OnClosing(e);
         }
 
         /// <summary>

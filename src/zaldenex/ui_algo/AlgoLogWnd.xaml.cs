@@ -49,6 +49,7 @@ namespace zaldenex.ui_algo
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             VellaTro.cmpt.WndManager.RemoveWnd(_wndID);
+            base.OnClosing(e);
         }
 
         private void ListView_Loaded(object sender, RoutedEventArgs e)

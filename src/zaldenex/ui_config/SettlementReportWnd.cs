@@ -36,6 +36,7 @@ namespace zaldenex.ui_config
         {
             // The IntPtr passed to an unfinished query stays valid but no longer refers to this window.
             m_gch.Target = null;
+            base.OnClosing(e);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

@@ -34,6 +34,7 @@ namespace zaldenex.ui_risk
         protected override void OnClosing(CancelEventArgs e)
         {
             WndManager.RemoveWnd(WND_ID);
+            base.OnClosing(e);
         }
 
         private void ListView_Loaded(object sender, RoutedEventArgs e)

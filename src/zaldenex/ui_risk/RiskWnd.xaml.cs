@@ -55,6 +55,7 @@ namespace zaldenex.ui_risk
         protected override void OnClosing(CancelEventArgs e)
         {
             WndManager.RemoveWnd(WND_ID);
+            base.OnClosing(e);
         }
 
         private void TreeViewItem_Selected(object sender, RoutedEventArgs e)

@@ -66,6 +66,7 @@ namespace zaldenex.crystal.report
 
                 m_reportBuilder = null;
             }
+            base.OnClosing(e);
         }
 
         /// <summary>

@@ -109,6 +109,7 @@ namespace zaldenex.ui_algo.grid_a {
 			this._ngObj.OnUpdateLastPrice -= UpdateRowBackground;
 
 			VellaTro.cmpt.WndManager.RemoveWnd(GetWndID(this._ngObj));
+			base.OnClosing(e);
 		}
 		
 		/// <summary>
