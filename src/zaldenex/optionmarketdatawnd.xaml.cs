@@ -554,6 +554,7 @@ namespace zaldenex
         {
             SystemData.Current.FutureMarketPool.UnRegistry(onUpdateMarket);
             WndManager.RemoveWnd(WND_ID);
+            base.OnClosing(e);
         }
 
         /// <summary>
@@ -693,7 +694,7 @@ namespace zaldenex
                     oldIdx++;
                 }
             }
-            if (oldIdx == -1 || beginIdx == -1 || beginIdx == m_optionList.Count) 
+            if (oldIdx == -1 || beginIdx == -1 || beginIdx == m_optionList.Count - 1) 
                 return;
             Int32 length = oldIdx - beginIdx + 1;
             // Skips the repaint when the range is unchanged, so steady ticks do not touch the
