@@ -101,9 +101,9 @@ namespace zaldenex.ui_algo.grid_a
 
 		public void StartAutoTimer()
 		{
-			foreach (var griControl in AlgoList)
+			foreach (var gridInst in AlgoList)
 			{
-				VellaTro.module.gdsyn.AlgoRights.AutoStartST(griControl.InstType, griControl.InstID);
+				VellaTro.module.gdsyn.AlgoRights.AutoStartST(gridInst.InstType, gridInst.InstID);
 			}
 		}
 
@@ -125,26 +125,26 @@ namespace zaldenex.ui_algo.grid_a
 		/// </summary>
 		public GridInstA Build(JObject instJo)
 		{
-			GridInstA gv = new GridInstA();
+			GridInstA gridInst = new GridInstA();
 
-			gv.InstID		= instJo["id"].Value<long>();
-			gv.InstType		= instJo["instType"].Value<int>();
-			gv.CreateTime	= instJo["createTime"].Value<int>();
+			gridInst.InstID		= instJo["id"].Value<long>();
+			gridInst.InstType		= instJo["instType"].Value<int>();
+			gridInst.CreateTime	= instJo["createTime"].Value<int>();
 			if (instJo.ContainsKey("updateTime"))
 			{
-				gv.UpdateTime = instJo["updateTime"].Value<int>();
+				gridInst.UpdateTime = instJo["updateTime"].Value<int>();
 			}
-			gv.TradeAccountId= instJo["tradeAccountId"].ToString();
-			gv.Symbol		= instJo["symbol"].ToString();
-			gv.VolTimes		= instJo["volUnit"].Value<int>();
+			gridInst.TradeAccountId= instJo["tradeAccountId"].ToString();
+			gridInst.Symbol		= instJo["symbol"].ToString();
+			gridInst.VolTimes		= instJo["volUnit"].Value<int>();
 			if (instJo.ContainsKey("status")) {
-				gv.Status		= instJo["status"].Value<int>();
+				gridInst.Status		= instJo["status"].Value<int>();
 			}
 			
-			gv.LevelParam.ParseFromJson(instJo);
-			gv.CalcLevel();
+			gridInst.LevelParam.ParseFromJson(instJo);
+			gridInst.CalcLevel();
 
-			return gv;
+			return gridInst;
 		}
 
 		public void Remove(GridInstA algo)
