@@ -48,14 +48,14 @@ namespace zaldenex.ui_algo.grid_a {
 		private static SolidColorBrush _lastPriceRowBGColor = new SolidColorBrush(Colors.YellowGreen);
 
 		
-		public GridAStatusWnd(GridInstA sampleNG) {
+		public GridAStatusWnd(GridInstA gridInst) {
 			InitializeComponent();
-			this._ngObj = sampleNG;
+			this._ngObj = gridInst;
 			
 			InitializeComponent();
-			this.Title = string.Format("网格{0} - {1}", sampleNG.InstID, sampleNG.Symbol);
+			this.Title = string.Format("网格{0} - {1}", gridInst.InstID, gridInst.Symbol);
 
-			this.NetGridInstStatusList.ItemsSource = sampleNG.UILevels;
+			this.NetGridInstStatusList.ItemsSource = gridInst.UILevels;
 			
 			this.LastTimeText.DataContext = this._ngObj;
 			this.LastPriceText.DataContext = this._ngObj;
