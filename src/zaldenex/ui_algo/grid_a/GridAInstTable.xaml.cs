@@ -109,8 +109,8 @@ namespace zaldenex.ui_algo.grid_a
             {
                 // Algo_Copy opens the same dialog for the selected instance with false instead of
                 // true.
-                GridInstSetting asformVal = new GridInstSetting(st, true);
-                asformVal.ShowDialog();
+                GridInstSetting settingWnd = new GridInstSetting(st, true);
+                settingWnd.ShowDialog();
             }
         }
 
@@ -119,15 +119,15 @@ namespace zaldenex.ui_algo.grid_a
             GridInstA st = AlgoListTable.SelectedItem as GridInstA;
             if (st != null)
             {
-                GridInstSetting asformVal = new GridInstSetting(st, false);
-                asformVal.ShowDialog();
+                GridInstSetting settingWnd = new GridInstSetting(st, false);
+                settingWnd.ShowDialog();
             }
         }
 
         private void Algo_Create(object sender, RoutedEventArgs e)
         {
-            GridInstSetting asformVal = new GridInstSetting();
-            asformVal.ShowDialog();
+            GridInstSetting settingWnd = new GridInstSetting();
+            settingWnd.ShowDialog();
         }
 
         private void Algo_Delete(object sender, RoutedEventArgs e)
