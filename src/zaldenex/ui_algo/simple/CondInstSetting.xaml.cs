@@ -233,14 +233,14 @@ namespace zaldenex.ui_algo.simple
             {
                 // The callback receives a JSON string and hands the parsed object to
                 // CondInstManager to update the existing _algo entry.
-                AlvofenDll.ModifySTCallBack someFunc = (string newStr) =>
+                AlvofenDll.ModifySTCallBack onModified = (string newStr) =>
                 {
                     JObject newJObject = JObject.Parse(newStr);
                     CondInstManager.Current.UpdateConditionAlgoParam(_algo,newJObject);
                 };
                 // A false return is reported as the order still running, which must be stopped
                 // before it can be modified.
-                if (!AlvofenDll.modifyST(_algo.InstID,_algo.InstType, root.ToString(), someFunc))
+                if (!AlvofenDll.modifyST(_algo.InstID,_algo.InstType, root.ToString(), onModified))
                 {
                     Helper.showErrorMsg("请先停止条件单再修改！", this);
                 }
