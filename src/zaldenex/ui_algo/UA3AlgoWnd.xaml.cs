@@ -219,11 +219,11 @@ namespace zaldenex.ui_algo
             this.CodesComboBox.DisplayMemberPath = "code";
             this.CodesComboBox.ItemsSource = list;
 
-            var strlist = VellaTro.tdcore.algo.AlgoTemplete.Current.GetTempleteList(VellaTro.dll.AlgoType.ALGO_UA3);
+            var templateNames = VellaTro.tdcore.algo.AlgoTemplete.Current.GetTempleteList(VellaTro.dll.AlgoType.ALGO_UA3);
             // With no saved templates, the template box is simply left without items.
-            if (strlist != null)
+            if (templateNames != null)
             {
-                this.ParamTempleteComboBox.ItemsSource = strlist;
+                this.ParamTempleteComboBox.ItemsSource = templateNames;
             }
         }
         public void setCode(string code)
@@ -361,16 +361,16 @@ namespace zaldenex.ui_algo
             {
                 return;
             }
-            var tmpleteinfo = VellaTro.tdcore.algo.AlgoTemplete.Current.GetTempleteParam(VellaTro.dll.AlgoType.ALGO_UA3, this.ParamTempleteComboBox.SelectedItem.ToString());
+            var templateParam = VellaTro.tdcore.algo.AlgoTemplete.Current.GetTempleteParam(VellaTro.dll.AlgoType.ALGO_UA3, this.ParamTempleteComboBox.SelectedItem.ToString());
 
             // A missing or unreadable template leaves the form untouched and only reports the
             // name.
-            if (tmpleteinfo == null)
+            if (templateParam == null)
             {
                 Helper.showErrorMsg(string.Format("加载策略模板[{0}]失败!", this.ParamTempleteComboBox.SelectedItem.ToString()));
                 return;
             }
-            VellaTro.tdcore.algo.model.UIMUA3Algo algoinfo = new VellaTro.tdcore.algo.model.UIMUA3Algo(tmpleteinfo);
+            VellaTro.tdcore.algo.model.UIMUA3Algo algoinfo = new VellaTro.tdcore.algo.model.UIMUA3Algo(templateParam);
             // Passing chgParam=true loads only the numbers from the template. The instrument and
             // direction the user already chose stay as they are.
             loadUI(algoinfo, true);
