@@ -322,13 +322,13 @@ namespace zaldenex.ui_algo.condition
 
             // The strategy type is 101 for a combination instrument and 100 otherwise. The same
             // number goes into the form and is passed to CreateST.
-            int nFinalSt = (instrument.IsComb ? 101 : 100);
+            int strategyType = (instrument.IsComb ? 101 : 100);
 
             
 
             // The object is serialised with ToString and handed as text to modifyST or CreateST.
             Newtonsoft.Json.Linq.JObject form = new Newtonsoft.Json.Linq.JObject();
-            form["type"] = nFinalSt;
+            form["type"] = strategyType;
             form["account"] = AccountList.SelectedAccount.AccountId;
             form["sym"] = instrument.code;
             form["vol"] = nVol;
@@ -365,7 +365,7 @@ namespace zaldenex.ui_algo.condition
             {
                 // CreateST reports the outcome later through OnCreateAlog; a false return shows
                 // the no-permission message.
-                if (!VellaTro.module.gdsyn.AlgoRights.CreateST(nFinalSt, form.ToString(), OnCreateAlog))
+                if (!VellaTro.module.gdsyn.AlgoRights.CreateST(strategyType, form.ToString(), OnCreateAlog))
                 {
                     Helper.showErrorMsg("无创建此算法权限，请联系客服！", this);
                 }
