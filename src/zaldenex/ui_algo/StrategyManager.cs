@@ -48,11 +48,11 @@ namespace zaldenex.ui_algo
             {
                 // Types 100 and 101 go to ConditionAlgoManager and 102 to CondInstManager; other
                 // types are dropped. Load uses the same mapping.
-                if (statusData.stType == 100 || statusData.stType == 101)
+                if (statusData.stType == (int)StrategyType.DUALTRACK_SINGLE_TYPE || statusData.stType == (int)StrategyType.DUALTRACK_COMB_TYPE)
                 {
                     ConditionAlgoManager.Current.UpdateStatus(ref statusData);
                 }
-                else if (statusData.stType == 102)
+                else if (statusData.stType == (int)StrategyType.COND_ALGO_TYPE)
                 {
                     CondInstManager.Current.UpdateStatus(ref statusData);
                 }
@@ -75,11 +75,11 @@ namespace zaldenex.ui_algo
                         // Each saved strategy is expected to have an integer "type" field; if it
                         // is missing this throws.
                         int type = st["type"].Value<int>();
-                        if ( type == 100 || type == 101)
+                        if ( type == (int)StrategyType.DUALTRACK_SINGLE_TYPE || type == (int)StrategyType.DUALTRACK_COMB_TYPE)
                         {
                             ConditionAlgoManager.Current.AddInst(st);
                         }
-                        else if (type == 102)
+                        else if (type == (int)StrategyType.COND_ALGO_TYPE)
                         {
                             CondInstManager.Current.AddInst(st);
                         }
