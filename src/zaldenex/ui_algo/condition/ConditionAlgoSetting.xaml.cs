@@ -322,7 +322,7 @@ namespace zaldenex.ui_algo.condition
 
             // The strategy type is 101 for a combination instrument and 100 otherwise. The same
             // number goes into the form and is passed to CreateST.
-            int strategyType = (instrument.IsComb ? 101 : 100);
+            int strategyType = (instrument.IsComb ? (int)StrategyType.DUALTRACK_COMB_TYPE : (int)StrategyType.DUALTRACK_SINGLE_TYPE);
 
             
 
