@@ -210,7 +210,7 @@ namespace zaldenex.ui_algo.simple
             }
 
             // The same type value goes into the JSON and into the CreateST call.
-            int type = 102;
+            int type = (int)StrategyType.COND_ALGO_TYPE;
             JObject root = new JObject();
             root["type"] = type;
             root["tradeAccountId"] = AccountList.SelectedAccount.AccountId;
