@@ -31,10 +31,10 @@ namespace zaldenex.ui_algo.simple
                 algoObject.BuyVol = statusData.sumBuyVol;
                 algoObject.BuyAmount = statusData.sumBuyAmount;
                 // The average is zero when there is no volume, to avoid dividing by zero.
-                algoObject.BuyAvg = statusData.sumBuyVol > 0 ? (statusData.sumBuyAmount / statusData.sumBuyVol) : (double)0;
+                algoObject.BuyAvg = statusData.sumBuyVol > 0 ? (statusData.sumBuyAmount / statusData.sumBuyVol) : 0.0;
                 algoObject.SellVol = statusData.sumSellVol;
                 algoObject.SellAmount = statusData.sumSellAmount;
-                algoObject.SellAvg = statusData.sumSellVol > 0 ? (statusData.sumSellAmount / statusData.sumSellVol) : (double)0;
+                algoObject.SellAvg = statusData.sumSellVol > 0 ? (statusData.sumSellAmount / statusData.sumSellVol) : 0.0;
                 algoObject.Status = statusData.status;
                 return true;
             }
