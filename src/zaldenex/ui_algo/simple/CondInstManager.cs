@@ -125,9 +125,8 @@ namespace zaldenex.ui_algo.simple
 
         public CondInst FindConditionAlgo(long stId)
         {
-            var exiscond = this._condAlgoDict;
             CondInst algoObject;
-            if (!exiscond.TryGetValue(stId, out algoObject))
+            if (!_condAlgoDict.TryGetValue(stId, out algoObject))
             {
                 return null;
             }
