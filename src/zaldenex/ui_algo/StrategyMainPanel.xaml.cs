@@ -14,7 +14,7 @@ using zaldenex.ui_algo;
 using System.Windows.Media.Animation;
 using zaldenex.ui_algo.grid_object;
 using VellaTro.tdcore;
-using zaldenex.ui_algo.gird_panel;
+using zaldenex.ui_algo.grid_panel;
 
 namespace zaldenex.ui_algo
 {

@@ -33,7 +33,7 @@ namespace zaldenex.ui_algo.grid_a
             InitializeComponent();
             AccountSelectCombo.Init();
             codesComboBox.InitEX(0);
-            FixedLevelParams.SetDirectMode(zaldenex.ui_algo.gird_panel.DirectMode.ALL_WAY_MODE, true);
+            FixedLevelParams.SetDirectMode(zaldenex.ui_algo.grid_panel.DirectMode.ALL_WAY_MODE, true);
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 using zaldenex.core;
 using zaldenex.ui_algo.grid_a;
 
-namespace zaldenex.ui_algo.gird_panel
+namespace zaldenex.ui_algo.grid_panel
 {
     /// <summary>
     /// FixedLevelPanel.xaml 的交互逻辑

@@ -1,4 +1,4 @@
-namespace zaldenex.ui_algo.gird_panel
+namespace zaldenex.ui_algo.grid_panel
 {
     public enum DirectMode
     {

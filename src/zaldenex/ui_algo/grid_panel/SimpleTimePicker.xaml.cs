@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace zaldenex.ui_algo.gird_panel
+namespace zaldenex.ui_algo.grid_panel
 {
     /// <summary>
     /// SimpleTimePicker.xaml 的交互逻辑
