@@ -59,10 +59,10 @@ namespace zaldenex.ui_risk.lose_risk
             try
             {
                 double lossValue = Helper.toDouble(LoseLimitText.Text.Trim());
-                double proifitValue = Helper.toDouble(ProfitLimitText.Text.Trim());
+                double profitValue = Helper.toDouble(ProfitLimitText.Text.Trim());
                 // At least one limit must be positive. A value of zero or below means that side is
                 // unset.
-                if (lossValue<=0.0 && proifitValue<=0.0)
+                if (lossValue<=0.0 && profitValue<=0.0)
                 {
                     Helper.showErrorMsg("止盈/止损参数输入错误，请重新填写!", Window.GetWindow(this));
                     LoseLimitText.Focus();
@@ -70,7 +70,7 @@ namespace zaldenex.ui_risk.lose_risk
                 }
                 // When a profit limit is set it must exceed the loss limit, e.g. loss 5000 with
                 // profit 5000 is rejected while profit 6000 is accepted.
-                if (proifitValue>0.0 && proifitValue<=lossValue)
+                if (profitValue>0.0 && profitValue<=lossValue)
                 {
                     Helper.showErrorMsg("如设置止盈，止盈值必须大于止损值，请重新填写!", Window.GetWindow(this));
                     ProfitLimitText.Focus();
@@ -88,7 +88,7 @@ namespace zaldenex.ui_risk.lose_risk
                 {
                     AccountID = account.AccountId,
                     LoseValue = lossValue,
-                    ProfitValue = proifitValue,
+                    ProfitValue = profitValue,
                     Enabled = true,
 
                     PriceType = (int)ClosePriceTypeList.SelectedPriceType,
