@@ -77,7 +77,7 @@ namespace zaldenex.ui_risk.lose_risk
                     return;
                 }
 
-                FutTradeAccount account = AccountList.SelectedAccount as FutTradeAccount;
+                FutTradeAccount account = AccountList.SelectedAccount;
                 // Only one rule per account is allowed here, unlike the open-limit rules.
                 if (RCAbsLoseConfig.Current.HasRecord(account.AccountId))
                 {

@@ -39,7 +39,7 @@ namespace zaldenex.ui_risk.open_risk
 
                 // A null selection makes the next line throw, which the catch reports as an input
                 // error.
-                FutTradeAccount account = AccountList.SelectedAccount as FutTradeAccount;
+                FutTradeAccount account = AccountList.SelectedAccount;
                 // Duplicates are keyed on account plus both times, so one account may hold several
                 // windows.
                 if (RCOpenLimitConfig.Current.HasRecord(account.AccountId, StartTime.Text, EndTime.Text))
