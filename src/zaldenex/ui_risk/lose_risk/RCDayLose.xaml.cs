@@ -39,15 +39,15 @@ namespace zaldenex.ui_risk.lose_risk
                     this.LoseLimitText.Focus();
                     return;
                 }
-                var tadata = this.AccountList.SelectedAccount;
+                var account = this.AccountList.SelectedAccount;
                 // Only one daily-loss record is allowed per account, so a duplicate is refused
                 // before the engine is called.
-                if (RCDayLoseConfig.Current.HasRecord(tadata.AccountId))
+                if (RCDayLoseConfig.Current.HasRecord(account.AccountId))
                 {
-                    Helper.showErrorMsg(string.Format("账号【{0}】已配置，请检查已有配置项!", tadata.AccountId), Window.GetWindow(this));
+                    Helper.showErrorMsg(string.Format("账号【{0}】已配置，请检查已有配置项!", account.AccountId), Window.GetWindow(this));
                     return;
                 }
-                var record = new RCDayLoseConfig.LoseRiskConfig { AccountID = tadata.AccountId, LoseValue = lose_value, Enabled = true };
+                var record = new RCDayLoseConfig.LoseRiskConfig { AccountID = account.AccountId, LoseValue = lose_value, Enabled = true };
                 // The record is shown and saved only when the engine accepts the trigger. On
                 // failure nothing is added locally.
                 if (!RCDayLoseConfig.Current.AddRecords(record))
