@@ -161,9 +161,9 @@ namespace zaldenex
                 Helper.showErrorMsg("请选择经纪商!", this);
                 return;
             }
-            var bro = (BrokerObject)brokerNo.SelectedItem;
-            accData.brokerNo = bro.brokerID;
-            accData.brokerName = bro.brokerName;
+            var broker = (BrokerObject)brokerNo.SelectedItem;
+            accData.brokerNo = broker.brokerID;
+            accData.brokerName = broker.brokerName;
 
             //address
             if (accountType.SelectedItem == null)
@@ -172,7 +172,7 @@ namespace zaldenex
                 return;
             }
             var add = (BrokerObject.Address)accountType.SelectedItem;
-            accData.counterType = bro.brokerType;
+            accData.counterType = broker.brokerType;
             accData.accountType = add.type;
             accData.accountTypeName = add.name;
 
@@ -210,8 +210,8 @@ namespace zaldenex
 			//有的broker为空串 
 			if (accData.authCode.Length == 0 || accData.appID.Length == 0)
 			{
-				accData.authCode = bro.authCode;
-				accData.appID = bro.appID;
+				accData.authCode = broker.authCode;
+				accData.appID = broker.appID;
 			}
 			accData.character = (byte)(chkAnyPrice.IsChecked == true ? 1 : 0);
             accData.nick = nick.Text.Trim();
