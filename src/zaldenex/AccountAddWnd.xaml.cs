@@ -202,7 +202,7 @@ namespace zaldenex
                 return;
             }
             accData.password = password.Password.Trim();
-            accData.status = 0;
+            accData.status = (int)AlvofenDll.ACCOUNT_STATUS.NOT_LOGIN;
 
             //authCode and appId
             accData.authCode = authCode.Text.Trim();
