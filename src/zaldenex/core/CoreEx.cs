@@ -440,11 +440,11 @@ namespace zaldenex.core
                 brokers = new List<BrokerObject>();
             }
             //删除重复brokerid的自定义券商配置
-            foreach (BrokerObject bkobj in brokers)
+            foreach (BrokerObject broker in brokers)
             {
-                if (bkobj.brokerID == brokerObject.brokerID && bkobj.brokerName == brokerObject.brokerName)
+                if (broker.brokerID == brokerObject.brokerID && broker.brokerName == brokerObject.brokerName)
                 {
-                    brokers.Remove(bkobj);
+                    brokers.Remove(broker);
                     break;
                 }
             }
