@@ -27,12 +27,12 @@ namespace zaldenex
             // If the list is null, the broker box stays empty and Loaded selects nothing.
             if (marketList != null)
             {
-                var broKerName = new List<string>();
+                var brokerNames = new List<string>();
                 foreach (var market in marketList)
                 {
-                    broKerName.Add(market.brokerName);
+                    brokerNames.Add(market.brokerName);
                 }
-                BrokerCop.ItemsSource = broKerName;
+                BrokerCop.ItemsSource = brokerNames;
             }
 
             this.Loaded += MarketSelectWnd_Loaded;
