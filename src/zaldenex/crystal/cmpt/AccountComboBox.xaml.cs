@@ -70,13 +70,13 @@ namespace zaldenex.crystal.cmpt
 
         private static void ItemsSourcePropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
-            var con = dependencyObject as AccountComboBox;
-            if (con == null)
+            var comboBox = dependencyObject as AccountComboBox;
+            if (comboBox == null)
             {
                 return;
             }
-            // con.ItemsSource reads back the value that was just stored, not the old one.
-            con.CheckableCombo.ItemsSource = con.ItemsSource;
+            // comboBox.ItemsSource reads back the value that was just stored, not the old one.
+            comboBox.CheckableCombo.ItemsSource = comboBox.ItemsSource;
         }
         #endregion
         #region Text
