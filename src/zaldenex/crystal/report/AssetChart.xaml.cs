@@ -186,9 +186,9 @@ namespace zaldenex.crystal.report
             }
             // Pads the Y range by 10% on each side so the line does not touch the frame. For
             // example, balances from 100 to 200 give an axis from 90 to 210.
-            double extern_y = (MaxY - MinY) * 0.1;
-            MinY -= extern_y;
-            MaxY += extern_y;
+            double yPadding = (MaxY - MinY) * 0.1;
+            MinY -= yPadding;
+            MaxY += yPadding;
             //上面对y轴的取值范围进行了调整，使绘制的坐标轴更合理
 
             if (Math.Abs(MaxX) < 0.000001 || Math.Abs(MaxY) < 0.000001)
