@@ -623,12 +623,12 @@ namespace zaldenex
             m_optionMarketMap.Clear();
 
             if (_currDate == null || _currCode == null) return;
-            var oedModel = OptionPool.Current.GetExpireDateOption(_currCode, _currDate);
-            if (oedModel == null) return;            
+            var expiryOptions = OptionPool.Current.GetExpireDateOption(_currCode, _currDate);
+            if (expiryOptions == null) return;            
             // Strikes are sorted ascending so that rows come out in strike order for the highlight
             // search.
             SortedSet<double> sortSet = new SortedSet<double>();
-            foreach (var it in oedModel.OptionMap.Keys)
+            foreach (var it in expiryOptions.OptionMap.Keys)
                 sortSet.Add(it);
             
             DateTime exprDay = DateTime.ParseExact(_currDate, "yyyyMMdd", CultureInfo.CurrentCulture);
@@ -639,7 +639,7 @@ namespace zaldenex
             if (underlyMarket == null) return;
 
             foreach (var it in sortSet) {
-                OptionPool.StrikeOption model = oedModel.OptionMap[it];
+                OptionPool.StrikeOption model = expiryOptions.OptionMap[it];
                 UIOptionTItemData tableItem = new UIOptionTItemData(model.Call, model.Put, timeSpan.Days);
                 // A code already present keeps its first row; a duplicate is not added again.
                 if (!m_optionMarketMap.ContainsKey(model.Call.code))
