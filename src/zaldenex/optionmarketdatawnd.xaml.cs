@@ -631,10 +631,10 @@ namespace zaldenex
             foreach (var it in expiryOptions.OptionMap.Keys)
                 sortSet.Add(it);
             
-            DateTime exprDay = DateTime.ParseExact(_currDate, "yyyyMMdd", CultureInfo.CurrentCulture);
+            DateTime expireDay = DateTime.ParseExact(_currDate, "yyyyMMdd", CultureInfo.CurrentCulture);
             // Whole days remaining, truncated. On the expiry day itself this is 0, or negative as
             // the day passes.
-            var timeSpan = exprDay.Subtract(DateTime.Now);
+            var timeSpan = expireDay.Subtract(DateTime.Now);
             var underlyMarket = SystemData.Current.FutureMarketPool.Find(_currCode);
             if (underlyMarket == null) return;
 
