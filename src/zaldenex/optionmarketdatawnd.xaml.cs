@@ -462,7 +462,7 @@ namespace zaldenex
         }
 
         /// <summary>
-        /// Rows of the chain in ascending strike order; reflushStrikeBgColor depends on this order.
+        /// Rows of the chain in ascending strike order; refreshStrikeBgColor depends on this order.
         /// </summary>
         ObservableCollection<UIOptionTItemData> m_optionList = new ObservableCollection<UIOptionTItemData>();
 
@@ -501,7 +501,7 @@ namespace zaldenex
                     UIMarketData selected = (UIMarketData)this.FutureMarketPanel.DataTable.SelectedItem;
                     if (selected != null) {
                         _currCode = selected.InstrumentID;
-                        reflushExpireDate();
+                        refreshExpireDate();
                     }
                 } catch (Exception ex) {
                     Helper.showErrorMsg(ex.StackTrace);
@@ -539,10 +539,10 @@ namespace zaldenex
                     if (m_expireDateComboBox.SelectedItem == null) return;
 
                     _currDate = ((ExpireDate)m_expireDateComboBox.SelectedItem).Day;
-                    reflushOptionTable();
+                    refreshOptionTable();
                 };
 
-                reflushExpireDate();
+                refreshExpireDate();
             }
 
             // Ticks are received only after the window has loaded, and OnClosing unregisters the
@@ -571,7 +571,7 @@ namespace zaldenex
                     it.updateUnderlyMarket(marketData);
                 }
 
-                reflushStrikeBgColor(data.LastPrice);
+                refreshStrikeBgColor(data.LastPrice);
             }
 
             if (m_optionMarketMap.TryGetValue(data.InstrumentID, out UIOptionTItemData itemData)) {
@@ -583,7 +583,7 @@ namespace zaldenex
         /// Rebuilds the expiry choices for the current underlying, dropping dates already past,
         /// since each is parsed as midnight of that date.
         /// </summary>
-        private void reflushExpireDate()
+        private void refreshExpireDate()
         {
             m_expireDateList.Clear();
             if (_currCode == null) return;
@@ -605,7 +605,7 @@ namespace zaldenex
                 this.m_expireDateComboBox.SelectedIndex = 0;
                 if (this.m_expireDateList.Count == 1) {
                     _currDate = ((ExpireDate)m_expireDateComboBox.SelectedItem).Day;
-                    reflushOptionTable();
+                    refreshOptionTable();
                 }  
             } else {
                 this.m_expireDateComboBox.ItemsSource = this.m_expireDateList;
@@ -614,9 +614,9 @@ namespace zaldenex
 
         int _strikeColorBeginIndex;
         int _strikeColorLength;
-        private void reflushOptionTable()
+        private void refreshOptionTable()
         {
-            // Highlight bookkeeping is reset together with the rows so that reflushStrikeBgColor
+            // Highlight bookkeeping is reset together with the rows so that refreshStrikeBgColor
             // never indexes rows that have been removed.
             _strikeColorBeginIndex = _strikeColorLength = 0;
             this.m_optionList.Clear();
@@ -668,7 +668,7 @@ namespace zaldenex
                 AlvofenDll.subscribe(model.Put.code,  CSubscribeType.SUBSCRIBE_BASE);
             }
 
-            reflushStrikeBgColor(underlyMarket.LastPrice);
+            refreshStrikeBgColor(underlyMarket.LastPrice);
         }
 
         /// <summary>
@@ -677,7 +677,7 @@ namespace zaldenex
         /// 110 and price 105 colour indexes 1..2; price 100 colours index 1 only. Nothing changes
         /// when the price is below every strike, at or above the top strike, or the list is empty.
         /// </summary>
-        private void reflushStrikeBgColor(double underlyPrice)
+        private void refreshStrikeBgColor(double underlyPrice)
         {
             int beginIdx = -1;
             int oldIdx   = -1;
