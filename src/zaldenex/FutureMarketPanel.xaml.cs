@@ -44,14 +44,14 @@ namespace zaldenex
             mi.Header = "报价下单";
             mi.Click += (a, b) =>
             {
-                UIMarketData tmd = (UIMarketData)DataTable.SelectedItem;
-                if (null != tmd)
+                UIMarketData selected = (UIMarketData)DataTable.SelectedItem;
+                if (null != selected)
                 {
                     // Quote ordering needs an account, so the menu item does nothing until Init
                     // has run.
                     if (null != m_account)
                     {
-                        GridTradeWnd tt = new GridTradeWnd(tmd.Instrument, m_account);
+                        GridTradeWnd tt = new GridTradeWnd(selected.Instrument, m_account);
                         tt.Show();
                     }
                 }
@@ -72,10 +72,10 @@ namespace zaldenex
             mi.Header = "删除自选";
             mi.Click += (a, b) =>
             {
-                UIMarketData tmd = (UIMarketData)DataTable.SelectedItem;
-                if (null != tmd)
+                UIMarketData selected = (UIMarketData)DataTable.SelectedItem;
+                if (null != selected)
                 {
-                    this.Remove(tmd.InstrumentID);
+                    this.Remove(selected.InstrumentID);
                 }
             };
             this.DataTable.ContextMenu.Items.Add(mi);
@@ -150,10 +150,10 @@ namespace zaldenex
                 //触发双击事件通知其它地方
                 if (this.CodeSelectedEvent != null)
                 {
-                    UIMarketData tmd = (UIMarketData)DataTable.SelectedItem;
-                    if (null != tmd)
+                    UIMarketData selected = (UIMarketData)DataTable.SelectedItem;
+                    if (null != selected)
                     {
-                        this.CodeSelectedEvent(tmd.InstrumentID);
+                        this.CodeSelectedEvent(selected.InstrumentID);
                     }
                 }
             }
