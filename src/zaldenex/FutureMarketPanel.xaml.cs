@@ -130,13 +130,13 @@ namespace zaldenex
             // Removing an unlisted code is harmless: both the map and the list removal simply find
             // nothing.
             m_idxMap.Remove(code);
-            foreach (UIMarketData mdt in m_dataList)
+            foreach (UIMarketData marketData in m_dataList)
             {
-                if (code.Equals(mdt.InstrumentID))
+                if (code.Equals(marketData.InstrumentID))
                 {
                     // break is needed because removing from an ObservableCollection during foreach
                     // would throw on the next step.
-                    m_dataList.Remove(mdt);
+                    m_dataList.Remove(marketData);
                     break;
                 }
             }
