@@ -217,20 +217,20 @@ namespace zaldenex
 
         private void UpdateMarket(UIMarketData marketData)
         {
-            List<DLeggedMarketData> dlis;
-            if (m_codeMap.TryGetValue(marketData.InstrumentID, out dlis))
+            List<DLeggedMarketData> spreads;
+            if (m_codeMap.TryGetValue(marketData.InstrumentID, out spreads))
             {
-                foreach (DLeggedMarketData dli in dlis)
+                foreach (DLeggedMarketData spread in spreads)
                 {
                     // Each leg is checked on its own, so a pair with identical legs gets both legs
                     // updated.
-                    if (dli.InstrumentID1 == marketData.InstrumentID)
+                    if (spread.InstrumentID1 == marketData.InstrumentID)
                     {
-                        dli.UpdateMarketData1(marketData);
+                        spread.UpdateMarketData1(marketData);
                     }
-                    if (dli.InstrumentID2 == marketData.InstrumentID)
+                    if (spread.InstrumentID2 == marketData.InstrumentID)
                     {
-                        dli.UpdateMarketData2(marketData);
+                        spread.UpdateMarketData2(marketData);
                     }
                 }
             }
