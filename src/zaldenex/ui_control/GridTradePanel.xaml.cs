@@ -152,10 +152,10 @@ namespace zaldenex.ui_control
                 // account object selects nothing.
                 foreach (var item in AccountListCombo.Items)
                 {
-                    AccountComboItem aci = item as AccountComboItem;
+                    AccountComboItem comboItem = item as AccountComboItem;
                     // Casting both sides to object forces a reference comparison even if the key
                     // type overloads ==.
-                    if ((object)aci.Key == (object)account)
+                    if ((object)comboItem.Key == (object)account)
                     {
                         AccountListCombo.SelectedItem = item;
                         break;
