@@ -153,9 +153,7 @@ namespace zaldenex.ui_control
                 foreach (var item in AccountListCombo.Items)
                 {
                     AccountComboItem comboItem = item as AccountComboItem;
-                    // Casting both sides to object forces a reference comparison even if the key
-                    // type overloads ==.
-                    if ((object)comboItem.Key == (object)account)
+                    if (comboItem.Key == account)
                     {
                         AccountListCombo.SelectedItem = item;
                         break;
