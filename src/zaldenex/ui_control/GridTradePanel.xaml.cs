@@ -325,20 +325,20 @@ namespace zaldenex.ui_control
         {
             // Value is nullable and null counts as 0; the down handler below clamps at zero, so
             // stepping down from 0 stays at 0.
-            NumberTextUpDown ntu = sender as NumberTextUpDown;
-            double v = ntu.Value.GetValueOrDefault() + 1;
-            ntu.Value = v;
+            NumberTextUpDown upDown = sender as NumberTextUpDown;
+            double v = upDown.Value.GetValueOrDefault() + 1;
+            upDown.Value = v;
         }
 
         private void TbVolume_OnDownClick(object sender, RoutedEventArgs e)
         {
-            NumberTextUpDown ntu = sender as NumberTextUpDown;
-            double v = ntu.Value.GetValueOrDefault() - 1;
+            NumberTextUpDown upDown = sender as NumberTextUpDown;
+            double v = upDown.Value.GetValueOrDefault() - 1;
             if (v < 0)
             {
                 v = 0;
             }
-            ntu.Value = v;
+            upDown.Value = v;
         }
 
         /// <summary>
