@@ -463,13 +463,13 @@ namespace zaldenex.ui_control
                 if (v.offset == 0 != isOpen)
                     continue;
 
-                AlvofenDll.CancelOrderData[] xd_cod = new AlvofenDll.CancelOrderData[1];
-                xd_cod[0] = new AlvofenDll.CancelOrderData()
+                AlvofenDll.CancelOrderData[] cancelData = new AlvofenDll.CancelOrderData[1];
+                cancelData[0] = new AlvofenDll.CancelOrderData()
                 {
                     accId = _account.AccountId,
                     ordId = v.id
                 };
-                AlvofenDll.cancelOrders(xd_cod, 1);
+                AlvofenDll.cancelOrders(cancelData, 1);
             }
         }
 
