@@ -722,8 +722,8 @@ namespace zaldenex.ui_control
                 && null != _currInst)
             {
                 // 1 检查该账号在该证券上的活动委托
-                List<UIOrderData> olist = _account.RunningOrderList.ToList();
-                foreach (var v in olist)
+                List<UIOrderData> runningOrders = _account.RunningOrderList.ToList();
+                foreach (var v in runningOrders)
                 {
                     if (v.code != _currInst.code)
                         continue;
