@@ -1223,7 +1223,7 @@ namespace zaldenex.ui_control
         /// Maps each order id cancelled by a drag to its destination price until RetrySubmit
         /// consumes it on the cancel callback; a repeated id keeps its first target.
         /// </summary>
-        private Dictionary<long, double> _mdyOrderMap = new Dictionary<long,double>();
+        private Dictionary<long, double> _dragTargetPrices = new Dictionary<long,double>();
 
         private void PriceTable_Drop(object sender, DragEventArgs e)
         {
@@ -1282,9 +1282,9 @@ namespace zaldenex.ui_control
 
                         foreach (PriceOrderValue v in _dragPriceLevel.BuyOrderList)
                         {
-                            if (!_mdyOrderMap.ContainsKey(v.OrdId))
+                            if (!_dragTargetPrices.ContainsKey(v.OrdId))
                             {
-                                _mdyOrderMap.Add(v.OrdId, destPriceLevel.Price);
+                                _dragTargetPrices.Add(v.OrdId, destPriceLevel.Price);
                             }
                         }
                     }
@@ -1297,9 +1297,9 @@ namespace zaldenex.ui_control
 
                         foreach (PriceOrderValue v in _dragPriceLevel.SellOrderList)
                         {
-                            if (!_mdyOrderMap.ContainsKey(v.OrdId))
+                            if (!_dragTargetPrices.ContainsKey(v.OrdId))
                             {
-                                _mdyOrderMap.Add(v.OrdId, destPriceLevel.Price);
+                                _dragTargetPrices.Add(v.OrdId, destPriceLevel.Price);
                             }
                         }
                     }
@@ -1316,7 +1316,7 @@ namespace zaldenex.ui_control
         private void RetrySubmit(OrgOrderData orgOrder)
         {
             double destPrice;
-            if (!_mdyOrderMap.TryGetValue(orgOrder._data.ordId, out destPrice))
+            if (!_dragTargetPrices.TryGetValue(orgOrder._data.ordId, out destPrice))
             {
                 return;
             }
@@ -1342,7 +1342,7 @@ namespace zaldenex.ui_control
                 AlvofenDll.sendOrderWithTimeout(ref order, 0);
             }
 
-            _mdyOrderMap.Remove(orgOrder._data.ordId);
+            _dragTargetPrices.Remove(orgOrder._data.ordId);
         }
 
         #endregion
