@@ -100,9 +100,9 @@ namespace zaldenex.ui_account
                     //去重
                     string addr = string.Format("tcp://{0}:{1}", ip, item.Port);
                     bool haveAddr = false;
-                    foreach (string tempitem in addrList)
+                    foreach (string existing in addrList)
                     {
-                        if (tempitem == addr)
+                        if (existing == addr)
                         {
                             haveAddr = true;
                             break;
