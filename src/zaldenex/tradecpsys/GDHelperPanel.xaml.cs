@@ -23,12 +23,12 @@ namespace zaldenex.tradecpsys
             // window, so each panel needs its own name or two panels would uncheck each other's
             // choices.
             int index = ++m_idx;
-            string internalGName = "GN-" + StringTools.ToString(index);
-            BtnNoTrace.GroupName = internalGName;
-            BtnAnyPrice.GroupName = internalGName;
-            BtnLastPrice.GroupName = internalGName;
-            BtnDuiPrice.GroupName = internalGName;
-            BtnLimitPrice.GroupName = internalGName;
+            string groupName = "GN-" + StringTools.ToString(index);
+            BtnNoTrace.GroupName = groupName;
+            BtnAnyPrice.GroupName = groupName;
+            BtnLastPrice.GroupName = groupName;
+            BtnDuiPrice.GroupName = groupName;
+            BtnLimitPrice.GroupName = groupName;
         }
 
         /// <summary>
