@@ -73,11 +73,11 @@ namespace zaldenex.crystal.window
 
             if (mouseDown)
             {
-                Domousemove(img, e);
+                DoMouseMove(img, e);
             }
         }
 
-        private void Domousemove(ContentControl img, MouseEventArgs e)
+        private void DoMouseMove(ContentControl img, MouseEventArgs e)
         {
             // Guards against a release that happened outside the window and never raised
             // MouseLeftButtonUp.
