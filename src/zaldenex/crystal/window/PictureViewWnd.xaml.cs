@@ -112,10 +112,10 @@ namespace zaldenex.crystal.window
             // One standard wheel notch (120) changes the scale by 0.12.
             double delta = e.Delta * 0.001;
 
-            DowheelZoom(group, Point_Mouse, delta);
+            DoWheelZoom(group, Point_Mouse, delta);
         }
 
-        void DowheelZoom(TransformGroup group, Point point, double delta)
+        void DoWheelZoom(TransformGroup group, Point point, double delta)
         {
             // Gets the image coordinate under the cursor before zooming, so that point can be kept
             // under the cursor afterwards.
