@@ -123,8 +123,8 @@ namespace zaldenex.tradecpsys
             MaxTradeVol.Text = "" + fm.MaxVol;
             // Price types go first: price type 2 makes the handler reset the tick list to index 5,
             // and the following lines then load the stored offsets over it.
-            OpenPriceTypeList.SelectedValue = (int)fm.PriceType;
-            ClosePriceTypeList.SelectedValue = (int)fm.ClosePriceType;
+            OpenPriceTypeList.SelectedValue = fm.PriceType;
+            ClosePriceTypeList.SelectedValue = fm.ClosePriceType;
 
             // The tick list runs from -5 to +5, so an offset maps to offset + 5; a stored offset
             // of 2 selects index 7, the "2" item.
