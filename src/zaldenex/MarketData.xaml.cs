@@ -53,9 +53,9 @@ namespace zaldenex
                 {
                     // Futures mode keeps only productType 1; option mode keeps everything except
                     // productType 1.
-                    if (isOption || v.productType == 1)
+                    if (isOption || v.productType == (int)AlvofenDll.ProductTypeEnum.FUTURES)
                     {
-                        if (isOption && v.productType == 1) { continue; }
+                        if (isOption && v.productType == (int)AlvofenDll.ProductTypeEnum.FUTURES) { continue; }
                         addCustom(v.code, exch);
                     }
                 }
@@ -71,7 +71,7 @@ namespace zaldenex
 
             AlvofenDll.qryActiveInstrument((ref VellaTro.dll.AlvofenDll.InstrumentData p) =>
             {
-                if ((isFuture && p.productType == 1) || (!isFuture && p.productType != 1))
+                if ((isFuture && p.productType == (int)AlvofenDll.ProductTypeEnum.FUTURES) || (!isFuture && p.productType != (int)AlvofenDll.ProductTypeEnum.FUTURES))
                 {
                     // ExchangeMap is indexed directly, so an exchId missing from it throws.
                     this.addCustom(p.code, SystemData.Current.ExchangeMap()[p.exchId]);
