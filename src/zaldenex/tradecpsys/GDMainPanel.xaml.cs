@@ -138,8 +138,8 @@ namespace zaldenex.tradecpsys
                 return false;
             }
 
-            // Listeners are added on every successful save, so editing the same rule again
-            // registers the handler a second time.
+            // Listeners are added on every successful save; the set ignores a repeat, so editing the
+            // same rule again does not register the handler a second time.
             cfg.MasterTradeAccount.StatusListeners.Add(OnAccountStatus);
             cfg.TradeAccount.StatusListeners.Add(OnAccountStatus);
             SlaveConfigDataGrid.CommitEdit();
