@@ -365,9 +365,9 @@ namespace VellaTro.tdcore.algo
             {
                 return m_accAlgoMap[accId];
             }
-            AlgoManager alm = new AlgoManager(accId);
-            m_accAlgoMap.Add(accId, alm);
-            return alm;
+            AlgoManager manager = new AlgoManager(accId);
+            m_accAlgoMap.Add(accId, manager);
+            return manager;
         }
 
         /// <summary>
