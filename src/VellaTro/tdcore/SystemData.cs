@@ -110,9 +110,9 @@ namespace VellaTro.tdcore {
             if (result != null) {
                 return result;
             }
-            FutTradeAccount ftc = new FutTradeAccount(ref accData);
-            m_accMap.Add(accData.id, ftc);
-            return ftc;
+            FutTradeAccount account = new FutTradeAccount(ref accData);
+            m_accMap.Add(accData.id, account);
+            return account;
         }
 
         public FutTradeAccount findAccountData(string accId) {
