@@ -210,15 +210,15 @@ namespace VellaTro.gdsyn.model {
                     var availClosePosi = m_rule.TradeAccount.GetAvailClosePosition(signalData.Instrument.code, false, isBuyAction);
                     if (availClosePosi > 0) {
                         int closeVol = Math.Min(availClosePosi, openVol);
-                        SignalOrder tmpLoaclSignalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, closeVol, 1);
+                        SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, closeVol, 1);
                         // If the very first order fails, nothing has been placed, so the signal is
                         // abandoned without a tracer.
-                        if (sendSignalOrder(tmpLoaclSignalOrder) == null) {
-                            TradeEventHandler.OnGDFailed(tmpLoaclSignalOrder);
+                        if (sendSignalOrder(signalOrder) == null) {
+                            TradeEventHandler.OnGDFailed(signalOrder);
                             return;
                         }
                         openVol -= closeVol;
-                        orderList.Add(tmpLoaclSignalOrder);
+                        orderList.Add(signalOrder);
                     }
                     // On the exchange that isAlvofenDll.isSHHF accepts, today's position has to
                     // be closed with its own offset (2). The offset-1 close above covered only the
@@ -227,26 +227,26 @@ namespace VellaTro.gdsyn.model {
                         availClosePosi = m_rule.TradeAccount.GetAvailClosePosition(signalData.Instrument.code, true, isBuyAction);
                         if (availClosePosi > 0) {
                             int closeVol = Math.Min(availClosePosi, openVol);
-                            SignalOrder tmpLoaclSignalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, closeVol, 2);
-                            if (sendSignalOrder(tmpLoaclSignalOrder) == null) {
+                            SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, closeVol, 2);
+                            if (sendSignalOrder(signalOrder) == null) {
                                 // An earlier close already went out, so the tracer is still
                                 // created to follow it before the failure is reported.
                                 OnTrace(signalData, orderList);
-                                TradeEventHandler.OnGDFailed(tmpLoaclSignalOrder);
+                                TradeEventHandler.OnGDFailed(signalOrder);
                                 return;
                             }
                             openVol -= closeVol;
-                            orderList.Add(tmpLoaclSignalOrder);
+                            orderList.Add(signalOrder);
                         }
                     }
                     // If the open order fails here, the close orders placed earlier are still
                     // traced by the OnTrace call at the end.
                     if (openVol > 0) {
-                        SignalOrder tmpLoaclSignalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, openVol, 0);
-                        if (sendSignalOrder(tmpLoaclSignalOrder) == null) {
-                            TradeEventHandler.OnGDFailed(tmpLoaclSignalOrder);
+                        SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, openVol, 0);
+                        if (sendSignalOrder(signalOrder) == null) {
+                            TradeEventHandler.OnGDFailed(signalOrder);
                         } else {
-                            orderList.Add(tmpLoaclSignalOrder);
+                            orderList.Add(signalOrder);
                         }
                     }
                 } else {
@@ -257,13 +257,13 @@ namespace VellaTro.gdsyn.model {
                             int closeVol = Math.Min(availCloseYesterdayPosi, openVol);
                             // The yesterday-close goes first. If it covers the whole volume, the
                             // signal is complete and no open is placed.
-                            SignalOrder tmpLoaclSignalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, closeVol, 1);//强制平昨
-                            if (sendSignalOrder(tmpLoaclSignalOrder) == null) {
-                                TradeEventHandler.OnGDFailed(tmpLoaclSignalOrder);
+                            SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, closeVol, 1);//强制平昨
+                            if (sendSignalOrder(signalOrder) == null) {
+                                TradeEventHandler.OnGDFailed(signalOrder);
                                 return;
                             }
                             openVol -= closeVol;
-                            orderList.Add(tmpLoaclSignalOrder);
+                            orderList.Add(signalOrder);
                             if (openVol == 0) {
                                 OnTrace(signalData, orderList);
                                 return;
@@ -279,11 +279,11 @@ namespace VellaTro.gdsyn.model {
                             OnTrace(signalData, orderList);
                             return;
                         }
-                        SignalOrder tmpLoaclSignalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, openVol);
-                        if (sendSignalOrder(tmpLoaclSignalOrder) == null) {
-                            TradeEventHandler.OnGDFailed(tmpLoaclSignalOrder);
+                        SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, openVol);
+                        if (sendSignalOrder(signalOrder) == null) {
+                            TradeEventHandler.OnGDFailed(signalOrder);
                         } else {
-                            orderList.Add(tmpLoaclSignalOrder);
+                            orderList.Add(signalOrder);
                         }
                     } else {
                         var isBuyAction = m_rule.IsReversed ? signalData._data.isBuy != 1 : signalData._data.isBuy == 1;
@@ -295,14 +295,14 @@ namespace VellaTro.gdsyn.model {
                         // today/yesterday offset for the rest.
                         if (availClosePosi < openVol && AlvofenDll.isSHHF(signalData.Instrument.exchId)) { // 平仓手数不足需要上期平今
                             if (availClosePosi > 0) { //先下普通平仓
-                                SignalOrder tmpLoaclSignalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, availClosePosi);
-                                if (sendSignalOrder(tmpLoaclSignalOrder) == null) {
+                                SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, availClosePosi);
+                                if (sendSignalOrder(signalOrder) == null) {
                                     OnTrace(signalData, orderList);
-                                    TradeEventHandler.OnGDFailed(tmpLoaclSignalOrder);
+                                    TradeEventHandler.OnGDFailed(signalOrder);
                                     return;
                                 }
                                 openVol -= availClosePosi;
-                                orderList.Add(tmpLoaclSignalOrder);
+                                orderList.Add(signalOrder);
                             }
                             availClosePosi = m_rule.TradeAccount.GetAvailClosePosition(signalData.Instrument.code, !isPositionToday, isBuyAction);
                             if (availClosePosi > 0) {
@@ -310,14 +310,14 @@ namespace VellaTro.gdsyn.model {
                                 // of 5 with 2 left under the other offset sends 2; any shortfall
                                 // is dropped.
                                 openVol = Math.Min(openVol, availClosePosi);
-                                SignalOrder tmpLoaclSignalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, openVol);
-                                tmpLoaclSignalOrder.Offset = isPositionToday ? (int)ORDER_OFFSET.CLOSE_OFFSET_CLOSEYESTERDAY : (int)ORDER_OFFSET.CLOSE_OFFSET_TODAY_POSITION;
-                                if (sendSignalOrder(tmpLoaclSignalOrder) == null) {
+                                SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, openVol);
+                                signalOrder.Offset = isPositionToday ? (int)ORDER_OFFSET.CLOSE_OFFSET_CLOSEYESTERDAY : (int)ORDER_OFFSET.CLOSE_OFFSET_TODAY_POSITION;
+                                if (sendSignalOrder(signalOrder) == null) {
                                     OnTrace(signalData, orderList);
-                                    TradeEventHandler.OnGDFailed(tmpLoaclSignalOrder);
+                                    TradeEventHandler.OnGDFailed(signalOrder);
                                     return;
                                 }
-                                orderList.Add(tmpLoaclSignalOrder);
+                                orderList.Add(signalOrder);
                             }
                         } else {
                             // On other exchanges, or with enough position, the close is capped at
@@ -327,11 +327,11 @@ namespace VellaTro.gdsyn.model {
                                 OnTrace(signalData, orderList);
                                 return;
                             }
-                            SignalOrder tmpLoaclSignalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, openVol);
-                            if (sendSignalOrder(tmpLoaclSignalOrder) == null) {
-                                TradeEventHandler.OnGDFailed(tmpLoaclSignalOrder);
+                            SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, openVol);
+                            if (sendSignalOrder(signalOrder) == null) {
+                                TradeEventHandler.OnGDFailed(signalOrder);
                             } else {
-                                orderList.Add(tmpLoaclSignalOrder);
+                                orderList.Add(signalOrder);
                             }
                         }
                     }
