@@ -220,7 +220,7 @@ namespace VellaTro.gdsyn.model {
                         openVol -= closeVol;
                         orderList.Add(signalOrder);
                     }
-                    // On the exchange that isAlvofenDll.isSHHF accepts, today's position has to
+                    // On the exchange for which AlvofenDll.isSHHF is true, today's position has to
                     // be closed with its own offset (2). The offset-1 close above covered only the
                     // other part.
                     if (openVol > 0 && AlvofenDll.isSHHF(signalData.Instrument.exchId)) {
