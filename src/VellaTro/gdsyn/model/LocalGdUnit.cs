@@ -210,7 +210,7 @@ namespace VellaTro.gdsyn.model {
                     var availClosePosi = m_rule.TradeAccount.GetAvailClosePosition(signalData.Instrument.code, false, isBuyAction);
                     if (availClosePosi > 0) {
                         int closeVol = Math.Min(availClosePosi, openVol);
-                        SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, closeVol, 1);
+                        SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, closeVol, (int)ORDER_OFFSET.CLOSE_OFFSET_CLOSEYESTERDAY);
                         // If the very first order fails, nothing has been placed, so the signal is
                         // abandoned without a tracer.
                         if (sendSignalOrder(signalOrder) == null) {
@@ -227,7 +227,7 @@ namespace VellaTro.gdsyn.model {
                         availClosePosi = m_rule.TradeAccount.GetAvailClosePosition(signalData.Instrument.code, true, isBuyAction);
                         if (availClosePosi > 0) {
                             int closeVol = Math.Min(availClosePosi, openVol);
-                            SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, closeVol, 2);
+                            SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, closeVol, (int)ORDER_OFFSET.CLOSE_OFFSET_TODAY_POSITION);
                             if (sendSignalOrder(signalOrder) == null) {
                                 // An earlier close already went out, so the tracer is still
                                 // created to follow it before the failure is reported.
@@ -242,7 +242,7 @@ namespace VellaTro.gdsyn.model {
                     // If the open order fails here, the close orders placed earlier are still
                     // traced by the OnTrace call at the end.
                     if (openVol > 0) {
-                        SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, openVol, 0);
+                        SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, openVol, (int)ORDER_OFFSET.OPEN_OFFSET_KAICANG);
                         if (sendSignalOrder(signalOrder) == null) {
                             TradeEventHandler.OnGDFailed(signalOrder);
                         } else {
@@ -257,7 +257,7 @@ namespace VellaTro.gdsyn.model {
                             int closeVol = Math.Min(availCloseYesterdayPosi, openVol);
                             // The yesterday-close goes first. If it covers the whole volume, the
                             // signal is complete and no open is placed.
-                            SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, closeVol, 1);//强制平昨
+                            SignalOrder signalOrder = buildSignalOrder(m_rule, signalData, signalData.Instrument, closeVol, (int)ORDER_OFFSET.CLOSE_OFFSET_CLOSEYESTERDAY);//强制平昨
                             if (sendSignalOrder(signalOrder) == null) {
                                 TradeEventHandler.OnGDFailed(signalOrder);
                                 return;
