@@ -166,42 +166,42 @@ namespace VellaTro.gdsyn.model {
             foreach (var own in ownOrderList) {
                 if (own.Status == (int)OrderStatus.ORDER_STATUS_PENDING)
                     continue;
-                var tmpLoaclSigOrder = new SignalOrder();
-                tmpLoaclSigOrder.Nick = own.Nick;
-                tmpLoaclSigOrder.TradingDay = own.TradingDay;
-                tmpLoaclSigOrder.CreateTime = TimeTools.GetCurrentTimestamp();
-                tmpLoaclSigOrder.SignalId = own.SignalId;
-                tmpLoaclSigOrder.TradeAccount = own.TradeAccount;
-                tmpLoaclSigOrder.SrcId = own.SrcId;
-                tmpLoaclSigOrder.ExchId = own.ExchId;
-                tmpLoaclSigOrder.InstrumentCode = own.InstrumentCode;
-                tmpLoaclSigOrder.IsBuy = own.IsBuy;
-                tmpLoaclSigOrder.Offset = own.Offset;
+                var signalOrder = new SignalOrder();
+                signalOrder.Nick = own.Nick;
+                signalOrder.TradingDay = own.TradingDay;
+                signalOrder.CreateTime = TimeTools.GetCurrentTimestamp();
+                signalOrder.SignalId = own.SignalId;
+                signalOrder.TradeAccount = own.TradeAccount;
+                signalOrder.SrcId = own.SrcId;
+                signalOrder.ExchId = own.ExchId;
+                signalOrder.InstrumentCode = own.InstrumentCode;
+                signalOrder.IsBuy = own.IsBuy;
+                signalOrder.Offset = own.Offset;
                 // Only the untraded part is resubmitted. A fully traded order gives a volume of 0,
                 // which sendSignalOrder rejects.
-                tmpLoaclSigOrder.Volume = own.Volume - own.TradedVol;
-                tmpLoaclSigOrder.IsReversed = own.IsReversed;
-                tmpLoaclSigOrder.LocalOrderId = 0;
+                signalOrder.Volume = own.Volume - own.TradedVol;
+                signalOrder.IsReversed = own.IsReversed;
+                signalOrder.LocalOrderId = 0;
 
-                tmpLoaclSigOrder.PriceValue = own.PriceValue;
+                signalOrder.PriceValue = own.PriceValue;
                 if (m_guardModel.OrderPriceType == GDGuardModel.FollowPriceType.ANY_PRICE) {
-                    tmpLoaclSigOrder.PriceType = (int)ORDER_PRICE_TYPE.MARKET_PRICE;
-                    tmpLoaclSigOrder.OrderPrice = 0;
+                    signalOrder.PriceType = (int)ORDER_PRICE_TYPE.MARKET_PRICE;
+                    signalOrder.OrderPrice = 0;
                 } else {
-                    tmpLoaclSigOrder.PriceType = (int)ORDER_PRICE_TYPE.LIMIT_PRICE;
+                    signalOrder.PriceType = (int)ORDER_PRICE_TYPE.LIMIT_PRICE;
                     if (m_guardModel.OrderPriceType == GDGuardModel.FollowPriceType.LAST_PRICE) {
-                        tmpLoaclSigOrder.OrderPrice = own.IsBuy ? m_marketData.LastPrice + m_guardModel.AddPriceTick * m_marketData.PriceTick :
+                        signalOrder.OrderPrice = own.IsBuy ? m_marketData.LastPrice + m_guardModel.AddPriceTick * m_marketData.PriceTick :
                             m_marketData.LastPrice - m_guardModel.AddPriceTick * m_marketData.PriceTick;
                     } else if (m_guardModel.OrderPriceType == GDGuardModel.FollowPriceType.DUI_PRICE) {
-                        tmpLoaclSigOrder.OrderPrice = own.IsBuy ? m_marketData.AskPrice1 + m_guardModel.AddPriceTick * m_marketData.PriceTick :
+                        signalOrder.OrderPrice = own.IsBuy ? m_marketData.AskPrice1 + m_guardModel.AddPriceTick * m_marketData.PriceTick :
                             m_marketData.BidPrice1 - m_guardModel.AddPriceTick * m_marketData.PriceTick;
                     } else {
-                        tmpLoaclSigOrder.OrderPrice = own.IsBuy ? own.OrderPrice + m_guardModel.AddPriceTick * m_marketData.PriceTick :
+                        signalOrder.OrderPrice = own.IsBuy ? own.OrderPrice + m_guardModel.AddPriceTick * m_marketData.PriceTick :
                             own.OrderPrice - m_guardModel.AddPriceTick * m_marketData.PriceTick;
                     }
                 }
 
-                var newSignalOrder = m_sendOrder(tmpLoaclSigOrder);
+                var newSignalOrder = m_sendOrder(signalOrder);
                 if (newSignalOrder != null) m_orderList.Add(newSignalOrder);
             }
 
