@@ -174,22 +174,22 @@ namespace zaldenex.Tests
             string path = Path.Combine(Path.GetTempPath(), Unique("bl") + ".json");
             try
             {
-                var saved = new TradeBlackList { IsEnabned = true };
+                var saved = new TradeBlackList { IsEnabled = true };
                 saved.AddProductClass("m");
                 saved.AddTarget("rb2605");
                 saved.SaveToFile(path);
 
                 var loaded = new TradeBlackList();
                 loaded.LoadFromFile(path);
-                Assert.True(loaded.IsEnabned);
+                Assert.True(loaded.IsEnabled);
                 Assert.True(loaded.IsMatch(M2605));
                 Assert.True(loaded.IsMatch(RB2605));
                 Assert.False(loaded.IsMatch(Inst("rb2610", "rb", 1)));
 
-                saved.IsEnabned = false;
+                saved.IsEnabled = false;
                 saved.SaveToFile(path);
                 loaded.LoadFromFile(path);
-                Assert.False(loaded.IsEnabned);
+                Assert.False(loaded.IsEnabled);
             }
             finally
             {

@@ -71,7 +71,7 @@ namespace zaldenex.core
 
                 Logger.WriteLog("start step 6");
                 TradeBlackList.Current.LoadFromFile(ConfigFile.GetBlackListPath());
-                if (TradeBlackList.Current.IsEnabned)
+                if (TradeBlackList.Current.IsEnabled)
                 {
                     TradeBlackList.Current.SetInstrumentBlackFlag(true);
                 }

@@ -48,7 +48,7 @@ namespace zaldenex.tradecpsys
             ProductClassList.ItemsSource = m_productCollection;
             TargetList.ItemsSource = m_targetCollection;
 
-            EnabledCheckBox.IsChecked = TradeBlackList.Current.IsEnabned;
+            EnabledCheckBox.IsChecked = TradeBlackList.Current.IsEnabled;
         }
 
 
@@ -130,7 +130,7 @@ namespace zaldenex.tradecpsys
             {
                 // Flags from the previous list are cleared while the old sets are still in place,
                 // before they are replaced below.
-                if (TradeBlackList.Current.IsEnabned)
+                if (TradeBlackList.Current.IsEnabled)
                 {
                     //cancel pre set
                     TradeBlackList.Current.SetInstrumentBlackFlag(false);
@@ -149,13 +149,13 @@ namespace zaldenex.tradecpsys
                 }
 
                 // An indeterminate (null) checkbox state counts as disabled.
-                TradeBlackList.Current.IsEnabned = EnabledCheckBox.IsChecked.GetValueOrDefault();
+                TradeBlackList.Current.IsEnabled = EnabledCheckBox.IsChecked.GetValueOrDefault();
 
                 TradeBlackList.Current.SaveToFile(core.ConfigFile.GetBlackListPath());
 
                 // Flags are set only after the new sets and the enabled state are stored and
                 // written, so they follow the saved list.
-                if (TradeBlackList.Current.IsEnabned)
+                if (TradeBlackList.Current.IsEnabled)
                 {
                     //immediatelly set
                     TradeBlackList.Current.SetInstrumentBlackFlag(true);

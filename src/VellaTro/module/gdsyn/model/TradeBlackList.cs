@@ -13,7 +13,7 @@ namespace VellaTro.module.gdsyn.model
     public class TradeBlackList :  TradeWhileList
     {
         public static TradeBlackList Current = new TradeBlackList();
-        public bool IsEnabned { get; set; }
+        public bool IsEnabled { get; set; }
 
         /// <summary>
         /// The file holds the flag, a '!', then the base ToString text, so "1!..." means enabled. A
@@ -28,12 +28,12 @@ namespace VellaTro.module.gdsyn.model
                 return;
             }
             var arr = msg.Split('!');
-            this.IsEnabned = (utility.Helper.toInt(arr[0]) == 1);
+            this.IsEnabled = (utility.Helper.toInt(arr[0]) == 1);
             this.FromString(arr[1]);
         }
         public void SaveToFile(string filePath)
         {
-            string msg = (this.IsEnabned ? "1!" : "0!") + this.ToString();
+            string msg = (this.IsEnabled ? "1!" : "0!") + this.ToString();
             File.WriteAllText(filePath, msg);
         }
 
