@@ -156,7 +156,7 @@ namespace VellaTro.tdcore {
                 // Only instruments with lifecycle phase 49 and trading flag 1 are listed.
                 if (item.Value.instLifePhase == 49 
                     && item.Value.isTrading == 1
-                    &&isVaildInst(item.Value.productType)) { 
+                    &&isValidInst(item.Value.productType)) { 
                     this.m_tradeInstList.Add(item.Value);
                 }
             }
@@ -229,7 +229,7 @@ namespace VellaTro.tdcore {
         /// <summary>
         /// Accepts product types 1, 2, 6 and 3, the same codes the list getters filter on.
         /// </summary>
-        public static bool isVaildInst(byte productType)
+        public static bool isValidInst(byte productType)
         {
             return productType == 1 
                 || productType == 2 
