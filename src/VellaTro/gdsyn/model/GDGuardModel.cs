@@ -32,7 +32,7 @@ namespace VellaTro.gdsyn.model
         public FollowPriceType OrderPriceType { get; set; }
         [JsonProperty]
         public int AddPriceTick { get; set; }
-        public bool Isvalid
+        public bool IsValid
         {
             get
             {

@@ -58,7 +58,7 @@ namespace VellaTro.gdsyn.model {
             // Open signals use the open guard and all others use the close guard. An invalid guard
             // is treated as none, which turns off cancel and resubmit.
             GDGuardModel guardModel = AlvofenDll.IsOpen(tradeSignal.Offset) ? m_rule.OpenGuardModel : m_rule.CloseGuardModel;
-            if (guardModel == null || !guardModel.Isvalid) {
+            if (guardModel == null || !guardModel.IsValid) {
                 guardModel = null;
             }
             var tracer = new TradeSignalTracer(tradeSignal, guardModel, this.sendSignalOrder);
@@ -88,7 +88,7 @@ namespace VellaTro.gdsyn.model {
         private void OnTrace(OrgOrderData signalData, List<SignalOrder> tmpOrderList) {
             if (tmpOrderList.Count == 0) return;
             GDGuardModel guardModel = AlvofenDll.IsOpen(signalData._data.offset) ? m_rule.OpenGuardModel : m_rule.CloseGuardModel;
-            if (guardModel == null || !guardModel.Isvalid) {
+            if (guardModel == null || !guardModel.IsValid) {
                 guardModel = null;
             }
             var tracer = new TradeSignalTracer(m_rule.MasterTradeAccount, signalData, tmpOrderList, guardModel, this.sendSignalOrder);
