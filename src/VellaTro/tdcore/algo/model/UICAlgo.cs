@@ -80,7 +80,7 @@ namespace VellaTro.tdcore.algo.model
         /// <summary>
         /// Copy assumes dst is a UICAlgo; the cast throws InvalidCastException for any other
         /// AlgoBase. AlgoId is never copied, so the copy keeps its own id. CreateSec is stamped
-        /// with the current time rather than copied. MoveConditionn is the only move-state field
+        /// with the current time rather than copied. MoveCondition is the only move-state field
         /// carried over; base price, stop price and volumes start fresh.
         /// </summary>
         public override void Copy(AlgoBase dst)
@@ -103,7 +103,7 @@ namespace VellaTro.tdcore.algo.model
             udst.OrderMaxVol = this.OrderMaxVol;
             udst.OrderTimeout = this.OrderTimeout;
             udst.CreateSec = Helper.getCurrentSec();            
-            udst.MoveConditionn = this.MoveConditionn;
+            udst.MoveCondition = this.MoveCondition;
         }
         public override bool UpdateStatus(UIAlgoStatus algoStatus)
         {
@@ -343,7 +343,7 @@ namespace VellaTro.tdcore.algo.model
         /// an unchanged value. The notification name must match the property name exactly, spelling
         /// included, for bindings to catch it.
         /// </summary>
-        public string MoveConditionn
+        public string MoveCondition
         {
             get
             {
@@ -352,7 +352,7 @@ namespace VellaTro.tdcore.algo.model
             set
             {
                 this._moveCondition = value;
-                this.SendPropertyChanged("MoveConditionn");
+                this.SendPropertyChanged("MoveCondition");
             }
         }
         public int TradeVolume
