@@ -52,7 +52,7 @@ namespace VellaTro.tdcore.report
 				string fileContent = ConfigFile.ReadFileContentByBin(file);
 				// Content of 100 characters or fewer is treated as no statement and skipped.
 				if (fileContent.Length > 100) {
-					if (counterType == 1) {
+					if (counterType == (int)CounterType.COUNTER_KN) {
 						reportData.AddSettleOrder(new KNSettleOrder(fileContent));
 					} else {
 						reportData.AddSettleOrder(new CTPSettleOrder(fileContent));
