@@ -27,7 +27,7 @@ namespace VellaTro.utility {
 
         public static System.DateTime Timestamp2DateTime(long timestamp) {
             DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-            return startTime.AddSeconds((double)timestamp);
+            return startTime.AddSeconds(timestamp);
         }
 
 
