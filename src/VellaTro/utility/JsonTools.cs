@@ -88,8 +88,7 @@ namespace VellaTro.utility {
                 ser.WriteObject(ms, t);
                 // The stream bytes are decoded as UTF-8 so the text matches what ReadObject in
                 // JsonDeserialize expects.
-                string jsonString = Encoding.UTF8.GetString(ms.ToArray());
-                return jsonString;
+                return Encoding.UTF8.GetString(ms.ToArray());
             }
         }
         #endregion
