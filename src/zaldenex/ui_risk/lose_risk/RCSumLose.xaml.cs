@@ -46,14 +46,14 @@ namespace zaldenex.ui_risk.lose_risk
                     this.BeginCashText.Focus();
                     return;
                 }
-                var tadata = this.AccountList.SelectedAccount;
+                var account = this.AccountList.SelectedAccount;
                 // Only one cumulative-loss record is allowed per account.
-                if (RCSumLoseConfig.Current.HasRecord(tadata.AccountId))
+                if (RCSumLoseConfig.Current.HasRecord(account.AccountId))
                 {
-                    Helper.showErrorMsg(string.Format("账号【{0}】已配置，请检查已有配置项!", tadata.AccountId), Window.GetWindow(this));
+                    Helper.showErrorMsg(string.Format("账号【{0}】已配置，请检查已有配置项!", account.AccountId), Window.GetWindow(this));
                     return;
                 }
-                var record = new RCSumLoseConfig.LoseRiskConfig { AccountID = tadata.AccountId,InitValue = begin_cash, LoseValue = lose_value, Enabled = true };
+                var record = new RCSumLoseConfig.LoseRiskConfig { AccountID = account.AccountId,InitValue = begin_cash, LoseValue = lose_value, Enabled = true };
                 // The record is kept only if the engine returns 1. Otherwise the grid and file are
                 // left as they were.
                 if (!RCSumLoseConfig.Current.AddRecords(record))
