@@ -205,6 +205,7 @@ namespace zaldenex.Tests
             Hold(follower, M2605, false, 3, 2900);
             var rule = Rule(master, follower);
             rule.CloseFirstMode = 2; // 平仓优先
+            rule.CloseAddPriceTick = 2;
 
             var orders = Follow(rule, MasterOrder(M2605, true, ORDER_OFFSET.OPEN_OFFSET_KAICANG, 5, 3000));
 
@@ -214,20 +215,7 @@ namespace zaldenex.Tests
             Assert.Equal(3, orders[0].Volume);
             Assert.Equal((int)ORDER_OFFSET.OPEN_OFFSET_KAICANG, orders[1].Offset);
             Assert.Equal(2, orders[1].Volume);
-        }
-
-        [Fact]
-        public void CloseFirstPricesTheCloseWithTheCloseTicksAndTheOpenWithTheOpenTicks()
-        {
-            var master = Account("M");
-            var follower = Account("F");
-            Hold(follower, M2605, false, 3, 2900);
-            var rule = Rule(master, follower);
-            rule.CloseFirstMode = 2; // 平仓优先
-            rule.CloseAddPriceTick = 2;
-
-            var orders = Follow(rule, MasterOrder(M2605, true, ORDER_OFFSET.OPEN_OFFSET_KAICANG, 5, 3000));
-
+            // the close takes the close ticks, the open the open ticks
             Assert.Equal(new[] { 3002.0, 3000.0 }, orders.Select(o => o.OrderPrice));
         }
 
