@@ -465,6 +465,7 @@ namespace zaldenex.Tests
             {
                 MasterAccountID = Unique("SM"), SyncAccountID = Unique("SF"), SyncRate = rate,
                 ExecPriceType = 2, TraceConfig = new GDGuardModel { RetryTimes = 1 },
+                SyncPeriodEnabled = true, SyncPeriod = 60,
             };
             var first = model(1);
             Assert.True(manager.Update(first));
@@ -491,6 +492,8 @@ namespace zaldenex.Tests
                 manager.Remove(first);
             }
             Assert.Null(StoredSync(first.Id));
+            // the removed rule's periodic timer is stopped and dropped
+            Assert.Null(typeof(SyncPositionConfig).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(first));
         }
 
         static SyncPositionConfig StoredSync(string id)

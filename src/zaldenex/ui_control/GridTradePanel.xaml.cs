@@ -862,8 +862,10 @@ namespace zaldenex.ui_control
         {
             // Work is done only when the row changes. On the first call (_lastLevel -1) the grid
             // scrolls to about 12 rows below the trade: row 5 of 51 scrolls to item 17, and row 45
-            // clamps to item 50. On later changes the previous row's TradeVol is cleared.
+            // clamps to item 50. On later changes the previous row's TradeVol is cleared. A price
+            // off the ladder (no trade yet gives 0) marks nothing.
             int row = GetRowNo(price);
+            if (row < 0 || row >= _levelCount) return;
             if (_lastLevel != row)
             {
                 if (_lastLevel == -1)
@@ -977,8 +979,8 @@ namespace zaldenex.ui_control
             // marks each newly covered row as bid side (2). When it falls, the second loop resets
             // the rows left behind to 0. Example: old row 20 and new 18 mark rows 19 and 18; old
             // 18 and new 20 reset rows 18 and 19. On the first quote _bid1Level is set to bid1Row,
-            // so neither loop runs.
-            if (_bid1Level != bid1Row)
+            // so neither loop runs. A bid off the ladder (a zero bid at limit-down) moves nothing.
+            if (_bid1Level != bid1Row && null != FindLevel(marketData.BidPrice1))
             {
                 if (_bid1Level != -1)
                 {
@@ -1007,7 +1009,8 @@ namespace zaldenex.ui_control
             }
 
             // 更新买一量
-            _levels[_bid1Level].Vol = marketData.BidVolume1;
+            if (_bid1Level != -1)
+                _levels[_bid1Level].Vol = marketData.BidVolume1;
 
             // 更新价格栈的上的卖一量
             int ask1Level = GetRowNo(marketData.AskPrice1);
@@ -1138,7 +1141,8 @@ namespace zaldenex.ui_control
         private void PriceTable_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // Walks up the visual tree from the element under the mouse until it reaches a
-            // DataGridCell or the grid itself.
+            // DataGridCell or the grid itself; a press with no cell drags nothing.
+            _dragPriceLevel = null;
             IInputElement ele = PriceTable.InputHitTest(e.GetPosition(PriceTable));
             while (ele != PriceTable)
             {

@@ -93,19 +93,21 @@ namespace zaldenex.ui_risk.close_risk
             }
             private void OnTimer(Object source, ElapsedEventArgs e)
             {
-                // Execution runs on the UI thread, since the timer fires on a pool thread. An
-                // exception skips the re-arm as well, so the task stops firing. A task switched
-                // off or removed meanwhile neither closes nor re-arms.
+                // Execution runs on the UI thread, since the timer fires on a pool thread. A
+                // failed close is shown and the task still re-arms for the next day. A task
+                // switched off or removed meanwhile neither closes nor re-arms.
                 Helper.ExecInMain(() =>
                 {
                     try
                     {
                         if (!Enabled) return;
                         Execute();
-                        Start();
                     }
-                    catch (Exception)
-                    { }
+                    catch (Exception ex)
+                    {
+                        Helper.showErrorMsg(string.Format("账号【{0}】定时平仓失败: {1}", AccountID, ex.Message));
+                    }
+                    Start();
                 });
             }
 

@@ -480,9 +480,9 @@ namespace VellaTro.module.gdsyn.model
         }
 
         /// <summary>
-        /// Matches by master and follower ID, removes the first match from both lists and deletes
-        /// it from the table. Returning right after Remove matters, because continuing the foreach
-        /// over a changed list would throw.
+        /// Matches by master and follower ID, stops the match's periodic timer, removes it from
+        /// both lists and deletes it from the table. Returning right after Remove matters, because
+        /// continuing the foreach over a changed list would throw.
         /// </summary>
         public void Remove(SyncPositionConfig spModel)
         {
@@ -491,6 +491,9 @@ namespace VellaTro.module.gdsyn.model
                 if (i.MasterAccountID.Equals(spModel.MasterAccountID)
                     && i.SyncAccountID.Equals(spModel.SyncAccountID))
                 {
+                    // With periodic sync off, InitTimeTask stops and drops the timer.
+                    i.SyncPeriodEnabled = false;
+                    i.InitTimeTask();
                     m_configList.Remove(i);
                     m_configUIList.Remove(i);
                     SyncPositionConfigTable.Delete(i);
